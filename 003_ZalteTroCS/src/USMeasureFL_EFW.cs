@@ -1,0 +1,143 @@
+using ManagedWifi;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+namespace ZalteTro_CS
+{
+    /// <summary>
+    /// Length measurement that labels femur length and an estimated fetal weight computed from it.
+    /// </summary>
+    public class USMeasureFL_EFW : USMeasureLength
+    {
+        protected String stringFL;
+        protected String stringEFW;
+        private bool IsHitlabel = false;
+
+        protected void measureGaBPD_EFW(float FL)
+        {
+            String efw = this.calcEFW(FL);
+            stringFL = ZalteTro_CS.Properties.Resources.Meas_info_GA_FL + ":" + FL.ToString("0.0mm");
+            stringEFW = ZalteTro_CS.Properties.Resources.MeasureEFW + ":" + efw;
+        }
+
+        public override void DrawResult(Canvas canvas)
+        {
+            Canvas.SetLeft(this.measureInfo, this.resultRect.left);
+            Canvas.SetTop(this.measureInfo, this.resultRect.top + 90);
+            // The strings are rebuilt from the current length on every draw, so they follow marker
+            // moves.
+            measureGaBPD_EFW(this.CalcLength());
+            measureInfo.Content = this.stringFL + "\r\n" + this.stringEFW;
+            System.Windows.Controls.Panel.SetZIndex(measureInfo, -2);
+            if (IsHitlabel)
+            {
+                measureInfo.Background = System.Windows.Media.Brushes.Green;
+                measureInfo.IsShowClose = true;
+            }
+            else
+            {
+                measureInfo.Background = System.Windows.Media.Brushes.Transparent;
+                measureInfo.IsShowClose = false;
+            }
+            try
+            {
+                measureInfo.AnchorImage = (System.Windows.Media.ImageSource)this.AnchorBitmap.Source;
+            }
+            catch (Exception)
+            {
+            }
+            if (!canvas.Children.Contains(this.measureInfo))
+            {
+                canvas.Children.Add(this.measureInfo);
+            }
+        }
+        /// <summary>
+        /// The label is tested first, then the second marker, then the first. The second marker
+        /// wins where the two overlap.
+        /// </summary>
+        public override USMark HitTest(System.Windows.Point point)
+        {
+            if (point.X > Canvas.GetLeft(this.measureInfo) && point.X < Canvas.GetLeft(this.measureInfo) + this.measureInfo.ActualWidth && point.Y > Canvas.GetTop(this.measureInfo) && point.Y < Canvas.GetTop(this.measureInfo) + this.measureInfo.ActualHeight)
+            {
+                IsHitlabel = true;
+                return this;
+            }
+            else
+            {
+                IsHitlabel = false;
+            }
+            if (this.secondAnchor != null)
+            {
+                this.selectedAnchor = this.secondAnchor.HitTest(point);
+                if (this.selectedAnchor != null)
+                {
+                    return this;
+                }
+            }
+            if (this.firstAnchor != null)
+            {
+                this.selectedAnchor = this.firstAnchor.HitTest(point);
+                if (this.selectedAnchor != null)
+                {
+                    return this;
+                }
+            }
+            if (this.ResultHitTest(point))
+            {
+                this.resultSelected = true;
+                return this;
+            }
+            this.resultSelected = false;
+            this.selectedAnchor = null;
+            this.resultSelected = false;
+            return null;
+        }
+
+        public override void Deselect()
+        {
+            IsHitlabel = false;
+            this.selectedAnchor = null;
+            this.resultSelected = false;
+        }
+
+        /// <summary>
+        /// Removes children from index 1 onward, one per recursive call. Child 0 and a Grid at
+        /// index 1 are kept.
+        /// </summary>
+        public override void Clear(Canvas canvas)
+        {
+            if (canvas.Children.Count > 1)
+            {
+                if (!(canvas.Children[1] is System.Windows.Controls.Grid))
+                {
+                    canvas.Children.Remove(canvas.Children[1]);
+                }
+                this.Clear(canvas);
+            }
+            else
+            {
+                return;
+            }
+        }
+        /// <summary>
+        /// The length is divided by 10 before the linear formula. Example: 60mm gives 747.42*6 -
+        /// 2232.56 = 2251.96, shown as "2252.0g". Lengths of about 29.87mm or less give zero or
+        /// less, which shows "--".
+        /// </summary>
+        private String calcEFW(float FL)
+        {
+            float efw = 747.42f * FL / 10 - 2232.56f;
+            if (efw <= 0)
+            {
+                return "--";
+            }
+            else
+            {
+                return (efw).ToString("0.0g");
+            }
+        }
+
+    }
+}

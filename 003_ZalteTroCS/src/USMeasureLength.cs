@@ -1,0 +1,267 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Shapes;
+
+namespace ZalteTro_CS
+{
+    /// <summary>
+    /// A two-anchor line measure; the base class for the femur and GS measures.
+    /// </summary>
+    public class USMeasureLength : USMeasure
+    {
+        public Line line = new Line();
+
+        public TextboxDel measureInfo = new TextboxDel();
+
+        protected Anchor firstAnchor = null;
+
+        protected Anchor secondAnchor = null;
+
+        protected Anchor selectedAnchor = null;
+
+        private bool IsHitlabel;
+
+        public override void Draw(Canvas canvas, object obj = null)
+        {
+            if(firstAnchor != null && secondAnchor != null)
+            {
+                try
+                {
+                    line.X1 = firstAnchor.positionX;
+                    line.Y1 = firstAnchor.positionY;
+                    line.X2 = secondAnchor.positionX;
+                    line.Y2 = secondAnchor.positionY;
+                    // The line sits at z -1, above the result label at -2, and is added to the
+                    // canvas only once.
+                    Panel.SetZIndex(line, -1);
+                    line.Stroke = Brushes.Red;
+                    line.StrokeThickness = 2.0;
+                    if (!canvas.Children.Contains(line))
+                    {
+                        canvas.Children.Add(line);
+                    }
+                }
+                catch (Exception) { }
+                
+            }
+            if (firstAnchor != null)
+            {
+                firstAnchor.Draw(canvas, firstAnchor == selectedAnchor);
+            }
+            if (secondAnchor != null)
+            {
+                secondAnchor.Draw(canvas, secondAnchor == selectedAnchor);
+            }
+            // Draws the label on every pass, even before both anchors exist; CalcLength then gives
+            // 0.
+            DrawResult(canvas);
+        }
+
+        public virtual void DrawResult(Canvas canvas)
+        {
+            Canvas.SetLeft(measureInfo, resultRect.left);
+            Canvas.SetTop(measureInfo, resultRect.top + 90f);
+            measureInfo.Content = ZalteTro_CS.Properties.Resources.Meas_info_LENGTH + "：" + CalcLength().ToString("0.00mm");
+            Panel.SetZIndex(measureInfo, -2);
+            if (IsHitlabel)
+            {
+                measureInfo.Background = Brushes.Green;
+                measureInfo.IsShowClose = true;
+            }
+            else
+            {
+                measureInfo.Background = Brushes.Transparent;
+                measureInfo.IsShowClose = false;
+            }
+            try
+            {
+                measureInfo.AnchorImage = AnchorBitmap.Source;
+            }
+            catch (Exception)
+            {
+            }
+            if (!canvas.Children.Contains(measureInfo))
+            {
+                canvas.Children.Add(measureInfo);
+            }
+
+        }
+
+        private void TextBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            // The parent is read after the cast, so the sender must be a Label placed directly in
+            // a Canvas.
+            Canvas canvas = (Canvas)((Label)sender).Parent;
+            if (canvas == null)
+            {
+                return;
+            }
+            Clear(canvas);
+        }
+
+        /// <summary>
+        /// The first click sets the first anchor and the second click sets the second. Further
+        /// clicks are ignored.
+        /// </summary>
+        public override void AddAnchor(Point point)
+        {
+            if (firstAnchor == null)
+            {
+                firstAnchor = new Anchor((float)point.X, (float)point.Y, anchorType);
+                Image image = new Image();
+                image.Width = 30.0;
+                image.Height = 30.0;
+                // Each anchor gets its own Image, sharing the measure's bitmap source, because one
+                // Image element can have only one parent.
+                BitmapImage bitmapImage = (BitmapImage)AnchorBitmap.Source;
+                image.Source = bitmapImage;
+                firstAnchor.AnchorBitmap = image;
+                Image image2 = new Image();
+                image2.Width = 30.0;
+                image2.Height = 30.0;
+                BitmapImage bitmapImage2 = (BitmapImage)SelectedAnchorBitmap.Source;
+                image2.Source = bitmapImage2;
+                firstAnchor.SelectedAnchorBitmap = image2;
+                selectedAnchor = null;
+            }
+            else if (secondAnchor == null)
+            {
+                secondAnchor = new Anchor((float)point.X, (float)point.Y, anchorType);
+                Image image3 = new Image();
+                image3.Width = 30.0;
+                image3.Height = 30.0;
+                BitmapImage bitmapImage3 = (BitmapImage)AnchorBitmap.Source;
+                image3.Source = bitmapImage3;
+                secondAnchor.AnchorBitmap = image3;
+                Image image4 = new Image();
+                image4.Width = 30.0;
+                image4.Height = 30.0;
+                BitmapImage bitmapImage4 = (BitmapImage)SelectedAnchorBitmap.Source;
+                image4.Source = bitmapImage4;
+                secondAnchor.SelectedAnchorBitmap = image4;
+                selectedAnchor = null;
+            }
+        }
+
+        public override bool IsCreateYet()
+        {
+            if (firstAnchor != null && secondAnchor != null)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Hit priority: label, then second anchor, then first anchor, then the result rect. A miss
+        /// clears every selection.
+        /// </summary>
+        public override USMark HitTest(Point point)
+        {
+            if (point.X > Canvas.GetLeft(measureInfo) && point.X < Canvas.GetLeft(measureInfo) + measureInfo.ActualWidth && point.Y > Canvas.GetTop(measureInfo) && point.Y < Canvas.GetTop(measureInfo) + measureInfo.ActualHeight)
+            {
+                IsHitlabel = true;
+                return this;
+            }
+            IsHitlabel = false;
+            if (secondAnchor != null)
+            {
+                selectedAnchor = secondAnchor.HitTest(point);
+                if (selectedAnchor != null)
+                {
+                    return this;
+                }
+            }
+            if (firstAnchor != null)
+            {
+                selectedAnchor = firstAnchor.HitTest(point);
+                if (selectedAnchor != null)
+                {
+                    return this;
+                }
+            }
+            if (ResultHitTest(point))
+            {
+                resultSelected = true;
+                return this;
+            }
+            resultSelected = false;
+            selectedAnchor = null;
+            resultSelected = false;
+            return null;
+        }
+
+        public override void Deselect()
+        {
+            IsHitlabel = false;
+            selectedAnchor = null;
+            resultSelected = false;
+        }
+
+        /// <summary>
+        /// Only the normal bitmap is passed on to existing anchors. Their selected bitmap keeps
+        /// what AddAnchor gave them.
+        /// </summary>
+        public override void SetAnchorBitmap( Image bitmap, Image selectedBitmap)
+        {
+            base.SetAnchorBitmap(bitmap, selectedBitmap);
+            if (firstAnchor != null)
+            {
+                firstAnchor.AnchorBitmap = AnchorBitmap;
+            }
+            if (secondAnchor != null)
+            {
+                secondAnchor.AnchorBitmap = AnchorBitmap;
+            }
+        }
+
+        public override Anchor GetSelectedAnchor()
+        {
+            return selectedAnchor;
+        }
+
+        /// <summary>
+        /// Distance between the anchors times scale. It is 0 until both anchors exist, e.g. a 30-40
+        /// offset at scale 0.1 gives 5.
+        /// </summary>
+        protected float CalcLength()
+        {
+            float result = 0f;
+            if (firstAnchor != null && secondAnchor != null)
+            {
+                float num = firstAnchor.positionX - secondAnchor.positionX;
+                float num2 = firstAnchor.positionY - secondAnchor.positionY;
+                result = (float)Math.Sqrt(num * num + num2 * num2) * scale;
+            }
+            return result;
+        }
+
+        public override bool IsTrace()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Removes canvas children from index 1 onward, skipping a Grid at that index.
+        /// </summary>
+        public override void Clear(Canvas canvas)
+        {
+            if (canvas.Children.Count > 1)
+            {
+                if (!(canvas.Children[1] is Grid))
+                {
+                    canvas.Children.Remove(canvas.Children[1]);
+                }
+                Clear(canvas);
+                return;
+            }
+            else
+                return;
+        }
+     
+    }
+}

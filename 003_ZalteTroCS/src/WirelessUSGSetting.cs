@@ -1,0 +1,119 @@
+using System;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace ZalteTro_CS
+{
+    /// <summary>
+    /// Static entry points an outside host uses to configure the scanner application.
+    /// </summary>
+    public class WirelessUSGSetting
+    {
+        public static string GetVersion()
+        {
+            Version version = Assembly.GetExecutingAssembly().GetName().Version;
+            string strVersion = version.Major + "." + version.Minor + "." + version.Build;
+            return strVersion;
+        }
+        /// <summary>
+        /// 注册实时回调
+        /// </summary>
+        /// <param name="callback"></param>
+        public static void RegisterCallback(IWirelessUSGCallbackObserver callback)
+        {
+            WirelessUSGCallbackManager.GetInstance().RegisteObserver(callback);
+        }
+
+        /// <summary>
+        /// 设置病人信息
+        /// </summary>
+        /// <param name="patientJson"></param>
+        public static void SetPatientInfo(string patientJson)
+        {
+            // Any missing key, non-object JSON or null input throws and is silently ignored;
+            // fields assigned before the failure keep their new values.
+            try
+            {
+                JObject patientInfo = (JObject)JsonConvert.DeserializeObject(patientJson);
+                Model.Patient.GetInstance().Name = patientInfo["Patient_Name"].ToString();
+                Model.Patient.GetInstance().UserId = patientInfo["Patient_ID"].ToString();
+                // Gender code "0" maps to female; any other value, including an empty string, maps
+                // to male.
+                if (patientInfo["Patient_Gender"].ToString() == "0")
+                {
+                    Model.Patient.GetInstance().Gender = Properties.Resources.Female;
+                }
+                else
+                {
+                    Model.Patient.GetInstance().Gender = Properties.Resources.Male;
+                }
+                Model.Patient.GetInstance().Birthday = patientInfo["Patient_Birth"].ToString();
+            }
+            catch (Exception)
+            {
+            }
+
+        }
+
+        /// <summary>
+        /// Returns early without storing when the path fails either pattern, keeping the previous
+        /// default; an empty string skips both checks and is stored.
+        /// </summary>
+        public static void SetDefaultPath(string defaultPath)
+        {
+            try
+            {
+                if (defaultPath != "")
+                {
+                    // Allows an optional drive prefix such as C:\ followed by characters other
+                    // than / : * ? " < > | and comma.
+                    Regex re = new Regex(@"^([a-zA-Z]\:\\)?[^\/\:\*\?\""\<\>\|\,]*$");
+                    if (!re.Match(defaultPath).Success)
+                    {
+                        return;
+                    }
+                    // Rejects any colon and requires at least one character, so a drive-qualified
+                    // path such as C:\scans passes the first pattern yet fails here.
+                    Regex r = new Regex(@"^[^\/\:\*\?\""\<\>\|\,]+$");
+                    if (!r.Match(defaultPath).Success)
+                    {
+                        return;
+                    }
+                }
+            }
+            catch (ArgumentException)
+            {
+                defaultPath = "";
+            }
+            catch (Exception)
+            {
+                defaultPath = "";
+            }
+            Model.Preset.DefaultPath = defaultPath;
+        }
+
+        public static void SetReportTemplate(string reportTemplateJson)
+        {
+
+        }
+
+        public static void SetReportIntitution(string institution)
+        {
+
+        }
+
+        public static void SetReportLogo(string logo)
+        {
+
+        }
+
+        public static void SelectReportLayout(string type)
+        {
+
+        }
+        public static void DisableWifiConnection(Boolean disable)
+        { }
+    }
+}

@@ -1,0 +1,179 @@
+using Oraycn.MPlayer;
+using System;
+
+namespace ZalteTro.ZalteTro
+{
+    /// <summary>
+    /// Built on the colour base but reports itself as neither colour nor colour-plus, with
+    /// shallower depths and lower decimation.
+    /// </summary>
+    public class USProbeEX32 : USColorExProbe
+    {
+        protected USProbeEX32() { }
+
+        public USProbeEX32(string ssid) : base(ssid)
+        {
+            // Uses the same serial prefix as the other model above.
+            MakeProbeSN("EXP");
+
+            //成像参数
+            imagingParameter.deadRegion = 60.0f;                                           // 盲区 
+            // Stored in radians: 60 degrees becomes about 1.047.
+            imagingParameter.sectorAngle = 60.0f * (float)Math.PI / 180.0f;                // 扇角 
+            imagingParameter.isLinear = false;                                             // 是否线阵探头 
+            imagingParameter.lineCount = 160;                                              // 成像条列数 
+            imagingParameter.sampleCount = 512;                                            // 每条成像条采样数 
+            imagingParameter.usingSample[(int)(USPixelsLength.USPixelsLengthSmall)] = 512;
+            imagingParameter.usingSample[(int)(USPixelsLength.USPixelsLengthMiddle)] = 512;
+            imagingParameter.usingSample[(int)(USPixelsLength.USPixelsLengthLarge)] = 512;
+            imagingParameter.usingSample[(int)(USPixelsLength.USPixelsLengthHuge)] = 512;
+            // The four depths rise from 90 to 180, well below the 305 used by the other 160-line
+            // models.
+            imagingParameter.namicDepth[(int)(USDepthLevel.USDepthLevelShallow)] = 90;     // 动态显示深度(浅) 
+            imagingParameter.namicDepth[(int)(USDepthLevel.USDepthLevelMiddle)] = 140;     // 动态显示深度(中) 
+            imagingParameter.namicDepth[(int)(USDepthLevel.USDepthLevelDeep)] = 160;       // 动态显示深度(深) 
+            imagingParameter.namicDepth[(int)(USDepthLevel.USDepthLevelVeryDeep)] = 180;   // 动态显示深度(极深) 
+            imagingParameter.mapTable = GrayMapTable.GetInstance().MapTableEx(4);          // 灰阶映射表 
+            imagingParameter.originSampleRate = 40e6f;                // 探头采样率，单位采样/秒 
+            // Factors on the 40 MHz rate: 40e6 / 9 is about 4.44 MHz and 40e6 / 18 about 2.22 MHz.
+            imagingParameter.abstractRate[(int)USPixelsLength.USPixelsLengthSmall] = 9;    // 采样率抽取倍数(小) 
+            imagingParameter.abstractRate[(int)USPixelsLength.USPixelsLengthMiddle] = 14;  // 采样率抽取倍数(中) 
+            imagingParameter.abstractRate[(int)USPixelsLength.USPixelsLengthLarge] = 16;   // 采样率抽取倍数(大) 
+            imagingParameter.abstractRate[(int)USPixelsLength.USPixelsLengthHuge] = 18;    // 采样率抽取倍数(巨) 
+            // 图像增强参数 
+            enhanceParameter.version = 1;                // 当前器控记录的参数集版本
+            // Only column 0 of each of the four sensitivity rows is set, since focusCount is 1.
+            enhanceParameter.focusCount = 1;             // 聚焦点个数 
+            enhanceParameter.focusPos[0, 0] = 20;        // 对应缺省灵敏度，聚焦点0位置 
+            enhanceParameter.focusPos[1, 0] = 40;        // 对应缺省灵敏度，聚焦点1位置 
+            enhanceParameter.focusPos[2, 0] = 60;        // 对应缺省灵敏度，聚焦点2位置 
+            enhanceParameter.focusPos[3, 0] = 80;        // 对应缺省灵敏度，聚焦点3位置 
+            enhanceParameter.harmonicFocusCount = 1;     // 谐波聚焦点个数 
+            enhanceParameter.harmonicFocusPos[0, 0] = 20;// 对应缺省灵敏度，谐波聚焦点0位置 
+            enhanceParameter.harmonicFocusPos[1, 0] = 40;//对应缺省灵敏度，谐波聚焦点1位置 
+            enhanceParameter.harmonicFocusPos[2, 0] = 60;// 对应缺省灵敏度，谐波聚焦点2位置 
+            enhanceParameter.harmonicFocusPos[3, 0] = 80;// 对应缺省灵敏度，谐波聚焦点3位置 
+            // Level 1 and a single steer angle of 0.
+            enhanceParameter.compoundLevel = 1;          // 复合等级 
+            enhanceParameter.compoundSteer[0] = 0;       // 复合扫描偏转角 
+            enhanceParameter.frequency = 3.5f;           // 发射频率 
+            enhanceParameter.harmonicFrequency = 5;      // 谐波频率 
+                                                         //彩色超声参数
+            colorParameter.version = 1;                  // 彩色超声参数结构体版本号 
+            colorParameter.bcFocusLevel = 4;             // 彩超工作聚焦等级 
+            colorParameter.bcFocusPos[0] = 40.0f;          // 彩超等级0对应焦点位置 
+            colorParameter.bcFocusPos[1] = 60.0f;          // 彩超等级1对应焦点位置 
+            colorParameter.bcFocusPos[2] = 80.0f;          // 彩超等级2对应焦点位置 
+            colorParameter.bcFocusPos[3] = 100.0f;          // 彩超等级3对应焦点位置 
+            colorParameter.bcDeadRegion = 10;            // 彩超盲区 
+            colorParameter.bcMinVolume = 16;     // 彩超取样体积最小值 
+            // Depends on sampleCount above: 512 / 3 gives 170.
+            colorParameter.bcMaxVolume = imagingParameter.sampleCount / 3;      // 彩超取样体积最大值 
+            colorParameter.bcMinLineCount = 16;          // 彩超取样线条数最小值 
+            colorParameter.bcMaxLineCount = 64;          // 彩超取样线条数最大值 
+            colorParameter.bcPRFLevel = 4;               // 彩超工作PRF等级 
+            colorParameter.bcPRF[0] = 1000;              // 彩超等级0对应PRF值 
+            colorParameter.bcPRF[1] = 1250;              // 彩超等级1对应PRF值 
+            colorParameter.bcPRF[2] = 1600;              // 彩超等级2对应PRF值 
+            colorParameter.bcPRF[3] = 2000;              // 彩超等级3对应PRF值 
+            colorParameter.bcF0 = 2.5f;                    // 频移计算中心频率 
+            colorParameter.bcWFLevel = 16;               // 滤波器参数 
+            colorParameter.bcSteerLevel = 1;             // 彩超偏转多普勒等级 
+            colorParameter.bcSteerAngle[0] = 0;          // 彩超偏转角 
+            colorParameter.bcHarmonicAvailable = false;  // 是否可工作于谐波模式 
+                                                         // 频谱多普勒参数
+            colorParameter.bdFocusLevel = 4;             // 频谱多普勒工作聚焦等级 
+            colorParameter.bdFocusPos[0] = 40;           // 频谱多普勒等级0对应焦点位置 
+            colorParameter.bdFocusPos[1] = 60;           // 频谱多普勒等级1对应焦点位置 
+            colorParameter.bdFocusPos[2] = 80;           // 频谱多普勒等级2对应焦点位置 
+            colorParameter.bdFocusPos[3] = 100;          // 频谱多普勒等级3对应焦点位置 
+            colorParameter.bdPRFLevel = 4;               // 频谱多普勒工作PRF等级 
+            colorParameter.bdPRF[0] = 1250;              // 频谱多普勒等级0对应PRF值 
+            colorParameter.bdPRF[1] = 1600;              // 频谱多普勒等级1对应PRF值 
+            colorParameter.bdPRF[2] = 2000;              // 频谱多普勒等级2对应PRF值 
+            colorParameter.bdPRF[3] = 2500;              // 频谱多普勒等级3对应PRF值 
+            colorParameter.bdWaveDiv = 8;                // 频谱多普勒频谱垂直方向刻度数 
+            colorParameter.bdF0 = 2.5f;                    // 频谱多普勒频移计算中心频率 
+            colorParameter.bdSteerLevel = 1;             // 频谱多普勒偏转多普勒等级 
+            colorParameter.bdSteerAngle[0] = 0;          // 频谱多普勒偏转角 
+            colorParameter.bdVolumeLevel = 3;            // 频谱多普勒音量控制等级 
+            // Three gains for three levels, from 255 down to 64.
+            colorParameter.bdVolume[0] = (float)(0xFF);  // 频谱多普勒音量控制等级1对应增益值(无) 
+            colorParameter.bdVolume[1] = (float)(0x80);  // 频谱多普勒音量控制等级2对应增益值(低) 
+            colorParameter.bdVolume[2] = (float)(0x40);  // 频谱多普勒音量控制等级3对应增益值(高) 
+            colorParameter.bdHarmonicAvailable = false;  // 频谱多普勒是否可工作于谐波模式 
+            // Single-quoted JSON presets; only abdomen uses focuspos 3, and cardiac and urology
+            // set harmonic.
+            string settings = "{'abdomen':{'gain':" + 80 + ",'harmonic':" + 0 + ",'dr':" + 80 + ",'enhLevel':" + 2 + ",'focuspos':" + 3 + "},'gynecology':{'gain':" + 80 + ",'harmonic':" + 0 + ",'dr':" + 80 + ",'enhLevel':" + 2 + ",'focuspos':" + 2 + "},'obstetric':{'gain':" + 80 + ",'harmonic':" + 0 + ",'dr':" + 80 + ",'enhLevel':" + 2 + ",'focuspos':" + 2 + "},'cardiac':{'gain':" + 80 + ",'harmonic':" + 1 + ",'dr':" + 80 + ",'enhLevel':" + 2 + ",'focuspos':" + 2 + "},'urology':{'gain':" + 80 + ",'harmonic':" + 1 + ",'dr':" + 80 + ",'enhLevel':" + 2 + ",'focuspos':" + 2 + "},'kidney':{'gain':" + 80 + ",'harmonic':" + 0 + ",'dr':" + 80 + ",'enhLevel':" + 2 + ",'focuspos':" + 2 + "}}";
+            MakeExaminationSettings(settings);
+            // Runs last so defaults use the final parameters.
+            loadDefaultParams();
+        }
+
+        public override void loadDefaultParams()
+        {
+            // Runs after the base; saved preferences win, and the fallbacks are lines 50 to 110
+            // and line 80.
+            base.loadDefaultParams();
+            SetBdDefaultDynamicRange(40);
+            SetDefaultCompound(false);
+            USPreferences preferences = USPreferences.GetInstance();
+            bcDefaultLineStart = (int)preferences.GetInt(keyBCLineStart(), imagingParameter.lineCount / 2 - 30);
+            bcDefaultLineEnd = (int)preferences.GetInt(keyBCLineEnd(), imagingParameter.lineCount / 2 + 30);
+            bdDefaultLinePos = (int)preferences.GetInt(keyBDLinePos(), imagingParameter.lineCount / 2);
+        }
+
+        public override bool Is5GProbe()
+        {
+            return true;
+        }
+
+        public override bool IsTi5GProbe()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Both overrides return false although the class derives from the colour base, so code
+        /// that checks these flags treats this probe as non-colour.
+        /// </summary>
+        public override bool IsColorProbe()   // 是否是彩超探头
+        {
+            return false;
+        }
+
+        public override bool IsColorExProbe() // 是否是彩超加强版探头
+        {
+            return false;
+        }
+
+        public override USPackager MakePackager()
+        {
+            return new USNTPackage(imagingParameter.lineCount, 32);
+        }
+
+        /// <summary>
+        /// The cast requires the base to produce a USColorExDriver; the core gets an NTPackager and
+        /// the B/M line starts at line 80.
+        /// </summary>
+        public override USDriver MakeDriver()
+        {
+            USColorExDriver driver = (USColorExDriver)base.MakeDriver();
+            driver.theProbe = this;
+            NTDriverWiFiCore core = new NTDriverWiFiCore(driver);
+            NTPackager packager = new NTPackager();
+            core.setPackager(packager);
+            driver.setDriverCore(core);
+            driver.SetBMLine(imagingParameter.lineCount / 2);
+            return driver;
+        }
+
+        /// <summary>
+        /// Colour reversal uses half the B-scan samples per line: 512 / 2 = 256.
+        /// </summary>
+        internal override USReverter MakeReverter()
+        {
+            return new USReverter() { bscanSamplePerLine = imagingParameter.sampleCount, colorSamplePerLine = imagingParameter.sampleCount / 2, enableBScanRevert = true, enableColorRevert = true };
+        }
+    }
+}
