@@ -159,7 +159,7 @@ namespace ZalteTro.ZalteTro
             // 117 (127 - 10).
             if (correctFlipOver == true)
             {
-                byte lineCount = (byte)this.lineCount;
+                int lineCount = this.lineCount;
                 byte tempEnd = (byte)(lineCount - 1 - ucLineEnd);
                 byte tempStart = (byte)(lineCount - 1 - ucLineStart);
                 parameter[12] = (byte)(tempEnd<0?0:tempEnd);
@@ -215,7 +215,7 @@ namespace ZalteTro.ZalteTro
             parameter[15] = (byte)ucWFIndex;
             if (correctFlipOver == true)
             {
-                byte lineCount = (byte)this.lineCount;
+                int lineCount = this.lineCount;
                 byte tempEnd = (byte)(lineCount - 1 - ucLineEnd);
                 byte tempStart = (byte)(lineCount - 1 - ucLineStart);
                 parameter[16] = (byte)(tempEnd < 0 ? 0 : tempEnd);

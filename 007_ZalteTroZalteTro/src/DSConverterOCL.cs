@@ -158,7 +158,7 @@ namespace ZalteTro.ZalteTro
 
 
 
-            for (int i = 1; i < lstDevices.Count; ++i)
+            for (int i = 0; i < lstDevices.Count - 1; ++i)
             {
                 lstDevices[i].Dispose();
             }

@@ -19,7 +19,7 @@ namespace ZalteTro.ZalteTro
 
         private NTPackager thePackager;
         private string NTHost = DEFAULT_NT_HOST;
-        private static AsyncSocket theSocket = null;
+        private AsyncSocket theSocket = null;
         private Boolean isResuming = false;
         private Boolean isConn = false;
         private int tickIndex = 0;
@@ -65,9 +65,10 @@ namespace ZalteTro.ZalteTro
 
             public void quite()
             {
-                // Cleared without taking the lock, so it can race with a pushData that is running
-                // at the same moment.
-                dataList.Clear();
+                lock (dataList)
+                {
+                    dataList.Clear();
+                }
                 this.toQuit = true;
             }
 
@@ -192,7 +193,6 @@ namespace ZalteTro.ZalteTro
 
         public override void Connect ()
         {
-            // theSocket is static, so every instance of this core shares one socket.
             if (theSocket == null)
             {
                 theSocket = new AsyncSocket(this);
@@ -203,13 +203,17 @@ namespace ZalteTro.ZalteTro
             // already-connected socket keeps delivering data.
             theSocket?.ReadData(-1);
 
+            // A setting can point the probe at another address, e.g. a stand-in probe on this
+            // machine.
+            string host = ProbeHost(NTHost);
+            int port = ProbePort(DEFAULT_PORT);
             // If the OS already reports an Established TCP connection to host:port, the connect
             // attempt is skipped.
             TcpConnectionInformation[] connections = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections();
             Boolean isConn = false;
             foreach (var conn in connections)
             {
-                if (conn.RemoteEndPoint.ToString() == string.Format("{0}:{1}", NTHost, DEFAULT_PORT))
+                if (conn.RemoteEndPoint.ToString() == string.Format("{0}:{1}", host, port))
                 {
                     if (conn.State == TcpState.Established)
                     {
@@ -221,8 +225,8 @@ namespace ZalteTro.ZalteTro
             {
                 return;
             }
-            // Checked again because Disconnect on another thread may have nulled the static socket
-            // during the scan.
+            // Checked again because Disconnect on another thread may have nulled the socket during
+            // the scan.
             if (theSocket == null)
             {
                 theSocket = new AsyncSocket(this);
@@ -230,7 +234,7 @@ namespace ZalteTro.ZalteTro
             }
             if (!theSocket.IsConnected())
             {
-                theSocket?.ConnectToHost(NTHost, DEFAULT_PORT, 1000);
+                theSocket?.ConnectToHost(host, port, 1000);
             }
         }
 
@@ -358,7 +362,7 @@ namespace ZalteTro.ZalteTro
                 }
             }
             // Re-arms the read after every callback, including empty ones.
-            theSocket.ReadData(5000);
+            theSocket?.ReadData(5000);
         }
     }
 }

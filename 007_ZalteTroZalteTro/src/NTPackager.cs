@@ -128,9 +128,9 @@ namespace ZalteTro.ZalteTro
         }
         public void reset()
         {
-            // After reset, the buffers are null; any later push throws.
-            theStream = null;
-            thePack = null;
+            // Drops the bytes and lines gathered so far; the next push starts a new stream.
+            theStreamLength = 0;
+            thePackLength = 0;
             curFrameIndex = 0;
             curLineIndex = 0;
         }

@@ -1484,8 +1484,8 @@ namespace ZalteTro.ZalteTro
             // is fed in.
             pw.ResetBuffer(raw.PRF);
             raw.pwWaveData = pw.FlushSuffixWithDefectData(waveData);
-            // Example: a wave PRF of 4000 gives 2000 lines of 128 samples.
-            raw.pwLineCount = raw.wavePRF / 2;
+            // The history holds PRF/2 lines of 128 samples, e.g. 2000 for a PRF of 4000.
+            raw.pwLineCount = raw.PRF / 2;
             raw.pwLineLength = 128;
 
             eximage.rawPW = raw;

@@ -82,8 +82,7 @@ namespace ZalteTro.ZalteTro
             }
             if (lineMean)
             {
-                // This step reads the unflipped rawData, so it replaces any flip applied above.
-                obj = LineMean(rawData, lineCount, 512); // 是否做两条扫描线平滑
+                obj = LineMean(obj, lineCount, 512); // 是否做两条扫描线平滑
             }
             return obj;
         }

@@ -107,9 +107,9 @@ namespace ZalteTro.ZalteTro
             colorParameter.bdVolumeLevel = 3;            // 频谱多普勒音量控制等级 
             // Three gains, one per level of bdVolumeLevel = 3; the value falls from 255 to 64 as
             // the labelled level rises.
-            colorParameter.bdVolume[0] = (float)(0xFF);  // 频谱多普勒音量控制等级1对应增益值(无) 
-            colorParameter.bdVolume[1] = (float)(0x80);  // 频谱多普勒音量控制等级2对应增益值(低) 
-            colorParameter.bdVolume[2] = (float)(0x40);  // 频谱多普勒音量控制等级3对应增益值(高) 
+            colorParameter.bdVolume[0] = (int)(0xFF);  // 频谱多普勒音量控制等级1对应增益值(无) 
+            colorParameter.bdVolume[1] = (int)(0x80);  // 频谱多普勒音量控制等级2对应增益值(低) 
+            colorParameter.bdVolume[2] = (int)(0x40);  // 频谱多普勒音量控制等级3对应增益值(高) 
             colorParameter.bdHarmonicAvailable = false;  // 频谱多普勒是否可工作于谐波模式 
             // The quotes are single, so a JSON reader that accepts them is needed; abdomen differs
             // from the other exams only in focuspos 3, and cardiac and urology turn harmonic on.

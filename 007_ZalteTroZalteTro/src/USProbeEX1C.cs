@@ -100,9 +100,9 @@ namespace ZalteTro.ZalteTro
             colorParameter.bdSteerAngle[0] = 0;          // 频谱多普勒偏转角 
             colorParameter.bdVolumeLevel = 3;            // 频谱多普勒音量控制等级 
             // Three gains for the three volume levels, falling from 255 to 64.
-            colorParameter.bdVolume[0] = (float)(0xFF);  // 频谱多普勒音量控制等级1对应增益值(无) 
-            colorParameter.bdVolume[1] = (float)(0x80);  // 频谱多普勒音量控制等级2对应增益值(低) 
-            colorParameter.bdVolume[2] = (float)(0x40);  // 频谱多普勒音量控制等级3对应增益值(高) 
+            colorParameter.bdVolume[0] = (int)(0xFF);  // 频谱多普勒音量控制等级1对应增益值(无) 
+            colorParameter.bdVolume[1] = (int)(0x80);  // 频谱多普勒音量控制等级2对应增益值(低) 
+            colorParameter.bdVolume[2] = (int)(0x40);  // 频谱多普勒音量控制等级3对应增益值(高) 
             colorParameter.bdHarmonicAvailable = false;  // 频谱多普勒是否可工作于谐波模式 
             // Single-quoted JSON; abdomen uses focuspos 3, the rest 2, and cardiac and urology
             // enable harmonic.

@@ -50,8 +50,8 @@ namespace ZalteTro.ZalteTro
             // MHz at the shallowest depth and 40 MHz / 8 = 5 MHz at the deepest.
             imagingParameter.abstractRate[0] = 2;
             imagingParameter.abstractRate[1] = 4;
-            imagingParameter.abstractRate[2] = 6f;
-            imagingParameter.abstractRate[3] = 8f;
+            imagingParameter.abstractRate[2] = 6;
+            imagingParameter.abstractRate[3] = 8;
 
 
             enhanceParameter.focusCount = 2;

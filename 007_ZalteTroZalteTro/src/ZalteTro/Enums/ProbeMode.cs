@@ -13,5 +13,18 @@ namespace ZalteTro.Enums
         MODE_PW,			// PW MODE + B-MODE
         MODE_CD,			// CW MODE + B-MODE
         MODE_BB,			// BROADBEAM + B-MODE
+
+        // The names the scanning UI uses for the same modes.
+        PM_B = MODE_B,
+        PM_MMODE = MODE_BM,
+        PM_COLOR = MODE_COLOR,
+        PM_PDI = MODE_PDI,
+        PM_PW = MODE_PW,
+        PM_PWEX = MODE_PW,
+        Enhance = MODE_B,
+        Color = MODE_COLOR,
+        COLOR = MODE_COLOR,
+        POWER = MODE_PDI,
+        PW = MODE_PW,
     }
 }
