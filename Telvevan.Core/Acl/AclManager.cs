@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Telvevan.Core.Acl
+{
+    /// <summary>
+    /// Features that a licence can grant.
+    /// </summary>
+    [Flags]
+    public enum AclEnum
+    {
+        None = 0,
+        Admin = 1
+    }
+
+    public interface IAclManager
+    {
+        /// <summary>
+        /// Grants the features of the licensed modules; null grants none.
+        /// </summary>
+        void ApplyAcl(IEnumerable<string> licensedModules);
+
+        bool CanAccess(AclEnum acl);
+    }
+
+    public class AclManager : IAclManager
+    {
+        private string[] _modules = new string[0];
+
+        public void ApplyAcl(IEnumerable<string> licensedModules)
+        {
+            _modules = licensedModules?.ToArray() ?? new string[0];
+        }
+
+        public bool CanAccess(AclEnum acl) => acl == AclEnum.None || _modules.Contains(acl.ToString(), StringComparer.OrdinalIgnoreCase);
+    }
+}
