@@ -104,7 +104,15 @@ namespace ZalteTro.ZalteTro
         {
             byte[] realData = new byte[length];
             Array.Copy(data, realData, length);
-            thePackager.push(realData);
+            try
+            {
+                thePackager.push(realData);
+            }
+            catch (Exception ex)
+            {
+                // A frame the driver cannot handle is dropped; the link goes on.
+                USLog.LogInfo("DFDriverWiFiCore: " + ex);
+            }
             sock.ReadData(5000);
         }
 

@@ -7,8 +7,8 @@ namespace ZalteTro.ZalteTro
     /// <summary>
     /// Drives one probe: builds the control packets its core sends every tick (live, gain,
     /// depth), reads the probe's status back and turns its frames into images for the manager.
-    /// A requested value is sent with a change flag for 8 ticks; after that the packets follow
-    /// what the probe reports.
+    /// Nothing is sent before the probe has reported its state. A requested value is sent with a
+    /// change flag for 8 ticks; after that the packets follow what the probe reports.
     /// DF packets are "5A A5 b2 b3": b2 = live (bit 7), depth change (bit 4), depth (bits 0-1);
     /// b3 = gain change (bit 7), gain (bits 0-6). The DF status starts the same way.
     /// NT packets are "55 AA FF 00 len chk 10 00" then live, live ticks left, PA, 0, mode flag,
@@ -33,6 +33,7 @@ namespace ZalteTro.ZalteTro
         protected int ctrlZoom;
         protected int stateZoom;
 
+        private bool stateKnown;
         private int gainChangeTick;
         private int zoomChangeTick;
         private int bmLine;
@@ -131,6 +132,10 @@ namespace ZalteTro.ZalteTro
 
         public virtual byte[] MakeGeneralControlCommand(int tick)
         {
+            if (!stateKnown)
+            {
+                return null;
+            }
             if (ctrlLiveTick > 0)
             {
                 ctrlLiveTick--;
@@ -193,6 +198,7 @@ namespace ZalteTro.ZalteTro
         /// </summary>
         private void Connection(bool isConn)
         {
+            stateKnown = false;
             if (isConn)
             {
                 SetGain(theProbe.GetDefaultGain());
@@ -229,6 +235,7 @@ namespace ZalteTro.ZalteTro
 
         private void ReflectState(bool live, int zoom, int gain)
         {
+            stateKnown = true;
             stateZoom = zoom;
             stateGain = gain;
             if (live != stateLive)

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+using ZalteTro.ZalteTro;
+
+namespace Program.Tests.Driver
+{
+    /// <summary>
+    /// Rules the probe jobs rest on, through the probe classes and their drivers.
+    /// </summary>
+    public class DriverRuleTests
+    {
+        static byte[] Frame(int lines, byte angleCode = 0, byte fill = 9)
+        {
+            byte[] frame = new byte[lines * 525];
+            for (int i = 0; i < frame.Length; i++)
+            {
+                frame[i] = fill;
+            }
+            frame[8] = 0xFF;
+            frame[56] = angleCode;
+            return frame;
+        }
+
+        [Fact]
+        public void GainAndDepthChangesBecomeControlPacketsOnceTheProbeHasReported()
+        {
+            var df = (USColorExDriver)new USProbeSS5C("SS-5C 1").MakeDriver();
+            df.SetGain(90);
+            df.SetZoom(2);
+            Assert.Null(df.OnCoreControl(1));
+            df.OnCoreState(new byte[] { 0x5A, 0xA5, 0x81, 60 });
+            Assert.Equal(new byte[] { 0x5A, 0xA5, 0x80 | 0x10 | 2, 0x80 | 90 }, df.OnCoreControl(2).Take(4));
+            for (int tick = 3; tick < 12; tick++)
+            {
+                df.OnCoreControl(tick);
+            }
+            Assert.Equal(new byte[] { 0x5A, 0xA5, 0x81, 60 }, df.OnCoreControl(12).Take(4));
+
+            var nt = (USColorExDriver)new USProbeSX1CSSB("SX-1CSSB 1").MakeDriver();
+            byte[] stat = new byte[512];
+            stat[9] = 1;
+            nt.onNTCoreState(stat);
+            nt.SetGain(77);
+            nt.SetZoom(3);
+            byte[] packet = nt.onNTCoreControl(1).Take(20).ToArray();
+            Assert.Equal(new byte[] { 0x55, 0xAA, 0xFF, 0x00, 20 }, packet.Take(5));
+            Assert.Equal(new byte[] { 1, 77, 3 }, new[] { packet[8], packet[17], packet[19] });
+            Assert.Equal(0, packet.Sum(b => b) & 0xFF);
+        }
+
+        [Fact]
+        public void ASteeredSetIsCompoundedOnceEverySteerHasCome()
+        {
+            var probe = new USProbeSS5H("SS-5H 1");
+            USCompounder compounder = probe.MakeCompounder();
+            int size = probe.LineCount() * probe.SampleCount();
+            Func<byte, byte[]> flat = v => Enumerable.Repeat(v, size).ToArray();
+            Assert.Null(compounder.FlushFrameEx(flat(90), 0, 1));
+            Assert.Null(compounder.FlushFrameEx(flat(120), 7, 1));
+            byte[] compound = compounder.FlushFrameEx(flat(150), -7, 1);
+            int middle = probe.LineCount() / 2 * probe.SampleCount() + 200;
+            Assert.Equal(120, compound[middle]);
+            Assert.Null(compounder.FlushFrameEx(flat(150), -7, 2));
+        }
+
+        [Fact]
+        public void ThePackagerTakesOnlyFramesOfTheProbesSize()
+        {
+            var packager = new USPackager(4, 2);
+            Assert.Equal(0, packager.Package(Frame(4)));
+            Assert.Equal(2, packager.Package(Frame(5, 0x81)));
+            Assert.Equal(0x81, packager.CompoundAngleIndex());
+            Assert.Null(packager.SuffixData());
+            Assert.Equal(3, packager.Package(Frame(7)));
+            Assert.Equal(2 * 512, packager.SuffixData().Length);
+            Assert.Equal(4 * 512, packager.RawData().Length);
+        }
+
+        [Fact]
+        public void NtLineMeanKeepsTheFlip()
+        {
+            var package = new USNTPackage(2, 0);
+            byte[] frame = Frame(3);
+            for (int s = 0; s < 512; s++)
+            {
+                frame[525 + 12 + s] = 10;
+                frame[2 * 525 + 12 + s] = 30;
+            }
+            package.EnableFlipOver(true);
+            package.EnableLineMean(true);
+            package.Package(frame);
+            byte[] raw = package.RawData();
+            Assert.Equal(new byte[] { 20, 10 }, new[] { raw[0], raw[512] });
+        }
+
+        [Fact]
+        public void NtPackagerWorksAfterReset()
+        {
+            var packager = new NTPackager();
+            packager.push(Frame(2));
+            packager.reset();
+            packager.push(Frame(2));
+        }
+
+        [Fact]
+        public void ColourBoxOfA256LineFlippedProbeIsMirrored()
+        {
+            var bc = new BCParameters();
+            bc.setUcLineStart(10);
+            bc.setUcLineEnd(50);
+            bc.CorrectFlipOver(true, 256);
+            byte[] df = bc.MakeCommand();
+            Assert.Equal(new byte[] { 205, 245 }, df.Skip(12).Take(2));
+            bc.setUcGain(1);
+            Assert.Equal(new byte[] { 205, 245 }, bc.makeCommand_NT().Skip(16).Take(2));
+        }
+
+        [Fact]
+        public void PreferencesSurviveASaveAndReloadAndABadFileGivesDefaults()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "USPreferences.json");
+            var prefs = new USPreferences(path);
+            prefs.PutInt("language", 2);
+            prefs.PutBoolean("SS-5C_HARMONIC", true);
+            prefs.Save();
+            var reloaded = new USPreferences(path);
+            Assert.Equal("2", reloaded.GetString("language", "0"));
+            Assert.True(reloaded.GetBoolean("SS-5C_HARMONIC", false));
+            File.WriteAllText(path, "{ not json");
+            Assert.Equal(5, new USPreferences(path).GetInt("language", 5));
+        }
+    }
+}
