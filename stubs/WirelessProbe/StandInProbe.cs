@@ -380,8 +380,8 @@ namespace WirelessProbe
         }
 
         /// <summary>
-        /// StandInProbe.exe --port N --lines 128[,160] --suffix 32 [--key]: serves until stdin
-        /// closes or reads "q"; "s" presses the save button.
+        /// WirelessProbe.exe --port N --lines 128[,160] --suffix 32 [--key]: serves until it reads
+        /// "q" or is stopped; "s" presses the save button. Without a console it just serves.
         /// </summary>
         public static void Main(string[] args)
         {
@@ -402,8 +402,12 @@ namespace WirelessProbe
             {
                 Console.WriteLine("stand-in probe listening on 127.0.0.1:" + probe.Start(port));
                 string command;
-                while ((command = Console.ReadLine()) != null && command != "q")
+                while ((command = Console.ReadLine()) != "q")
                 {
+                    if (command == null)
+                    {
+                        Thread.Sleep(Timeout.Infinite);
+                    }
                     if (command == "s")
                     {
                         probe.PressButton();
