@@ -1,5 +1,4 @@
 using ZalteTro.ZalteTro;
-using ZalteTro_CS.Manager;
 using ZalteTro_CS.USViewers;
 using ZalteTro_CS.wirelessusg3;
 using System;

@@ -1,5 +1,4 @@
 using ZalteTro.ZalteTro;
-using ZalteTro.ZalteTro.Executable.Interfaces;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
