@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Telvevan.Core.Data
+{
+    /// <summary>A service that lists every row of one entity (the client proxies cache it unless forced).</summary>
+    public interface IDataService<T>
+    {
+        Task<IEnumerable<T>> GetAll(bool force = false);
+    }
+}
