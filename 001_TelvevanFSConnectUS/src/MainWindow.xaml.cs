@@ -169,7 +169,7 @@ namespace Telvevan.FSConnect.US
     {
         public string Name { get; set; }
         public string PatientID { get; set; }
-        public int Gender { get; set; }
+        public int? Gender { get; set; }
         public DateTime? Birth { get; set; }
         /// <summary>
         /// 如果指定这个,会把图片搬移到指定目录
@@ -177,13 +177,12 @@ namespace Telvevan.FSConnect.US
         public string WorkspaceLocation { get; set; }
         public string ToPatientJson()
         {
-            // Birth is written as yyyy/MM/dd, or JSON null when not given; Gender is 0 when not
-            // given.
+            // Birth is written as yyyy/MM/dd, or JSON null when not given; so is Gender.
             return (new JObject() {
                 { "Patient_Name", Name },
                 { "Patient_ID", PatientID},
                 { "Patient_Gender", Gender},
-                { "Patient_Birth", Birth?.ToString("yyyy/MM/dd")}
+                { "Patient_Birth", Birth?.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture)}
             }).ToString();
         }
     }

@@ -328,6 +328,14 @@ namespace ZalteTro_CS
 				USColorViewer.GetInstance().SlideRightEventHandler += GetNextImage;
 				USKEnhanceViewer.GetInstance().SlideLeftEventHandler += GetLastImage;
 				USKEnhanceViewer.GetInstance().SlideRightEventHandler += GetNextImage;
+				USBMViewer.GetInstance().SlideLeftEventHandler += GetLastImage;
+				USBMViewer.GetInstance().SlideRightEventHandler += GetNextImage;
+				USKBMViewer.GetInstance().SlideLeftEventHandler += GetLastImage;
+				USKBMViewer.GetInstance().SlideRightEventHandler += GetNextImage;
+				USPWViewer.GetInstance().SlideLeftEventHandler += GetLastImage;
+				USPWViewer.GetInstance().SlideRightEventHandler += GetNextImage;
+				USPWExViewer.GetInstance().SlideLeftEventHandler += GetLastImage;
+				USPWExViewer.GetInstance().SlideRightEventHandler += GetNextImage;
 			}));
 			// Probe scanning starts on a background thread after the load work, so the window is
 			// laid out before any probe callback arrives.
@@ -348,7 +356,7 @@ namespace ZalteTro_CS
 			{
 				try
 				{
-					if (examinations.Count <= 0)
+					if (examinations == null || examinations.Count <= 0)
 					{
 						return;
 					}
@@ -411,7 +419,7 @@ namespace ZalteTro_CS
 					}
 					else
 					{
-						SetValue(probeType, ((int)USExamUSManager.GetInstance().ExaminationSaveMode).ToString(), examination, key, value);
+						SetValue(USExamUSManager.GetInstance().ConvertExaminationProbeType(probeType), ((int)USExamUSManager.GetInstance().ExaminationSaveMode).ToString(), examination, key, value);
 					}
 					
 					// The whole JSON tree is rewritten on every change, even when SetValue made no
@@ -568,8 +576,9 @@ namespace ZalteTro_CS
 				examinations = probe.supportedExaminations;
 				var probeType = probe.TransducerMark();
 				// The list from supportedExaminations is replaced straight away by the manager's
-				// version, which carries the stored settings.
-				examinations = USExamUSManager.GetInstance().MakeExaminationSettings(probe, probeType);
+				// version, which carries the stored settings; a probe without enhancement keeps its
+				// own list, as the manager gives none for it.
+				examinations = USExamUSManager.GetInstance().MakeExaminationSettings(probe, probeType) ?? examinations;
 				if (examinations.Count>0)
 				{
 					isExistExamination = true;
@@ -714,7 +723,7 @@ namespace ZalteTro_CS
 			isProbeConncet = conn;
 			if (conn) {
 				btnFreeze.IsEnabled = true;
-				if (examinations.Count>0)
+				if (examinations != null && examinations.Count>0)
 				{
 					examinationCombobox.Visibility = Visibility.Visible;
 				}
@@ -1247,7 +1256,7 @@ namespace ZalteTro_CS
 			measPWGrid.Visibility = Visibility.Hidden;
 			ChangeViewerStackpanel.Visibility = Visibility.Hidden;
 			BiopsyStackpanel.Visibility = Visibility.Hidden;
-			imageSwitch.Source = new BitmapImage(new Uri("Resource/panel_in.png", UriKind.Relative));
+			imageSwitch.Source = new BitmapImage(new Uri("/WirelessUSG;component/Resource/panel_in.png", UriKind.Relative));
 		}
 		/// <summary>
 		/// Mouse swipes of more than 10 px step through rawImages with imageIndex, not through
@@ -1380,7 +1389,7 @@ namespace ZalteTro_CS
 			gridDrawer.Width = 15;
 			btnDrawer.Visibility = Visibility.Visible;
 			HideSliders();
-			imageSwitch.Source = new BitmapImage(new Uri("Resource/panel_in.png", UriKind.Relative));
+			imageSwitch.Source = new BitmapImage(new Uri("/WirelessUSG;component/Resource/panel_in.png", UriKind.Relative));
 
 			var button = (Button)sender;
 			if (button.Name.ToString() != "btnB")
@@ -1588,11 +1597,7 @@ namespace ZalteTro_CS
 					}
 					if (isPW)
 					{
-						// In PW mode the panel only closes here and is never opened by this
-						// button.
-						if (!measPWGrid.IsVisible)
-							break;
-						if (sImages.Count > 0)
+						if (measPWGrid.IsVisible)
 							measPWGrid.Visibility = Visibility.Hidden;
 						else
 							measPWGrid.Visibility = Visibility.Visible;
@@ -2973,8 +2978,8 @@ namespace ZalteTro_CS
 				}
 				probe.SetDefaultExamination(examinations[examIndex].examinationName, probeType);
 
-				//launch examinations
-				driver.ExaminationSetting((Newtonsoft.Json.Linq.JObject)CustomExaminationsParams.SelectToken(probeType).SelectToken(((int)USExamUSManager.GetInstance().ExaminationSaveMode).ToString()).SelectToken(examinations[examIndex].examinationName));
+				//launch examinations (the presets are keyed by the manager's form of the mark)
+				driver.ExaminationSetting((Newtonsoft.Json.Linq.JObject)CustomExaminationsParams.SelectToken(USExamUSManager.GetInstance().ConvertExaminationProbeType(probeType)).SelectToken(((int)USExamUSManager.GetInstance().ExaminationSaveMode).ToString()).SelectToken(examinations[examIndex].examinationName));
 				if (examinations[examIndex].examinationName.Equals("cardiac")){
 					var driver1 = manager.GetCurrentDriver();
 					if (probe.buildInPAFunction())
@@ -3160,7 +3165,7 @@ namespace ZalteTro_CS
 				gridDrawer.Width = 15;
 				btnDrawer.Visibility = Visibility.Visible;
 				HideSliders();
-				imageSwitch.Source = new BitmapImage(new Uri("Resource/panel_in.png", UriKind.Relative));
+				imageSwitch.Source = new BitmapImage(new Uri("/WirelessUSG;component/Resource/panel_in.png", UriKind.Relative));
 			}
 			else
 			{

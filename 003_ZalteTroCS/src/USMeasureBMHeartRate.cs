@@ -225,8 +225,8 @@ namespace ZalteTro_CS
 
         /// <summary>
         /// Rate from the pixel distance: time is the distance divided by timeScale, and the formula
-        /// assumes two beats in that time. The 0.5 is added before formatting. Example: 2 seconds
-        /// gives 120 / 2 + 0.5 = 60.5.
+        /// assumes two beats in that time; the "0bpm" format rounds. Example: 2 seconds gives
+        /// 120 / 2 = 60.
         /// </summary>
         protected float calcHeartbeat()
         {
@@ -234,7 +234,7 @@ namespace ZalteTro_CS
             if (firstAnchor != null && secondAnchor != null)
             {
                 float time = (float)Math.Abs(firstAnchor.positionX - secondAnchor.positionX) / timeScale;
-                heart = 2 / time * 60 + 0.5f;
+                heart = 2 / time * 60;
             }
             return heart;
         }

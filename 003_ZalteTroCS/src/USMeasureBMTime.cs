@@ -202,10 +202,9 @@ namespace ZalteTro_CS
                 if (end.Year == start.Year)
                 {
                     var time = end.Subtract(start);
-                    // Abs makes the order of the anchors irrelevant. Adding 0.05 makes the
-                    // one-decimal format round up from the half. Example: 1.23 s becomes 1.28 and
-                    // is shown as "1.3S".
-                    double timeD = Math.Abs(time.TotalMilliseconds / 1000) + 0.05;
+                    // Abs makes the order of the anchors irrelevant; the one-decimal format rounds.
+                    // Example: 1.23 s is shown as "1.2S".
+                    double timeD = Math.Abs(time.TotalMilliseconds / 1000);
                     measureInfo.Content = Properties.Resources.Time + ":" + timeD.ToString("0.0S");
                 }
                 else
@@ -254,7 +253,7 @@ namespace ZalteTro_CS
             if (firstAnchor != null && secondAnchor != null)
             {
                 float time  = (float)Math.Abs(firstAnchor.positionX - secondAnchor.positionX) / timeScale ;
-                heart =(2 / time) * 60 +0.5f;
+                heart =(2 / time) * 60;
             }
             return heart;
         }

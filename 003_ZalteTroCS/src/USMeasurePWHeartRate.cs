@@ -186,9 +186,10 @@ namespace ZalteTro_CS
                 // The order of the two markers does not matter either.
                 float time = (float)(Math.Abs(firstAnchor.positionX - secondAnchor.positionX) /
                                         timeScale);
-                // Example: a span of 0.8 gives 2 / 0.8 * 60 + 0.5 = 150.5. When both markers share
-                // an X, time is 0 and float division gives Infinity rather than throwing.
-                heartBeat = ((2.0f/1.0f) / time) * 60.0f+0.5f;
+                // Example: a span of 0.8 gives 2 / 0.8 * 60 = 150; the "0bpm" format rounds. When
+                // both markers share an X, time is 0 and float division gives Infinity rather than
+                // throwing.
+                heartBeat = ((2.0f/1.0f) / time) * 60.0f;
             }
             return heartBeat;
         }

@@ -39,16 +39,10 @@ namespace ZalteTro_CS
                 JObject patientInfo = (JObject)JsonConvert.DeserializeObject(patientJson);
                 Model.Patient.GetInstance().Name = patientInfo["Patient_Name"].ToString();
                 Model.Patient.GetInstance().UserId = patientInfo["Patient_ID"].ToString();
-                // Gender code "0" maps to female; any other value, including an empty string, maps
-                // to male.
-                if (patientInfo["Patient_Gender"].ToString() == "0")
-                {
-                    Model.Patient.GetInstance().Gender = Properties.Resources.Female;
-                }
-                else
-                {
-                    Model.Patient.GetInstance().Gender = Properties.Resources.Male;
-                }
+                // Gender code "0" maps to female and "1" to male; an unknown gender (empty or null)
+                // is shown as none.
+                string gender = patientInfo["Patient_Gender"].ToString();
+                Model.Patient.GetInstance().Gender = gender == "0" ? Properties.Resources.Female : gender == "1" ? Properties.Resources.Male : "";
                 Model.Patient.GetInstance().Birthday = patientInfo["Patient_Birth"].ToString();
             }
             catch (Exception)
@@ -74,9 +68,8 @@ namespace ZalteTro_CS
                     {
                         return;
                     }
-                    // Rejects any colon and requires at least one character, so a drive-qualified
-                    // path such as C:\scans passes the first pattern yet fails here.
-                    Regex r = new Regex(@"^[^\/\:\*\?\""\<\>\|\,]+$");
+                    // Requires at least one character after the optional drive prefix.
+                    Regex r = new Regex(@"^([a-zA-Z]\:\\)?[^\/\:\*\?\""\<\>\|\,]+$");
                     if (!r.Match(defaultPath).Success)
                     {
                         return;

@@ -63,11 +63,10 @@ namespace ZalteTro_CS.Examinations
             string path = "customexamination.json";
             CustomExaminationsParams = new JObject();
             // The custom tree is reset before this check, so a missing file or a non-saving mode
-            // leaves an empty tree, and SetValue then ignores every change for lack of a probe
-            // node.
+            // leaves an empty tree, which the caller shares and MakeExaminationSettings fills.
             if (File.Exists(path) == false || mode == SaveMode.EXAM_TYPE_NOUSE || mode == SaveMode.EXAM_TYPE_MAN || mode == SaveMode.EXAM_TYPE_ANIMAL)
             {
-                return new JObject();
+                return CustomExaminationsParams;
             }
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {

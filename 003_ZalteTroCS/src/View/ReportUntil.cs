@@ -44,6 +44,8 @@ namespace ZalteTro_CS.View
 
         public void loadImage()
         {
+            // No frame has been captured yet: the page shows no image.
+            if (MainWindow.ReportImageBytes == null) return;
             String base64 = bitmapToBase64(MainWindow.ReportImageBytes);
             String[] data = {base64};
             // The captured image goes to the page as plain base64 under Function "loadRawImage".
@@ -109,6 +111,7 @@ namespace ZalteTro_CS.View
             // The timestamp has one-second resolution, so two saves within the same second map to
             // the same file name.
             String reportPath = path + "\\" + reportName + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".jpg";
+            if (bmp == null) return;
             bmp.Save(reportPath, System.Drawing.Imaging.ImageFormat.Jpeg);
             WirelessUSGCallbackManager.GetInstance().OnSaveReport("OnSaveReport:" + reportPath, Model.Patient.GetInstance().GetPatientJson());
             // Raised last, so the window closes only after the file is written and the host has
