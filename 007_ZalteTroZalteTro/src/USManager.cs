@@ -71,9 +71,16 @@ namespace ZalteTro.ZalteTro
             this.saveDriverParameters = saveDriverParameters;
         }
 
+        /// <summary>
+        /// Hands a changed setting to the program's delegate, on its dispatcher when it gave one.
+        /// </summary>
         internal void InvokeSaveDriverParameters(string key, string value)
         {
-            saveDriverParameters?.Invoke(key, value);
+            SaveDriverParmetersDelegate save = saveDriverParameters;
+            if (save != null)
+            {
+                Dispatch(() => save(key, value));
+            }
         }
 
         public USProbe GetCurrentProbe()
@@ -205,13 +212,17 @@ namespace ZalteTro.ZalteTro
             {
                 targets = observers.ToArray();
             }
-            Action action = () =>
+            Dispatch(() =>
             {
                 foreach (IUSManagerObserver observer in targets)
                 {
                     call(observer);
                 }
-            };
+            });
+        }
+
+        private void Dispatch(Action action)
+        {
             if (dispatcher != null)
             {
                 dispatcher.BeginInvoke(action);

@@ -56,20 +56,19 @@ namespace ZalteTro.ZalteTro
         /// </summary>
         public BitmapSource GetWaveBitmap(int baseLine)
         {
-            int width = pwLineLength > 0 ? Math.Min(pwLineCount, pwWaveData.Length / pwLineLength) : 0;
-            int height = pwLineLength;
+            int height = Math.Max(pwLineLength, 1);
+            int width = Math.Max(Math.Min(pwLineCount, pwWaveData.Length / height), 1);
             byte[] pixels = new byte[width * height];
             int baseRow = height * baseLine / 4;
             for (int y = 0; y < height; y++)
             {
                 int bin = ((height / 2 + baseRow - y) % height + height) % height;
-                for (int x = 0; x < width; x++)
+                for (int x = 0; x < width && (x + 1) * height <= pwWaveData.Length; x++)
                 {
-                    pixels[y * width + x] = pwWaveData[x * pwLineLength + bin];
+                    pixels[y * width + x] = pwWaveData[x * height + bin];
                 }
             }
-            return BitmapSource.Create(Math.Max(width, 1), Math.Max(height, 1), 96, 96, PixelFormats.Gray8, null,
-                width * height > 0 ? pixels : new byte[1], Math.Max(width, 1));
+            return BitmapSource.Create(width, height, 96, 96, PixelFormats.Gray8, null, pixels, width);
         }
     }
 }
