@@ -6,8 +6,9 @@ namespace ZalteTro.ZalteTro
     /// <summary>
     /// WiFi core of the probes that are not Ti5G ("DF" probes): a TCP client to the probe's
     /// access point. The probe's stream is cut into frames at its status lines like the NT
-    /// stream; the status goes to OnCoreState and the frame to OnCoreData. Every 100 ms the
-    /// driver's control packets are sent, and a lost link is tried again every 2 s.
+    /// stream; the status goes to OnCoreState and the frame to OnCoreData. Every 100 ms, once the
+    /// probe has sent its first status, the driver's control packets are sent; a lost link is
+    /// tried again every 2 s.
     /// </summary>
     internal class DFDriverWiFiCore : USDriverCore, NTPackager.NTPackagerDelegate
     {
@@ -18,6 +19,7 @@ namespace ZalteTro.ZalteTro
         private readonly NTPackager thePackager = new NTPackager();
         private AsyncSocket theSocket;
         private volatile bool enabled;
+        private volatile bool heard;
         private int tickIndex;
 
         public DFDriverWiFiCore(USDriver driver) : base(driver)
@@ -64,6 +66,7 @@ namespace ZalteTro.ZalteTro
         public override void Connect()
         {
             thePackager.reset();
+            heard = false;
             theSocket = new AsyncSocket(this);
             theSocket.ConnectToHost(ProbeHost(DEFAULT_DF_HOST), ProbePort(DEFAULT_PORT), 1000);
         }
@@ -78,7 +81,7 @@ namespace ZalteTro.ZalteTro
         internal override void OnTick(object obj)
         {
             AsyncSocket socket = theSocket;
-            if (socket == null || !socket.IsSocketConnected)
+            if (socket == null || !socket.IsSocketConnected || !heard)
             {
                 return;
             }
@@ -91,6 +94,13 @@ namespace ZalteTro.ZalteTro
 
         public override void OnSocketConnected(AsyncSocket sock)
         {
+            // A core suspended while it was connecting lets the socket go.
+            if (!enabled)
+            {
+                sock.RegisteDriverCore(null);
+                sock.Disconnect();
+                return;
+            }
             theDelegate.OnCoreConnection(true);
             sock.ReadData(5000);
         }
@@ -131,6 +141,7 @@ namespace ZalteTro.ZalteTro
                 byte[] stat = new byte[512];
                 Array.Copy(data, 12, stat, 0, stat.Length);
                 theDelegate.OnCoreState(stat);
+                heard = true;
             }
             if (data.Length >= 2 * 525)
             {

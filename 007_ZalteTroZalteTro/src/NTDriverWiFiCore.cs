@@ -293,6 +293,13 @@ namespace ZalteTro.ZalteTro
 
         public override void OnSocketConnected(AsyncSocket sock)
         {
+            // A core suspended while its reconnect loop was connecting lets the socket go.
+            if (!IsNTConnectEnable)
+            {
+                sock.RegisteDriverCore(null);
+                sock.Disconnect();
+                return;
+            }
             // The isConn guard makes sure a repeated connect callback notifies the delegate and
             // starts the FIFO thread only once.
             if (isConn)
