@@ -2,9 +2,7 @@ using Autofac;
 using DotLiquid;
 using DotLiquid.Util;
 using Telvevan.Core;
-using Telvevan.Core.Acl.Models;
 using Telvevan.Core.ApiService;
-using Telvevan.FibroViewLite.Client.Models;
 
 namespace Telvevan.FibroViewLite
 {

@@ -1,12 +1,9 @@
 using Autofac;
-using Telvevan.Common.Extension;
 using Telvevan.Core;
 using Telvevan.Core.Acl;
 using Telvevan.Core.Data;
-using Telvevan.Core.IO;
 using Telvevan.Core.Logging;
 using Telvevan.Core.Modularity;
-using Telvevan.Core.SimpleIoC;
 using Telvevan.FibroViewLite.Client;
 using Telvevan.FibroViewLite.Plugin;
 using log4net;
@@ -15,14 +12,11 @@ using Owin;
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Telvevan.Plugin;
-using Telvevan.Common.Class;
 using Garvoza.FSConnect.LogManagementModule;
 using Timer = System.Threading.Timer;
 using System.Net.Sockets;
 using System.Threading;
 using Telvevan.FibroViewLite.Service;
-using Telvevan.FibroViewLite.Setting;
 using Telvevan.FibroViewLite.WindowsService;
 
 namespace Telvevan.FibroViewLite

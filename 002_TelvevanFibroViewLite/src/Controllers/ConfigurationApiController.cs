@@ -4,7 +4,7 @@ using Telvevan.Core.Constants;
 using Telvevan.Core.Messaging;
 using Telvevan.FibroViewLite.Client;
 using Telvevan.FibroViewLite.Plugin;
-using static NetShare;
+using static Telvevan.FibroViewLite.NetShare;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,6 +1,6 @@
 using Telvevan.Core;
 using Telvevan.Core.ApiService;
-using static NetShare;
+using static Telvevan.FibroViewLite.NetShare;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using Telvevan.Core.Data;
 using Telvevan.Core.Logging;
 using Telvevan.FibroViewLite.Client;
 using Telvevan.FibroViewLite.Plugin;
-using static Telvevan.Core.KeyPath;
 
 namespace Telvevan.FibroViewLite.Service
 {

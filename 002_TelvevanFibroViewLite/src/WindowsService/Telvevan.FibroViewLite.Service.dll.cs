@@ -21,7 +21,6 @@ using Telvevan.FibroViewLite.Plugin;
 using Telvevan.FibroViewLite.Service;
 using Telvevan.FibroViewLite.WindowsService.Configurations;
 using Telvevan.FSConnect.DataManagement;
-using Telvevan.FSConnect.DataManagement.Contoller;
 using Telvevan.FSConnect.DictionaryManagement;
 using Telvevan.FSConnect.HISCalling;
 using Telvevan.FSConnect.ServerManagementModule;

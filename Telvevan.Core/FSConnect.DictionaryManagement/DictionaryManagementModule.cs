@@ -1,0 +1,8 @@
+using Telvevan.Core.Modularity;
+
+namespace Telvevan.FSConnect.DictionaryManagement
+{
+    public class DictionaryManagementModule : ModuleBase
+    {
+    }
+}

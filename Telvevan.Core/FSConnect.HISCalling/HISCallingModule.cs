@@ -1,0 +1,8 @@
+using Telvevan.Core.Modularity;
+
+namespace Telvevan.FSConnect.HISCalling
+{
+    public class HISCallingModule : ModuleBase
+    {
+    }
+}

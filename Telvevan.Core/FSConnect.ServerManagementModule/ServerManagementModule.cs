@@ -1,0 +1,8 @@
+using Telvevan.Core.Modularity;
+
+namespace Telvevan.FSConnect.ServerManagementModule
+{
+    public class ServerManagementModule : ModuleBase
+    {
+    }
+}

@@ -1,0 +1,41 @@
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Telvevan.Core;
+
+namespace Telvevan.FibroViewLite.Client
+{
+    /// <summary>
+    /// Base of the proxies that call the service's routes; the service's address is the setting
+    /// "Server.EndPoint" (host:port).
+    /// </summary>
+    public abstract class ServiceProxy
+    {
+        private readonly IWebClient _webClient;
+        private readonly IConfiguration _config;
+
+        protected ServiceProxy(IWebClient webClient, IConfiguration config)
+        {
+            _webClient = webClient;
+            _config = config;
+        }
+
+        protected string Url(string path) => $"http://{_config.GetStringValue("Server.EndPoint")}/{path}";
+
+        protected async Task<T> Get<T>(string path) => Value(await _webClient.Get<T>(Url(path)));
+
+        protected async Task<T> Post<T>(string path, object body) =>
+            Value(await _webClient.Post<T>(Url(path), body as HttpContent ?? Json(body)));
+
+        protected static HttpContent Json(object body) =>
+            new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+
+        private static T Value<T>(ApiResponse<T> response)
+        {
+            if (response.HasError)
+                throw new HttpRequestException(response.Error);
+            return response.Value;
+        }
+    }
+}

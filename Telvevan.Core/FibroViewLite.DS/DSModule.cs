@@ -1,0 +1,8 @@
+using Telvevan.Core.Modularity;
+
+namespace Telvevan.FibroViewLite.DS
+{
+    public class DSModule : ModuleBase
+    {
+    }
+}

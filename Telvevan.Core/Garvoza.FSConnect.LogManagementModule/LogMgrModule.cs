@@ -1,0 +1,8 @@
+using Telvevan.Core.Modularity;
+
+namespace Garvoza.FSConnect.LogManagementModule
+{
+    public class LogMgrModule : ModuleBase
+    {
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using log4net;
+using Telvevan.Core.Logging;
+using Telvevan.FibroViewLite;
+using Xunit;
+
+namespace Program.Tests.Service
+{
+    /// <summary>
+    /// The service as its start joins it, on a free loopback port and a fresh workspace; the one-shot
+    /// "workspace" file of the program's folder points it there.
+    /// </summary>
+    public class ServiceFixture : IDisposable
+    {
+        public ServiceFixture()
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            Workspace = Path.Combine(Path.GetTempPath(), "fvl-" + Guid.NewGuid().ToString("N"));
+            File.WriteAllText("workspace", Workspace);
+            Url = $"http://127.0.0.1:{FreePort()}/";
+            App = Start(Url);
+            Client = new HttpClient { BaseAddress = new Uri(Url) };
+            Client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+        }
+
+        public string Workspace { get; }
+        public string Url { get; }
+        public WebApp App { get; }
+        public HttpClient Client { get; }
+
+        public static WebApp Start(string url)
+        {
+            var app = new WebApp { Logger = new ESLogger(LogManager.GetLogger("Program.Tests")) };
+            app.Start(url);
+            return app;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            Client.Dispose();
+            App.Stop();
+        }
+    }
+
+    [CollectionDefinition("Service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture>
+    {
+    }
+}
