@@ -7,6 +7,7 @@ namespace ZalteTro.ZalteTro
     /// Spatial compounding. The probe sends frames steered straight, to one side and to the
     /// other; each steered frame is resampled onto the straight frame's grid, and once a frame of
     /// every steer has come, each new frame gives the average of the latest frame of each steer.
+    /// A steer that comes again before the others ends the set with the steers that did come.
     /// Linear arrays are handled as a face of very large radius.
     /// </summary>
     public class USCompounder
@@ -91,19 +92,20 @@ namespace ZalteTro.ZalteTro
             }
             lock (frames)
             {
-                int side = Math.Sign(steerDeg);
-                if (checkSequence && frames.ContainsKey(side) && frames.Count < 3)
-                {
-                    frames.Clear();
-                }
                 if (zoom != zoomOfSet)
                 {
                     frames.Clear();
                     zoomOfSet = zoom;
                 }
+                int side = Math.Sign(steerDeg);
+                bool repeated = frames.ContainsKey(side);
+                if (checkSequence && repeated && frames.Count < 3)
+                {
+                    frames.Clear();
+                }
                 Resampler resampler = GetResampler(steerDeg, zoom);
                 frames[side] = new KeyValuePair<byte[], Resampler>(resampler.Resample(rawData), resampler);
-                if (frames.Count < 3)
+                if (frames.Count < 3 && (!repeated || checkSequence))
                 {
                     return null;
                 }

@@ -63,6 +63,7 @@ namespace Program.Tests.Driver
             int middle = probe.LineCount() / 2 * probe.SampleCount() + 200;
             Assert.Equal(120, compound[middle]);
             Assert.Null(compounder.FlushFrameEx(flat(150), -7, 2));
+            Assert.Equal(60, compounder.FlushFrameEx(flat(60), -7, 2)[middle]);
         }
 
         [Fact]
