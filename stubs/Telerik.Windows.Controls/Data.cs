@@ -20,9 +20,10 @@ namespace Telerik.Windows.Data
 
     public static class EnumDataSource
     {
+        /// <summary>One item per value of the enum; of members sharing a value, the first declared.</summary>
         public static IEnumerable<EnumMemberViewModel> FromType<T>()
         {
-            return typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => new EnumMemberViewModel
+            return typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static).GroupBy(f => f.GetValue(null)).Select(g => g.First()).Select(f => new EnumMemberViewModel
             {
                 Value = f.GetValue(null),
                 Name = f.Name,
