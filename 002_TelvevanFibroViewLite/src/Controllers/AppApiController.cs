@@ -141,6 +141,7 @@ namespace Telvevan.FibroViewLite.Controllers
                                     {
                                         _config.SetValue("EnableUSView", v.EnableUSView);
                                     }
+                                    _config.Save();
                                 }
                             }
                             catch (Exception e)

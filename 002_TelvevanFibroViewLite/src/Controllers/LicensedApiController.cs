@@ -80,13 +80,13 @@ namespace Telvevan.FibroViewLite.Controllers
                     File.Copy(_licPath, bakFile);
                 }
                 File.WriteAllText(_licPath, rawText);
+                _license = result;
             }
-            _license = result;
-            return _license;
+            return result;
         }
 
 
-        private static byte[] GetEmbededPublicCert()
+        internal static byte[] GetEmbededPublicCert()
         {
             var assembly = Assembly.GetAssembly(typeof(WebApp));
             return ResourceHelper.GetEmbededResourceAsBytes("telvevan_fibroviewlite_public_cert.cer", assembly);

@@ -190,7 +190,7 @@ namespace Telvevan.FibroViewLite.Controllers
             catch (Exception ex)
             {
 
-                transation.Rollback();
+                transation?.Rollback();
                 return this.Error(ex.Message, ex);
             }
             finally
@@ -263,7 +263,7 @@ namespace Telvevan.FibroViewLite.Controllers
             }
             catch (Exception ex)
             {
-                transation.Rollback();
+                transation?.Rollback();
                 return this.Error(ex.Message, ex);
             }
             finally
@@ -340,7 +340,7 @@ namespace Telvevan.FibroViewLite.Controllers
             catch (Exception ex)
             {
 
-                transation.Rollback();
+                transation?.Rollback();
                 return this.Error(ex.Message, ex);
             }
             finally

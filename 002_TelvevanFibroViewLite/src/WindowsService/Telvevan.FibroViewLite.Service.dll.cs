@@ -241,7 +241,7 @@ namespace Telvevan.FibroViewLite.WindowsService
 			var logger = new ESLogger(log);
 			builder.RegisterInstance(log).As<ILog>();
 			builder.RegisterInstance(logger).As<Telvevan.Core.ILogger>();
-			builder.RegisterType<ServiceManager>().As<IServiceManager>().SingleInstance();
+			builder.RegisterType<ServiceManager>().As<IServiceManager>().SingleInstance().WithParameter(TypedParameter.From(Controllers.LicensedApiController.GetEmbededPublicCert()));
 			builder.RegisterType<AclManager>().As<IAclManager>().SingleInstance();
 
 			//Configs
