@@ -37,6 +37,84 @@ namespace Telvevan.FibroViewLite.Client
     /// </summary>
     public interface IWorklistService
     {
+        /// <summary>
+        /// The entry with the UID, with its patient; null when there is none.
+        /// </summary>
+        Task<Worklist> GetById(string uid);
+        Task<IEnumerable<Worklist>> Query(Expression<Func<Worklist, bool>> predicate, bool force = false);
+
+        /// <summary>
+        /// The entries recorded (Ts) in the range, of the statuses given (all when none is given); an open
+        /// bound is null.
+        /// </summary>
+        Task<IEnumerable<Worklist>> GetByRange(DateTime? fromUtc, DateTime? toUtc, int[] statuses);
+
+        /// <summary>
+        /// The entries whose appointment (TimeBegin) lies in the range.
+        /// </summary>
+        Task<IEnumerable<Worklist>> GetByRangeTimeBegin(DateTime fromUtc, DateTime toUtc, int[] statuses = null);
+
+        /// <summary>
+        /// The HIS orders of a patient or order number, taken into the worklist, with the entries already
+        /// held under that number.
+        /// </summary>
+        Task<IEnumerable<Worklist>> QueryHIS(string uid);
+        Task<bool> PatientArrived(string uid, DateTimeOffset time, bool arrived, string serialNumber);
+        Task<bool> Cancel(string uid);
+
+        /// <summary>
+        /// False when the patient already has an open appointment, so a recheck would repeat it.
+        /// </summary>
+        Task<bool> RecheckVerify(string uid);
+        Task<bool> MakeAppointment(string uid, DateTime timeUtc, string serialNumber);
+        Task<Worklist> Create(Worklist worklist);
+        Task<bool> Update(Worklist worklist);
+
+        /// <summary>
+        /// Creates or updates each entry and its patient, as their update types allow.
+        /// </summary>
+        Task<bool> CreateOrUpdate(IEnumerable<Worklist> worklists, UpdateType worklistUpdate, UpdateType patientUpdate);
+    }
+
+    public interface IDeviceService
+    {
+        Task<IEnumerable<Device>> GetAll();
+    }
+
+    public interface IDictionaryService
+    {
+        /// <summary>
+        /// The dictionaries that match, each with its items.
+        /// </summary>
+        Task<IEnumerable<Dictionary>> Query(Expression<Func<Dictionary, bool>> predicate, bool force = false);
+    }
+
+    public interface IDictionaryItemService
+    {
+        Task<IEnumerable<DictionaryItem>> Query(Expression<Func<DictionaryItem, bool>> predicate, bool force = false);
+    }
+
+    /// <summary>
+    /// A call of a patient to the HIS's queue display.
+    /// </summary>
+    public class CallingItem
+    {
+        public string Name { get; set; }
+        public string Code { get; set; }
+        public string Content { get; set; }
+        public string Location { get; set; }
+        public string WorklistUid { get; set; }
+        public DateTimeOffset TimeStamp { get; set; }
+        public string Contact { get; set; }
+        public string CheckinNo { get; set; }
+    }
+
+    public interface IHISCallingService
+    {
+        /// <summary>
+        /// Hands the call to the HIS's queue; false when the HIS did not take it.
+        /// </summary>
+        Task<bool> Queue(CallingItem item);
     }
 
     /// <summary>

@@ -45,6 +45,14 @@ namespace MicroOrm.Dapper.Repositories
             return Connection.QueryAsync<TEntity>(sql, parameters, transaction);
         }
 
+        public async Task<IEnumerable<TEntity>> FindAllAsync<TChild1>(Expression<Func<TEntity, bool>> predicate,
+            Expression<Func<TEntity, object>> tChild1, IDbTransaction transaction = null)
+        {
+            var rows = (await FindAllAsync(predicate, transaction)).ToList();
+            await Include(rows, tChild1, typeof(TChild1), transaction);
+            return rows;
+        }
+
         public async Task<IEnumerable<TEntity>> FindAllAsync<TChild1, TChild2>(Expression<Func<TEntity, bool>> predicate,
             Expression<Func<TEntity, object>> tChild1, Expression<Func<TEntity, object>> tChild2, IDbTransaction transaction = null)
         {

@@ -15,6 +15,10 @@ namespace MicroOrm.Dapper.Repositories
 
         Task<IEnumerable<TEntity>> FindAllAsync(Expression<Func<TEntity, bool>> predicate = null, IDbTransaction transaction = null);
 
+        /// <summary>Rows matching the predicate, with the [LeftJoin] navigation property filled.</summary>
+        Task<IEnumerable<TEntity>> FindAllAsync<TChild1>(Expression<Func<TEntity, bool>> predicate,
+            Expression<Func<TEntity, object>> tChild1, IDbTransaction transaction = null);
+
         /// <summary>Rows matching the predicate, with the two [LeftJoin] navigation properties filled.</summary>
         Task<IEnumerable<TEntity>> FindAllAsync<TChild1, TChild2>(Expression<Func<TEntity, bool>> predicate,
             Expression<Func<TEntity, object>> tChild1, Expression<Func<TEntity, object>> tChild2, IDbTransaction transaction = null);
