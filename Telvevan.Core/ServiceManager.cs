@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -25,6 +26,16 @@ namespace Telvevan.Core
         public FibroViewLiteLicense License { get; set; }
         public string Message { get; set; }
         public string StatusText { get; set; }
+
+        /// <summary>
+        /// True when the licence covers the device: its FibroScanDevices list the serial number, or list none.
+        /// </summary>
+        public bool IsDeviceLicensed(string serialNumber)
+        {
+            var devices = License?.FibroScanDevices;
+            return IsActivated && License != null && (string.IsNullOrWhiteSpace(devices) ||
+                devices.Split(',', ';', '|').Any(d => string.Equals(d.Trim(), serialNumber?.Trim(), StringComparison.OrdinalIgnoreCase)));
+        }
     }
 
     public class ActivationEventArgs : EventArgs
@@ -33,13 +44,38 @@ namespace Telvevan.Core
     }
 
     /// <summary>
-    /// Tells whether the product is activated by a licence.
+    /// Tells whether the product is activated by a licence; on the desktop, also the connection to the service
+    /// (Telvevan.FibroViewLite.Client.ClientServiceManager).
     /// </summary>
     public interface IServiceManager
     {
         event EventHandler<ActivationEventArgs> Activated;
+        event EventHandler ServiceConnected;
+        event EventHandler ServiceDisconnected;
+
+        bool IsConnected { get; }
 
         Task<ActivationInfo> GetActivationInfoAsync();
+
+        /// <summary>
+        /// Hands a licence text to the service; the answer tells whether it activated it.
+        /// </summary>
+        Task<ActivationInfo> ApplyLicense(string rawLicense);
+
+        /// <summary>
+        /// True when the URL answers.
+        /// </summary>
+        Task<bool> PingAsync(string url);
+
+        /// <summary>
+        /// Connects to the service at the URL (http://host:port/) and keeps the connection.
+        /// </summary>
+        Task Connect(string url);
+
+        /// <summary>
+        /// The URL of the connected service, without a closing '/'.
+        /// </summary>
+        string GetServiceEndpoint();
     }
 
     /// <summary>
@@ -79,5 +115,15 @@ namespace Telvevan.Core
                 Activated?.Invoke(this, new ActivationEventArgs { ActivationInfo = info });
             return Task.FromResult(info);
         }
+
+        // The desktop's side of the interface: the service is its own end, always there, and connects nowhere.
+        public bool IsConnected => true;
+        event EventHandler IServiceManager.ServiceConnected { add { } remove { } }
+        event EventHandler IServiceManager.ServiceDisconnected { add { } remove { } }
+        Task IServiceManager.Connect(string url) => throw new NotSupportedException("The service connects to no service.");
+        Task<bool> IServiceManager.PingAsync(string url) => throw new NotSupportedException("The service connects to no service.");
+        string IServiceManager.GetServiceEndpoint() => throw new NotSupportedException("The service connects to no service.");
+        Task<ActivationInfo> IServiceManager.ApplyLicense(string rawLicense) =>
+            throw new NotSupportedException("The service takes licences at its route setlicense.");
     }
 }
