@@ -43,6 +43,9 @@ namespace Telvevan.FSConnect.DataManagement
     public interface IDataManagementDBContext : IDbContext
     {
         IDapperRepository<Worklist> WorklistRepo { get; }
+        IDapperRepository<Device> DeviceRepo { get; }
+        IDapperRepository<Dictionary> DictionaryRepo { get; }
+        IDapperRepository<DictionaryItem> DictionaryItemRepo { get; }
     }
 
     public class DataManagementDBContext : DbContext, IDataManagementDBContext
@@ -52,6 +55,9 @@ namespace Telvevan.FSConnect.DataManagement
         }
 
         public IDapperRepository<Worklist> WorklistRepo => Repository<Worklist>();
+        public IDapperRepository<Device> DeviceRepo => Repository<Device>();
+        public IDapperRepository<Dictionary> DictionaryRepo => Repository<Dictionary>();
+        public IDapperRepository<DictionaryItem> DictionaryItemRepo => Repository<DictionaryItem>();
     }
 
     /// <summary>

@@ -1,10 +1,17 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using Dapper.Contrib.Extensions;
+using HISServer;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Telvevan.Core.Data;
+using Telvevan.Core.Data.Expression;
+using Telvevan.Core.Data.Sqlite;
 using Xunit;
 
 namespace Program.Tests.Service
@@ -64,6 +71,62 @@ namespace Program.Tests.Service
                 Assert.Equal(7, (int)(await Get("api/worklist/getbyid/" + uid))["Status"]);
                 Assert.False((bool)await Post("api/worklist/patientarrived/" + uid, new { Time = time, Arrived = true }));
             }
+        }
+
+        [Fact]
+        public async Task TheHISOrdersOfAPatientJoinTheWorklistAndACallReachesTheHIS()
+        {
+            using (var his = new StandInHIS(ServiceFixture.FreePort()))
+            using (var client = new HttpClient())
+            {
+                his.Start();
+                await Post("api/config/setstring/HIS.Url", JsonConvert.SerializeObject(his.Url));
+                var order = new { Uid = "H-100", CheckupPatientNo = "K-7", Patient = new { Code = "PC-7", LastName = "Wang" } };
+                Assert.True((await client.PostAsync(his.Url + "worklist", new StringContent(JsonConvert.SerializeObject(order)))).IsSuccessStatusCode);
+
+                var found = (await Get("api/worklist/queryhis/PC-7")).Single();
+                Assert.Equal("H-100", (string)found["Uid"]);
+                Assert.Equal("Wang", (string)found["Patient"]["LastName"]);
+                Assert.Equal((int)found["Patient"]["ID"], (int)(await Get("api/worklist/queryhis/K-7")).Single()["PatientId"]);
+
+                Assert.True((bool)await Post("api/hiscalling/queue", new { Name = "Wang", Code = "PC-7", WorklistUid = "H-100", Location = "Room 1" }));
+                Assert.Contains(his.Calls, c => (string)c["Code"] == "PC-7" && (string)c["Location"] == "Room 1");
+            }
+        }
+
+        [Fact]
+        public async Task TheDeviceOfANewExamIsListed()
+        {
+            await Post("createexam", new { ExamUID = "F60010-1", DeviceSerialNumber = "F60010", DeviceModel = "FibroScan 630" });
+            for (var wait = 0; wait < 100 && !(await Get("api/device/getall")).Any(d => (string)d["SerialNumber"] == "F60010"); wait++)
+                await Task.Delay(100);
+            var device = (await Get("api/device/getall")).Single(d => (string)d["SerialNumber"] == "F60010");
+            Assert.Equal("FibroScan 630", (string)device["Model"]);
+            Assert.True((bool)device["Active"]);
+        }
+
+        [Fact]
+        public async Task DictionariesAndTheirItemsAreQueried()
+        {
+            var db = new SQLiteDBProvider("Data Source=" + Path.Combine(_service.Workspace, "Database", "fibroviewlite.db"));
+            using (var connection = db.CreateConnection())
+                await connection.InsertAsync(new DictionaryItem { DictionaryID = 4, DisplayValue = "Dr Li", ExternalID = "U-17" });
+
+            var items = await Post("api/dictionaryitem/query",
+                ExpressionSerializer.Serialize<DictionaryItem>(i => i.DictionaryID == 4 && i.DisplayValue == "Dr Li"));
+            Assert.Equal("U-17", (string)items.Single()["ExternalID"]);
+            var dictionary = (await Post("api/dictionary/query", ExpressionSerializer.Serialize<Dictionary>(d => d.Name == "UserDictionary"))).Single();
+            Assert.Equal(4, (int)dictionary["ID"]);
+            Assert.Contains(dictionary["Items"], i => (string)i["ExternalID"] == "U-17");
+        }
+
+        [Fact]
+        public async Task DiskInfoAnswers()
+        {
+            var disk = await Post("api/servermanagement/diskinfo");
+            Assert.False(string.IsNullOrEmpty((string)disk["DiskName"]));
+            Assert.Contains("GB", (string)disk["DiskSpace"]);
+            Assert.InRange((double)disk["Percentage"], 0, 100);
         }
     }
 }
