@@ -109,10 +109,10 @@ namespace Telvevan.FibroViewLite
                 exam = QRCodeToExam(assets.QRCodeContent);
 
                 exam.Source = Path.GetFileName(fibxFile);
-                // Prefixes the serial only when the UID does not already contain it, so importing
-                // the same archive twice gives the same key. Example: serial "123", UID "X9"
-                // becomes "123_X9".
-                if (!exam.ExamUID.Contains(exam.DeviceSerialNumber))
+                // Prefixes the serial only when there is one and the UID does not already contain it,
+                // so importing the same archive twice gives the same key. Example: serial "123", UID
+                // "X9" becomes "123_X9".
+                if (exam.DeviceSerialNumber != null && !exam.ExamUID.Contains(exam.DeviceSerialNumber))
                     exam.ExamUID = $"{exam.DeviceSerialNumber}_{exam.ExamUID}";
 
 
@@ -121,10 +121,10 @@ namespace Telvevan.FibroViewLite
                     exam.HasBModeCaptured = true;
                 }
 
-                // Not awaited: the images are saved and the exam returned without waiting for the
-                // record to be written or checked for duplicates.
-                PersistExam(exam).Forget(_log);
+                // The images are saved first, and the record is awaited, so that both are there when
+                // the exam is announced and before the import handlers run.
                 SaveReportAssets(fibxFile, assets);
+                await PersistExam(exam);
             }
             catch (Exception ex)
             {
@@ -216,6 +216,7 @@ namespace Telvevan.FibroViewLite
                         case Fibx2Assets.File_ReportPdf:
                             var reportPdfStream = FibxManager.GhostScript.Pdf2Png(entryStream);
                             assets.ImageReport = CropImageAsReport(reportPdfStream);
+                            reportPdfStream.Position = 0;
                             assets.LegalMention = CropImageAsLegalMention(reportPdfStream);
                             break;
                         case Fibx2Assets.File_AnonymousReportPdf:
@@ -224,6 +225,7 @@ namespace Telvevan.FibroViewLite
 
                             var anonymousReportPdfStream = FibxManager.GhostScript.Pdf2Png(entryStream);
                             assets.ImageReport = CropImageAsReport(anonymousReportPdfStream);
+                            anonymousReportPdfStream.Position = 0;
                             assets.LegalMention = CropImageAsLegalMention(anonymousReportPdfStream);
                             break;
                         case Fibx2Assets.File_BModeCapture:
@@ -457,7 +459,7 @@ namespace Telvevan.FibroViewLite
 
         /// <summary>
         /// Crops the report area, choosing the layout by width: over 2360, 1600 to 2360, 831 to
-        /// 1599, or 800 to 830 pixels.
+        /// 1599, or 800 to 830 pixels. Narrower images give null.
         /// </summary>
         private static byte[] CropImageAsReport(Stream input)
         {
@@ -485,6 +487,9 @@ namespace Telvevan.FibroViewLite
                 else if (size.Width >= 800)
                     cropped = original.Clone(new Rectangle(1, 280, 798, 400), original.PixelFormat);
 
+                if (cropped == null)
+                    return null;
+
                 using (var stream = new MemoryStream())
                 {
                     cropped.Save(stream, ImageFormat.Jpeg);
@@ -499,8 +504,13 @@ namespace Telvevan.FibroViewLite
         /// </summary>
         private string ReadQRCodeContent(Stream input, string file)
         {
-            return ReadQRCodeWithZXing(input, file)
-                ?? ReadQRCodeWithSpire(input, file);
+            // The entry is read into memory once, so that Spire can read it again after ZXing.
+            var image = new MemoryStream();
+            input.CopyTo(image);
+            image.Position = 0;
+            var qrcode = ReadQRCodeWithZXing(image, file);
+            image.Position = 0;
+            return qrcode ?? ReadQRCodeWithSpire(image, file);
         }
 
         private string ReadQRCodeWithZXing(Stream input, string file)

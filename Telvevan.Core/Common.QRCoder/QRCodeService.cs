@@ -6,7 +6,8 @@ namespace Telvevan.Common.QRCoder
 {
     /// <summary>
     /// Reads the data a device writes into its QR codes: "{prefix}//{version}/{payload}", the payload being
-    /// bytes in text (Base32, Base64) that a binary serializer turns into an object.
+    /// bytes in text (Base32, Base64) that a binary serializer turns into an object. The prefix may be a link
+    /// with "//" of its own ("http://host/path//3/..."): the version is the one before the payload.
     /// </summary>
     public interface IQRCodeService
     {
@@ -56,7 +57,7 @@ namespace Telvevan.Common.QRCoder
 
     internal class QRCodeService : IQRCodeService
     {
-        private static readonly Regex _format = new Regex(@"//(\w+)/(.*)$", RegexOptions.Singleline);
+        private static readonly Regex _format = new Regex(@"^.*//(\w+)/(.*)$", RegexOptions.Singleline);
         private readonly QRCodeServiceConfiguration _configuration;
 
         public QRCodeService(QRCodeServiceConfiguration configuration)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -34,21 +35,64 @@ namespace Telvevan.FibroViewLite.Service
     }
 
     /// <summary>
-    /// Watches the workspace's monitoring folder for exam archives (.fibx, .fibx2).
+    /// Watches the workspace's monitoring folder for exam archives (.fibx, .fibx2), and tells of each one once it
+    /// is saved: when it can be read with writers shut out and its size has held for a second.
     /// </summary>
     public class ExamMonitor : IExamMonitor, IDisposable
     {
+        private static readonly TimeSpan Settle = TimeSpan.FromSeconds(1);
         private readonly FileSystemWatcher _watcher;
+        private readonly ConcurrentDictionary<string, bool> _writing = new ConcurrentDictionary<string, bool>();
+        private readonly ILogger _log;
 
-        public ExamMonitor(IServerWorkspace workspace)
+        public ExamMonitor(IServerWorkspace workspace, ILogger log)
         {
+            _log = log;
             _watcher = new FileSystemWatcher(workspace.MonitoringRoot.FullName, "*.fibx*");
-            _watcher.Created += (s, e) => OnSaved?.Invoke(this, new ExamFileSavedEventArgs(e.FullPath));
-            _watcher.Renamed += (s, e) => OnSaved?.Invoke(this, new ExamFileSavedEventArgs(e.FullPath));
+            _watcher.Created += (s, e) => Written(e.FullPath);
+            _watcher.Changed += (s, e) => Written(e.FullPath);
+            _watcher.Renamed += (s, e) => Written(e.FullPath);
             _watcher.EnableRaisingEvents = true;
         }
 
         public event EventHandler<ExamFileSavedEventArgs> OnSaved;
+
+        private void Written(string file)
+        {
+            if (_writing.TryAdd(file, true))
+                WhenSaved(file).Forget(_log);
+        }
+
+        private async Task WhenSaved(string file)
+        {
+            try
+            {
+                long length = -1, last;
+                do
+                {
+                    await Task.Delay(Settle);
+                    last = length;
+                    try
+                    {
+                        using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            length = stream.Length;
+                    }
+                    catch (IOException) when (!File.Exists(file))
+                    {
+                        return;
+                    }
+                    catch (IOException)
+                    {
+                        length = -1;
+                    }
+                } while (length < 0 || length != last);
+            }
+            finally
+            {
+                _writing.TryRemove(file, out _);
+            }
+            OnSaved?.Invoke(this, new ExamFileSavedEventArgs(file));
+        }
 
         public void Dispose() => _watcher.Dispose();
     }
@@ -113,18 +157,31 @@ namespace Telvevan.FibroViewLite.Service
             _log.Info("File monitor started.");
         }
 
+        /// <summary>
+        /// Errors of the loader and of the steps are logged with the archive's name; an archive that gives no
+        /// exam goes through no step.
+        /// </summary>
         private async Task Import(string file)
         {
-            var context = new LoadContext { FileName = file, Config = _config, Exam = await _loader.Load(file) };
-            if (context.Exam == null)
-                return;
-            foreach (var handler in _handlers)
+            var context = new LoadContext { FileName = file, Config = _config };
+            try
             {
-                if (handler.Type == HandlerType.Load)
-                    await handler.Handle(context);
+                context.Exam = await _loader.Load(file);
+            }
+            catch (Exception e)
+            {
+                context.Errors.Add(e);
+            }
+            if (context.Exam != null)
+            {
+                foreach (var handler in _handlers)
+                {
+                    if (handler.Type == HandlerType.Load)
+                        await handler.Handle(context);
+                }
             }
             foreach (var error in context.Errors)
-                _log.Error($"Import of {file}", error);
+                _log.Error($"Import of {file} failed.", error);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 using log4net;
+using Telvevan.Core;
 using Telvevan.Core.Logging;
 using Telvevan.FibroViewLite;
 using Xunit;
@@ -22,7 +23,13 @@ namespace Program.Tests.Service
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             Workspace = Path.Combine(Path.GetTempPath(), "fvl-" + Guid.NewGuid().ToString("N"));
             File.WriteAllText("workspace", Workspace);
-            Url = $"http://127.0.0.1:{FreePort()}/";
+            var port = FreePort();
+            Url = $"http://127.0.0.1:{port}/";
+            // The machine's settings: the service calls its own routes on its port, and backs its database up at once.
+            var config = new HybridConfiguration(@"C:\telvevan\fibroscanconnect\server\conf\config.json", "config.json");
+            config.SetValue("Server.EndPoint", $"127.0.0.1:{port}");
+            config.SetValue("Server.DbBackup.Check", new[] { 0, 0 });
+            config.Save();
             App = Start(Url);
             Client = new HttpClient { BaseAddress = new Uri(Url) };
             Client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
