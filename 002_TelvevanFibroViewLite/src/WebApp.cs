@@ -101,6 +101,7 @@ namespace Telvevan.FibroViewLite
             var bindExamPatientPlugin =
                 _scope.ResolveNamed<IPlugin>("BindExamPatient");
             _pluginManager.RegisterPlugin(bindExamPatientPlugin);
+            _pluginManager.RegisterPlugin(_scope.ResolveNamed<IPlugin>("AutoPrintReport"));
 
             _moduleManager = _scope.Resolve<IModuleManager>();
             var serviceContainer = _scope.Resolve<IServiceContainer>();
@@ -143,12 +144,22 @@ namespace Telvevan.FibroViewLite
 
         private void ExamNotification_OnExamArrived(object sender, ExamEventArgs e)
         {
-            // Only Added changes trigger plugins; other change types are ignored.
+            // A deletion triggers no plugin; a change that names only its exam's UID hands that on.
+            var exam = e.ExamChange.Exam ?? new Exam { ExamUID = e.ExamChange.ExamUID };
             switch (e.ExamChange.Type)
             {
                 case ExamChange.ExamChangeType.Added:
                     // Start async post processing.
                     _pluginManager.ExecuteEventType(PluginEventType.Db_Added, e.ExamChange.Exam).Forget(Logger);
+                    break;
+                case ExamChange.ExamChangeType.Updated:
+                    _pluginManager.ExecuteEventType(PluginEventType.ExamUpdated, exam).Forget(Logger);
+                    break;
+                case ExamChange.ExamChangeType.PatientAssigned:
+                    _pluginManager.ExecuteEventType(PluginEventType.ExamAssigned, exam).Forget(Logger);
+                    break;
+                case ExamChange.ExamChangeType.ReportPublished:
+                    _pluginManager.ExecuteEventType(PluginEventType.ReportPublished, exam).Forget(Logger);
                     break;
             }
         }

@@ -3,13 +3,10 @@ namespace AutoPrintReportPlugin
     using System;
     using System.Threading.Tasks;
     using Telvevan.FibroViewLite.Plugin;
-    using Telvevan.FibroViewLite.Plugin.Manifest;
     using Telvevan.Core;
-    using Telvevan.Core.IO;
     using Telvevan.Core.Data;
     using Telvevan.Core.Acl;
     using Microsoft.Win32;
-    using Telvevan.FibroViewLite.Plugin.Helpers;
     using SysIO = System.IO;
     using Telerik.Reporting;
     using System.Diagnostics;

@@ -8,7 +8,8 @@ using Telvevan.Core.Data;
 namespace Telvevan.FibroViewLite.Plugin
 {
     /// <summary>
-    /// Moments at which the service runs plugins; a plugin subscribes to several with |.
+    /// Moments at which the service runs plugins; a plugin subscribes to several with |. Where the service raises
+    /// a moment under another name than the plugins listen to, the two names share a value.
     /// </summary>
     [Flags]
     public enum PluginEventType
@@ -20,9 +21,9 @@ namespace Telvevan.FibroViewLite.Plugin
         ReportPublished = 8,
         PatientSearch = 16,
         ExamSync = 32,
-        Exam_QueryDataSerivce = 64,
+        Exam_QueryDataSerivce = PatientSearch,
         Exam_FileMonitor = 128,
-        Db_Added = 256,
+        Db_Added = ExamCreated,
         Service_Started = 512,
         ConfigurationChanged = 1024,
         WebLicense = 2048

@@ -299,6 +299,7 @@ namespace Telvevan.FibroViewLite.WindowsService
 			builder.RegisterType<ESCloudPlugin.ESCloudSyncExam>().Named<IPlugin>("ESCloud").SingleInstance();
 			builder.RegisterType<ESCloudPlugin.ESCloudGetPatientInfo>().Named<IPlugin>("ESCloudPatientInfo").SingleInstance();
 			builder.RegisterType<BindExamPatientPlugin.BindExamPatient>().Named<IPlugin>("BindExamPatient").SingleInstance();
+			builder.RegisterType<AutoPrintReportPlugin.AutoPrintReport>().Named<IPlugin>("AutoPrintReport").SingleInstance();
 
 
 			//load modules & common services
