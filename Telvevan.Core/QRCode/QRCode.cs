@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Telvevan.Core.Data;
+using ZXing;
+using ZXing.QrCode;
 
 namespace Telvevan.QRCode
 {
@@ -37,6 +40,24 @@ namespace Telvevan.QRCode
     public interface IQRCodeService<TMessage>
     {
         object CreateQRCode(QRCodeCreationOptions options, ParameterCollection parameters, TMessage message);
+    }
+
+    /// <summary>
+    /// Makes QR codes with ZXing.Net: the code's text is the parameters and the message in JSON; the answer holds the
+    /// text and the code as an SVG image.
+    /// </summary>
+    public class QRCodeService<TMessage> : IQRCodeService<TMessage>
+    {
+        public object CreateQRCode(QRCodeCreationOptions options, ParameterCollection parameters, TMessage message)
+        {
+            var content = JsonConvert.SerializeObject(new { Parameters = parameters, Message = message });
+            var writer = new BarcodeWriterSvg
+            {
+                Format = BarcodeFormat.QR_CODE,
+                Options = new QrCodeEncodingOptions { Width = 256, Height = 256, CharacterSet = "UTF-8" }
+            };
+            return new { Content = content, Svg = writer.Write(content).Content };
+        }
     }
 
     public static class MessageExtensions

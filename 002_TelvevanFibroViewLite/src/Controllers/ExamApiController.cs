@@ -451,7 +451,7 @@ namespace Telvevan.FibroViewLite.Controllers
                 }
 
                 _log.Debug("ExamApi GetById [id is empty]");
-                return Json("[]");
+                return Json(new Exam[0]);
             }
             catch (Exception e)
             {
@@ -473,7 +473,7 @@ namespace Telvevan.FibroViewLite.Controllers
                 }
 
                 _log.Debug($"ExamApi GetByPatient Code [{code}][code is empty]");
-                return Json("[]");
+                return Json(new Exam[0]);
             }
             catch (Exception e)
             {
@@ -513,7 +513,7 @@ namespace Telvevan.FibroViewLite.Controllers
                 }
 
                 _log.Debug($"ExamApi GetHistoricalExamsByPatient ID [{id}][id is empty]");
-                return Json("[]");
+                return Json(new ExamBasic[0]);
             }
             catch (Exception e)
             {
@@ -544,8 +544,8 @@ namespace Telvevan.FibroViewLite.Controllers
             try
             {
                 _log.Debug($"ExamApi GetByStudy [{id}]");
-                var subjects = _dbContext.SubjectRepo.FindAllAsync(s=>s.StudyID == id);
-                var exams = await _dbContext.ExamRepo.FindAllAsync(exam => exam.PatientId == id.ToString() && exam.IsDeleted == null);
+                var subjects = (await _dbContext.SubjectRepo.FindAllAsync(s=>s.StudyID == id)).Select(s => s.ID.ToString()).ToArray();
+                var exams = (await _dbContext.ExamRepo.FindAllAsync(exam => exam.IsDeleted == null)).Where(exam => subjects.Contains(exam.PatientId)).ToArray();
                 _log.Debug($"ExamApi GetByStudy [{id}][{exams?.Count()} exams found]");
                 return Json(exams);
             }

@@ -179,7 +179,7 @@ namespace Telvevan.FibroViewLite.Controllers
                         return Json(result);
                     }
                     _log.Debug($@"PatientApi GetById [{id}][id is empty or not in correct format]");
-                    return Json("[]");
+                    return Json(new Patient[0]);
                 }
                 throw new Exception("Invalid ID");
             }
@@ -200,7 +200,7 @@ namespace Telvevan.FibroViewLite.Controllers
         {
             try
             {
-                var result = await _dbContext.PatientRepo.Connection.QueryAsync<Patient>("select * from patient where ID IN @ids", new { ids = ids});
+                var result = await _dbContext.PatientRepo.Connection.QueryAsync<Patient>("select * from fsconnect_patient where ID IN @ids", new { ids = ids});
                 _log.Debug($@"PatientApi GetByIds [{ids}][{result?.Count()} patients found]");
                 return Json(result);
             }
@@ -227,7 +227,7 @@ namespace Telvevan.FibroViewLite.Controllers
                     _log.Debug($@"PatientApi GetByCode [{code}][{result?.Count()} patients found]");
                     return Json(result);
                 }
-                return Json("[]");
+                return Json(new Patient[0]);
             }
             catch (Exception ex)
             {
@@ -322,7 +322,7 @@ namespace Telvevan.FibroViewLite.Controllers
         {
             try
             {
-                var result = await _dbContext.PatientRepo.Connection.ExecuteAsync("delete from patient where id=@id", new { id = id });                
+                var result = await _dbContext.PatientRepo.Connection.ExecuteAsync("delete from fsconnect_patient where id=@id", new { id = id });                
                 return Json(result);
             }
             catch (Exception ex)

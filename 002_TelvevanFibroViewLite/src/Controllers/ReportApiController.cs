@@ -320,7 +320,7 @@ namespace Telvevan.FibroViewLite.Controllers
                         Type = CommandType.ServiceToDevice,
                         CommandName = "PublishExamReport",
                         ExamUid = examid,
-                        Parameter = reportFormat.TrimEnd(new char[] { '.' }) + ":" + reportBase64
+                        Parameter = reportFormat.TrimStart(new char[] { '.' }) + ":" + reportBase64
                     });
                     // This client notification is not awaited, and Forget sends any failure to the
                     // log.

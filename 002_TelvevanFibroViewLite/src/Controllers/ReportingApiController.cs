@@ -26,9 +26,8 @@ namespace Telvevan.FibroViewLite.Controllers
         {
             try
             {
-                // Rows are grouped by the Date column itself, and DATE(Date) only shapes the
-                // returned value. Exams without a date are left out.
-                var sql = $"SELECT COUNT(*) AS ExamCount, DATE(Date) ExamDate FROM exam WHERE Date IS NOT NULL GROUP BY Date ORDER BY Date DESC";
+                // Rows are grouped by day, DATE(Date). Exams without a date are left out.
+                var sql = $"SELECT COUNT(*) AS ExamCount, DATE(Date) ExamDate FROM exam WHERE Date IS NOT NULL GROUP BY DATE(Date) ORDER BY ExamDate DESC";
                 var stats = await _dbContext.ExamRepo.Connection.QueryAsync<ExamStatistic>(sql);
                 return Json(stats);
             }
@@ -49,7 +48,7 @@ namespace Telvevan.FibroViewLite.Controllers
             {
                 // Each stored median is divided by 10 inside the query, so the scaling happens in
                 // SQL rather than in code. Exams without a value are left out.
-                var sql = $"SELECT StiffnessMedianValue/10 AS Stiffness FROM exam WHERE StiffnessMedianValue IS NOT NULL";
+                var sql = $"SELECT StiffnessMedianValue/10.0 AS Stiffness FROM exam WHERE StiffnessMedianValue IS NOT NULL";
                 var stats = await _dbContext.ExamRepo.Connection.QueryAsync<double>(sql);
                 return Json(stats);
             }

@@ -24,6 +24,7 @@ using Telvevan.FSConnect.DataManagement;
 using Telvevan.FSConnect.DictionaryManagement;
 using Telvevan.FSConnect.HISCalling;
 using Telvevan.FSConnect.ServerManagementModule;
+using Telvevan.QRCode;
 using FibroScanConnect.Connectivity;
 using log4net;
 using Microsoft.AspNet.SignalR;
@@ -67,13 +68,13 @@ namespace Telvevan.FibroViewLite.WindowsService
 			this.Scope = this.Register(containerBuilder, httpConfiguration, hubConfiguration, this.Scope);
 			httpConfiguration.DependencyResolver = new AutofacWebApiDependencyResolver(this.Scope);
 			app.Use(typeof(SessionMiddleware), new object[0]);
+			app.UseCors(CorsOptions.AllowAll);
 			app.UseWebApi(httpConfiguration);
 			httpConfiguration.Formatters.Clear();
 			XmlMediaTypeFormatter xmlMediaTypeFormatter = new XmlMediaTypeFormatter();
 			xmlMediaTypeFormatter.UseXmlSerializer = true;
-			httpConfiguration.Formatters.Add(xmlMediaTypeFormatter);
 			httpConfiguration.Formatters.Add(new JsonMediaTypeFormatter());
-			app.UseCors(CorsOptions.AllowAll);
+			httpConfiguration.Formatters.Add(xmlMediaTypeFormatter);
 			app.UseAutofacMiddleware(this.Scope);
 			app.MapSignalR("/signalr", hubConfiguration);
 			IServerWorkspace workspace = this.Scope.Resolve<IServerWorkspace>();
@@ -321,6 +322,7 @@ namespace Telvevan.FibroViewLite.WindowsService
 			builder.RegisterType<AutofacServiceContainer>().As<IServiceContainer>();
 			builder.RegisterType<CommandServiceProxy>().As<ICommandService>();
 			builder.RegisterInstance(BuildQRCodeService()).As<IQRCodeService>();
+			builder.RegisterType<QRCodeService<Message>>().As<IQRCodeService<Message>>();
 		}
 
 		void SetWorkspaceOnce(IConfiguration config, Telvevan.Core.ILogger log)

@@ -4,7 +4,9 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
+using System.Text;
 using log4net;
+using Newtonsoft.Json;
 using Telvevan.Core;
 using Telvevan.Core.Logging;
 using Telvevan.FibroViewLite;
@@ -46,6 +48,9 @@ namespace Program.Tests.Service
             app.Start(url);
             return app;
         }
+
+        public static StringContent Json(object body) =>
+            new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
 
         public static int FreePort()
         {

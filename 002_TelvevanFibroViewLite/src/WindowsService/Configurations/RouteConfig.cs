@@ -43,7 +43,7 @@ namespace Telvevan.FibroViewLite.WindowsService.Configurations
             config.Routes.MapHttpRoute(
                 name: "exambyids",
                 routeTemplate: "exambyids",
-                defaults: new { controller = "ExamApi", action = "GetByIds" }
+                defaults: new { controller = "ExamApi", action = "GetById" }
             );
             config.Routes.MapHttpRoute(
                 name: "exambypatientcode",
@@ -226,7 +226,7 @@ namespace Telvevan.FibroViewLite.WindowsService.Configurations
             config.Routes.MapHttpRoute(
                 name: "qr",
                 routeTemplate: "api/qr/{id}",
-                defaults: new { controller = "QRCodeApi", action = "Get" }
+                defaults: new { controller = "QRCodeApi", action = "Post" }
             );
             config.Routes.MapHttpRoute(
                 name: "echoParameter",

@@ -1,0 +1,192 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Dapper.Contrib.Extensions;
+using Microsoft.AspNet.SignalR.Client;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Telvevan.Core.Data;
+using Telvevan.Core.Data.Expression;
+using Telvevan.Core.Data.Sqlite;
+using Telvevan.Core.Pagination;
+using Telvevan.FibroViewLite.Client;
+using Xunit;
+using static Program.Tests.Service.ServiceFixture;
+
+namespace Program.Tests.Service
+{
+    /// <summary>The patient, configuration, report and statistics routes, through HTTP on the running service.</summary>
+    [Collection("Service")]
+    public class RouteTests
+    {
+        private readonly ServiceFixture _service;
+
+        public RouteTests(ServiceFixture service)
+        {
+            _service = service;
+        }
+
+        public static async Task<T> Read<T>(HttpResponseMessage response)
+        {
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, text);
+            return JsonConvert.DeserializeObject<T>(text);
+        }
+
+        public static async Task<T> Get<T>(HttpClient client, string path) => await Read<T>(await client.GetAsync(path));
+
+        /// <summary>Create, read (by id, ids, code, predicate, page), update and delete a patient.</summary>
+        internal static async Task PatientRoundTrip(HttpClient client)
+        {
+            var code = Guid.NewGuid().ToString("N");
+            var patient = await Read<Patient>(await client.PostAsync("createpatient",
+                Json(new Patient { Code = code, FirstName = "Li", LastName = "Wang", Gender = Gender.Male })));
+            Assert.True(patient.ID > 0);
+            Assert.False(string.IsNullOrEmpty(patient.DsPatientUid));
+            Assert.Equal(code, (await Get<Patient[]>(client, $"patientbyid/{patient.ID}")).Single().Code);
+            Assert.Equal(code, (await Read<Patient[]>(await client.PostAsync("patientbyids", Json(new[] { patient.ID })))).Single().Code);
+            Assert.Equal(patient.ID, (await Get<Patient[]>(client, $"patientbycode/{code}")).Single().ID);
+            var predicate = new StringContent(ExpressionSerializer.Serialize<Patient>(p => p.Code == code && p.FirstName.StartsWith("L")));
+            Assert.Equal(patient.ID, (await Read<Patient[]>(await client.PostAsync("patientquery", predicate))).Single().ID);
+            var page = await Read<PaginationResponse<Patient>>(await client.PostAsync("querypatientswithpagination/10/0",
+                Json(new PatientFilter { PatientName = "L", PatientCode = code })));
+            Assert.Equal(1, page.ItemsCount);
+            Assert.Equal(patient.ID, page.Data.Single().ID);
+
+            patient.FirstName = "Lei";
+            Assert.True(await Read<bool>(await client.PostAsync("updatepatient", Json(patient))));
+            Assert.Equal("Lei", (await Get<Patient[]>(client, $"patientbyid/{patient.ID}")).Single().FirstName);
+
+            Assert.True(await Get<bool>(client, $"deletepatientbyid/{patient.ID}"));
+            Assert.DoesNotContain(await Get<Patient[]>(client, "allpatients"), p => p.ID == patient.ID);
+            Assert.Equal(1, await Read<int>(await client.DeleteAsync($"deletepatient/{patient.ID}")));
+            Assert.Empty(await Get<Patient[]>(client, $"patientbyid/{patient.ID}"));
+        }
+
+        [Fact]
+        public Task PatientRoutes() => PatientRoundTrip(_service.Client);
+
+        [Fact]
+        public async Task ConfigurationKeysAreSetSavedAndReadBack()
+        {
+            var client = _service.Client;
+            var name = Guid.NewGuid().ToString("N");
+            await Read<JObject>(await client.PostAsync("api/config/set/Tests", Json(new { Tests = new { Name = name, Count = 3 } })));
+            Assert.True(await Read<bool>(await client.PostAsync("api/config/setbool/Tests.On", Json(true))));
+            Assert.Equal(0.5, await Read<double>(await client.PostAsync("api/config/setdouble/Tests.Ratio", Json(0.5))));
+
+            Assert.Equal(name, await Get<string>(client, "api/config/Tests.Name"));
+            var all = await Get<JObject>(client, "api/configall");
+            Assert.Equal(3, (int)all.SelectToken("Tests.Count"));
+            Assert.True((bool)all.SelectToken("Tests.On"));
+            var saved = JObject.Parse(File.ReadAllText(Path.Combine("C:", "telvevan", "fibroscanconnect", "server", "conf", "config.json")));
+            Assert.Equal(name, (string)saved.SelectToken("Tests.Name"));
+        }
+
+        /// <summary>Exams written straight into the service's database.</summary>
+        private async Task Seed(params Exam[] exams)
+        {
+            var db = new SQLiteDBProvider("Data Source=" + Path.Combine(_service.Workspace, "Database", "fibroviewlite.db"));
+            using (var connection = db.CreateConnection())
+                foreach (var exam in exams)
+                    await connection.InsertAsync(exam);
+        }
+
+        [Fact]
+        public async Task StatisticsCountExamsByDayAndGiveStiffnessInKPa()
+        {
+            Exam At(int hour) => new Exam
+            {
+                ExamUID = Guid.NewGuid().ToString("N"),
+                Date = new DateTimeOffset(2001, 2, 3, hour, 0, 0, TimeSpan.Zero),
+                StiffnessMedianValue = 75,
+                CAPMedian = 250 + hour
+            };
+            await Seed(At(8), At(9));
+
+            var days = await Get<ExamStatistic[]>(_service.Client, "report/statistics/exam");
+            Assert.Equal(2, days.Single(d => d.ExamDate == new DateTime(2001, 2, 3)).ExamCount);
+            Assert.Contains(7.5, await Get<double[]>(_service.Client, "report/statistics/stiffness"));
+            var caps = await Get<double[]>(_service.Client, "report/statistics/cap");
+            Assert.Contains(258, caps);
+            Assert.Contains(259, caps);
+        }
+
+        [Fact]
+        public async Task ReportIsPublishedToTheDeviceAndRecalled()
+        {
+            var client = _service.Client;
+            var exam = new Exam { ExamUID = Guid.NewGuid().ToString("N"), FirstName = "Report" };
+            await Seed(exam);
+            var pdf = new byte[] { 0x25, 0x50, 0x44, 0x46, 1, 2, 3 };
+            using (var hub = new HubConnection(_service.Url))
+            {
+                var command = new TaskCompletionSource<FsConnectCommand>();
+                hub.CreateHubProxy("MessageHub").On<FsConnectCommand>("Command", c =>
+                {
+                    if (c.ExamUid == exam.ExamUID) command.TrySetResult(c);
+                });
+                await hub.Start();
+
+                var url = await Read<string>(await client.PostAsync("api/report/publish",
+                    Json(new Report { ExamId = exam.ExamUID, Format = ".pdf", ReportBinary = pdf })));
+                Assert.StartsWith("/reportviewer?reportId=", url);
+                Assert.Same(command.Task, await Task.WhenAny(command.Task, Task.Delay(30000)));
+                var sent = await command.Task;
+                Assert.Equal("PublishExamReport", sent.CommandName);
+                Assert.Equal("pdf:" + Convert.ToBase64String(pdf), sent.Parameter);
+            }
+
+            var report = (await Get<Report[]>(client, $"api/report?examId={exam.ExamUID}&reportId=&patientId=&patientCode=")).Single();
+            Assert.Equal(ReportStatus.Published, report.Status);
+            Assert.Equal(ReportStatus.Published, report.Exam.ReportStatus);
+            Assert.Equal(pdf, File.ReadAllBytes(_service.Workspace + report.Path));
+            Assert.Equal(pdf, await client.GetByteArrayAsync(report.Path.TrimStart('/')));
+
+            Assert.True(await Read<bool>(await client.PostAsync($"api/report/recall/{exam.ExamUID}", Json(null))));
+            Assert.Empty(await Get<Report[]>(client, $"api/report?examId={exam.ExamUID}&reportId=&patientId=&patientCode="));
+        }
+
+        [Fact]
+        public async Task RefusesUnknownIdsMissingBodiesAndQueriesWithoutFilter()
+        {
+            var client = _service.Client;
+            var unknown = await client.GetAsync("patientbyid/abc");
+            Assert.Equal(HttpStatusCode.InternalServerError, unknown.StatusCode);
+            Assert.Contains("Invalid ID", await unknown.Content.ReadAsStringAsync());
+            Assert.Empty(await Get<Patient[]>(client, "patientbyid/987654321"));
+
+            var noBody = await client.PostAsync("api/report/publish", Json(null));
+            Assert.Equal(HttpStatusCode.InternalServerError, noBody.StatusCode);
+            Assert.Contains("report", await noBody.Content.ReadAsStringAsync());
+
+            var noFilter = await client.GetAsync("api/report?examId=&reportId=&patientId=&patientCode=");
+            Assert.Equal(HttpStatusCode.BadRequest, noFilter.StatusCode);
+        }
+
+        [Fact]
+        public async Task AnswersJsonByDefaultAndCorsOnApiRoutes()
+        {
+            using (var client = new HttpClient { BaseAddress = new Uri(_service.Url) })
+            {
+                var ping = await client.GetAsync("ping");
+                Assert.Equal("application/json", ping.Content.Headers.ContentType.MediaType);
+                Assert.Equal("\"Welcome\"", await ping.Content.ReadAsStringAsync());
+
+                var preflight = new HttpRequestMessage(HttpMethod.Options, "createpatient");
+                preflight.Headers.Add("Origin", "http://localhost:1234");
+                preflight.Headers.Add("Access-Control-Request-Method", "POST");
+                var answer = await client.SendAsync(preflight);
+                Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+                Assert.Equal("http://localhost:1234", answer.Headers.GetValues("Access-Control-Allow-Origin").Single());
+
+                var get = new HttpRequestMessage(HttpMethod.Get, "allpatients");
+                get.Headers.Add("Origin", "http://localhost:1234");
+                Assert.True((await client.SendAsync(get)).Headers.Contains("Access-Control-Allow-Origin"));
+            }
+        }
+    }
+}
