@@ -28,4 +28,13 @@ namespace Telvevan.Core
         DirectoryInfo ReportRoot { get; }
         DirectoryInfo MonitoringRoot { get; }
     }
+
+    /// <summary>
+    /// The desktop's workspace: its settings and its report templates.
+    /// </summary>
+    public interface IClientWorkspace : IWorkspace
+    {
+        DirectoryInfo ConfigRoot { get; }
+        DirectoryInfo TemplateRoot { get; }
+    }
 }

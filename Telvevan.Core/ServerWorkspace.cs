@@ -30,4 +30,24 @@ namespace Telvevan.Core
 
         public void EnsureDirectory(string path) => Directory.CreateDirectory(path);
     }
+
+    /// <summary>
+    /// The desktop's workspace under one root folder: settings, report templates, and the viewer's images ("us").
+    /// </summary>
+    public class ClientWorkspace : IClientWorkspace
+    {
+        private readonly DirectoryInfo _root;
+
+        public ClientWorkspace(string rootPath)
+        {
+            _root = Directory.CreateDirectory(rootPath);
+        }
+
+        public DirectoryInfo ConfigRoot => GetFolder("Config");
+        public DirectoryInfo TemplateRoot => GetFolder("Templates");
+
+        public DirectoryInfo GetFolder(string name) => Directory.CreateDirectory(Path.Combine(_root.FullName, name));
+
+        public void EnsureDirectory(string path) => Directory.CreateDirectory(path);
+    }
 }

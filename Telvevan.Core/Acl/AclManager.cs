@@ -14,6 +14,24 @@ namespace Telvevan.Core.Acl
         Admin = 1
     }
 
+    /// <summary>How a denied element is shown: hidden, disabled, or both.</summary>
+    [Flags]
+    public enum AclUsage
+    {
+        Visibility = 1,
+        Enabled = 2,
+        UseForAll = Visibility | Enabled,
+    }
+
+    /// <summary>Roles of the desktop's users, each allowed what the ones below it are.</summary>
+    public enum RoleEnum
+    {
+        None = 0,
+        Operator = 1,
+        Administrator = 2,
+        Service = 3,
+    }
+
     public interface IAclManager
     {
         /// <summary>
