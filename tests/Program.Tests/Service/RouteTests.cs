@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Dapper.Contrib.Extensions;
+using Dapper;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -18,7 +18,7 @@ using static Program.Tests.Service.ServiceFixture;
 
 namespace Program.Tests.Service
 {
-    /// <summary>The patient, configuration, report and statistics routes, through HTTP on the running service.</summary>
+    /// <summary>The patient, exam, configuration, report and statistics routes, through HTTP on the running service.</summary>
     [Collection("Service")]
     public class RouteTests
     {
@@ -86,13 +86,110 @@ namespace Program.Tests.Service
             Assert.Equal(name, (string)saved.SelectToken("Tests.Name"));
         }
 
-        /// <summary>Exams written straight into the service's database.</summary>
-        private async Task Seed(params Exam[] exams)
+        private async Task<Exam> Create(Exam exam)
         {
-            var db = new SQLiteDBProvider("Data Source=" + Path.Combine(_service.Workspace, "Database", "fibroviewlite.db"));
-            using (var connection = db.CreateConnection())
-                foreach (var exam in exams)
-                    await connection.InsertAsync(exam);
+            var created = await Read<Exam>(await _service.Client.PostAsync("createexam", Json(exam)));
+            Assert.Equal(exam.ExamUID, created.ExamUID);
+            return created;
+        }
+
+        /// <summary>Waits for the device command about the exam that the service hands its hub's clients.</summary>
+        private static Task<FsConnectCommand> Command(HubConnection hub, string examUid, string name)
+        {
+            var command = new TaskCompletionSource<FsConnectCommand>();
+            hub.CreateHubProxy("MessageHub").On<FsConnectCommand>("Command", c =>
+            {
+                if (c.ExamUid == examUid && c.CommandName == name) command.TrySetResult(c);
+            });
+            return command.Task;
+        }
+
+        private static async Task<T> Within<T>(Task<T> task)
+        {
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(30000)));
+            return await task;
+        }
+
+        [Fact]
+        public async Task ExamIsCreatedAssignedUpdatedCommentedAndDeleted()
+        {
+            var client = _service.Client;
+            var code = Guid.NewGuid().ToString("N");
+            var patient = await Read<Patient>(await client.PostAsync("createpatient", Json(new Patient
+            {
+                Code = code, FirstName = "Mei", LastName = "Chen", DateOfBirth = new DateTimeOffset(2000, 1, 11, 0, 0, 0, TimeSpan.Zero)
+            })));
+            var uid = Guid.NewGuid().ToString("N");
+            using (var hub = new HubConnection(_service.Url))
+            {
+                var created = Command(hub, uid, "ExamCreated");
+                var assigned = Command(hub, uid, "PatientAssigned");
+                await hub.Start();
+                Assert.NotNull((await Create(new Exam { ExamUID = uid, DeviceSerialNumber = uid, CAPMedian = 230 })).Timestamp);
+                await Within(created);
+                Assert.True(await Read<bool>(await client.PostAsync($"assign/{uid}/{patient.ID}", Json(null))));
+                await Within(assigned);
+            }
+
+            var exam = (await Get<Exam[]>(client, $"exambyid/{uid}")).Single();
+            Assert.Equal(("Mei", code, 10, patient.ID), (exam.FirstName, exam.Code, exam.DateOfBirthValue, exam.Patient.ID));
+            Assert.Equal(uid, (await Get<Exam[]>(client, $"exambyids?id={uid}")).Single().ExamUID);
+            Assert.Equal(uid, (await Get<Exam[]>(client, $"exambypatient/{patient.ID}")).Single().ExamUID);
+            Assert.Equal(uid, (await Get<Exam[]>(client, $"exambypatientcode/{code}")).Single().ExamUID);
+            Assert.Equal(uid, (await Get<Exam[]>(client, $"exambydevicce/{uid}?from=")).Single().ExamUID);
+            Assert.Equal(230, (await Get<ExamBasic[]>(client, $"historicalexamsbypatient/{patient.ID}")).Single().CAP);
+            Assert.Contains(await Get<Exam[]>(client, "allexams"), e => e.ExamUID == uid && e.Patient.ID == patient.ID);
+
+            exam.Operator = "Lin";
+            Assert.True(await Read<bool>(await client.PostAsync("updateexam", Json(exam))));
+            Assert.True(await Read<bool>(await client.PostAsync("updatecomment", Json(new Exam { ExamUID = uid, Comments = "F1" }))));
+            exam = (await Get<Exam[]>(client, $"exambyid/{uid}")).Single();
+            Assert.Equal(("Lin", "F1"), (exam.Operator, exam.Comments));
+
+            Assert.True(await Read<bool>(await client.DeleteAsync($"deleteexam/{uid}")));
+            Assert.Empty(await Get<Exam[]>(client, $"exambypatient/{patient.ID}"));
+        }
+
+        [Fact]
+        public async Task ExamsOfAStudyAreThoseOfItsSubjects()
+        {
+            var patient = await Read<Patient>(await _service.Client.PostAsync("createpatient", Json(new Patient { FirstName = "Study" })));
+            var uid = Guid.NewGuid().ToString("N");
+            await Create(new Exam { ExamUID = uid, PatientId = patient.ID.ToString() });
+            var study = new Random().Next(1000000, int.MaxValue);
+            // No route enrols subjects: the row goes straight into the database.
+            using (var db = new SQLiteDBProvider("Data Source=" + Path.Combine(_service.Workspace, "Database", "fibroviewlite.db")).CreateConnection())
+                await db.ExecuteAsync("INSERT INTO fsconnect_subject (ID, StudyID) VALUES (@ID, @StudyID)", new { patient.ID, StudyID = study });
+
+            Assert.Equal(uid, (await Get<Exam[]>(_service.Client, $"exambystudy/{study}")).Single().ExamUID);
+            Assert.Empty(await Get<Exam[]>(_service.Client, $"exambystudy/{patient.ID}"));
+        }
+
+        [Fact]
+        public async Task QRCodeOfAnExamCarriesItsData()
+        {
+            var uid = Guid.NewGuid().ToString("N");
+            await Create(new Exam { ExamUID = uid, FirstName = "Qiu" });
+            var qr = await Read<JObject>(await _service.Client.PostAsync($"api/qr/{uid}?options=None", Json(new { id = uid })));
+            Assert.Equal("Qiu", (string)JObject.Parse((string)qr["Content"]).SelectToken("Message.FirstName"));
+            Assert.Contains("<svg", (string)qr["Svg"]);
+
+            var noId = await _service.Client.PostAsync($"api/qr/{uid}?options=None", Json(new { }));
+            Assert.Equal(HttpStatusCode.InternalServerError, noId.StatusCode);
+        }
+
+        [Fact]
+        public async Task ExamQueriesRefuseWithoutAValidLicence()
+        {
+            var client = _service.Client;
+            var predicate = new StringContent(ExpressionSerializer.Serialize<Exam>(e => e.FirstName == "Mei"));
+            foreach (var answer in new[]
+                     {
+                         await client.PostAsync("examquery?details=true", predicate),
+                         await client.PostAsync("searchexam", Json(new ExamFilter { Name = "Mei" })),
+                         await client.GetAsync("fussyquery?name=Mei&code=")
+                     })
+                Assert.Equal("no valid license", (string)(await Read<JObject>(answer))["error"]);
         }
 
         [Fact]
@@ -105,7 +202,8 @@ namespace Program.Tests.Service
                 StiffnessMedianValue = 75,
                 CAPMedian = 250 + hour
             };
-            await Seed(At(8), At(9));
+            await Create(At(8));
+            await Create(At(9));
 
             var days = await Get<ExamStatistic[]>(_service.Client, "report/statistics/exam");
             Assert.Equal(2, days.Single(d => d.ExamDate == new DateTime(2001, 2, 3)).ExamCount);
@@ -119,35 +217,31 @@ namespace Program.Tests.Service
         public async Task ReportIsPublishedToTheDeviceAndRecalled()
         {
             var client = _service.Client;
-            var exam = new Exam { ExamUID = Guid.NewGuid().ToString("N"), FirstName = "Report" };
-            await Seed(exam);
+            var exam = await Create(new Exam { ExamUID = Guid.NewGuid().ToString("N"), FirstName = "Report" });
+            var worklist = await Read<Worklist>(await client.PostAsync("api/worklist/create", Json(new Worklist { ExamUid = exam.ExamUID })));
             var pdf = new byte[] { 0x25, 0x50, 0x44, 0x46, 1, 2, 3 };
             using (var hub = new HubConnection(_service.Url))
             {
-                var command = new TaskCompletionSource<FsConnectCommand>();
-                hub.CreateHubProxy("MessageHub").On<FsConnectCommand>("Command", c =>
-                {
-                    if (c.ExamUid == exam.ExamUID) command.TrySetResult(c);
-                });
+                var command = Command(hub, exam.ExamUID, "PublishExamReport");
                 await hub.Start();
 
                 var url = await Read<string>(await client.PostAsync("api/report/publish",
                     Json(new Report { ExamId = exam.ExamUID, Format = ".pdf", ReportBinary = pdf })));
                 Assert.StartsWith("/reportviewer?reportId=", url);
-                Assert.Same(command.Task, await Task.WhenAny(command.Task, Task.Delay(30000)));
-                var sent = await command.Task;
-                Assert.Equal("PublishExamReport", sent.CommandName);
-                Assert.Equal("pdf:" + Convert.ToBase64String(pdf), sent.Parameter);
+                Assert.Equal("pdf:" + Convert.ToBase64String(pdf), (await Within(command)).Parameter);
             }
 
             var report = (await Get<Report[]>(client, $"api/report?examId={exam.ExamUID}&reportId=&patientId=&patientCode=")).Single();
             Assert.Equal(ReportStatus.Published, report.Status);
             Assert.Equal(ReportStatus.Published, report.Exam.ReportStatus);
+            Assert.Equal(WorklistStatus.ReportReady, (await Get<Worklist>(client, $"api/worklist/getbyid/{worklist.Uid}")).Status);
             Assert.Equal(pdf, File.ReadAllBytes(_service.Workspace + report.Path));
             Assert.Equal(pdf, await client.GetByteArrayAsync(report.Path.TrimStart('/')));
 
             Assert.True(await Read<bool>(await client.PostAsync($"api/report/recall/{exam.ExamUID}", Json(null))));
             Assert.Empty(await Get<Report[]>(client, $"api/report?examId={exam.ExamUID}&reportId=&patientId=&patientCode="));
+            Assert.Equal(WorklistStatus.ReportRecalled, (await Get<Worklist>(client, $"api/worklist/getbyid/{worklist.Uid}")).Status);
+            Assert.Equal(ReportStatus.Recalled, (await Get<Exam[]>(client, $"exambyid/{exam.ExamUID}")).Single().ReportStatus);
         }
 
         [Fact]
@@ -158,6 +252,8 @@ namespace Program.Tests.Service
             Assert.Equal(HttpStatusCode.InternalServerError, unknown.StatusCode);
             Assert.Contains("Invalid ID", await unknown.Content.ReadAsStringAsync());
             Assert.Empty(await Get<Patient[]>(client, "patientbyid/987654321"));
+            Assert.Empty(await Get<Exam[]>(client, "exambyid/unknown"));
+            Assert.Contains("No patient found", await (await client.PostAsync("assign/unknown/987654321", Json(null))).Content.ReadAsStringAsync());
 
             var noBody = await client.PostAsync("api/report/publish", Json(null));
             Assert.Equal(HttpStatusCode.InternalServerError, noBody.StatusCode);
