@@ -148,6 +148,7 @@ namespace Program.Tests.Service
 
             Assert.True(await Read<bool>(await client.DeleteAsync($"deleteexam/{uid}")));
             Assert.Empty(await Get<Exam[]>(client, $"exambypatient/{patient.ID}"));
+            Assert.True(await Get<bool>(client, $"deletepatientbyid/{patient.ID}"));
         }
 
         [Fact]
@@ -163,6 +164,7 @@ namespace Program.Tests.Service
 
             Assert.Equal(uid, (await Get<Exam[]>(_service.Client, $"exambystudy/{study}")).Single().ExamUID);
             Assert.Empty(await Get<Exam[]>(_service.Client, $"exambystudy/{patient.ID}"));
+            Assert.True(await Get<bool>(_service.Client, $"deletepatientbyid/{patient.ID}"));
         }
 
         [Fact]
