@@ -16,6 +16,7 @@ namespace Telvevan.Core
 
         Task<ApiResponse<T>> Get<T>(string url);
         Task<ApiResponse<T>> Post<T>(string url, HttpContent content = null);
+        Task<ApiResponse<T>> Delete<T>(string url);
     }
 
     /// <summary>

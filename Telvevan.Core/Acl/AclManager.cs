@@ -32,8 +32,17 @@ namespace Telvevan.Core.Acl
         Service = 3,
     }
 
+    public class AclChangedEventArgs : EventArgs
+    {
+    }
+
     public interface IAclManager
     {
+        /// <summary>
+        /// Raised when <see cref="ApplyAcl"/> has granted the features anew.
+        /// </summary>
+        event EventHandler<AclChangedEventArgs> AclChanged;
+
         /// <summary>
         /// Grants the features of the licensed modules; null grants none.
         /// </summary>
@@ -46,9 +55,12 @@ namespace Telvevan.Core.Acl
     {
         private string[] _modules = new string[0];
 
+        public event EventHandler<AclChangedEventArgs> AclChanged;
+
         public void ApplyAcl(IEnumerable<string> licensedModules)
         {
             _modules = licensedModules?.ToArray() ?? new string[0];
+            AclChanged?.Invoke(this, new AclChangedEventArgs());
         }
 
         public bool CanAccess(AclEnum acl) => acl == AclEnum.None || _modules.Contains(acl.ToString(), StringComparer.OrdinalIgnoreCase);

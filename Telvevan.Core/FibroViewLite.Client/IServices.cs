@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Telvevan.Core;
 using Telvevan.Core.Data;
+using Telvevan.Core.Pagination;
 
 namespace Telvevan.FibroViewLite.Client
 {
@@ -16,13 +17,53 @@ namespace Telvevan.FibroViewLite.Client
         Task<Exam> Create(Exam exam);
         Task<bool> Update(Exam exam);
         Task<bool> AssignToPatient(string examUid, int patientId);
+
+        /// <summary>
+        /// The exams that match, of the licensed devices; with details, each with its patient and worklist.
+        /// </summary>
+        Task<IEnumerable<Exam>> Query(Expression<Func<Exam, bool>> predicate, bool details = false);
+        Task<IEnumerable<ExamBasic>> GetHistoricalExamsByPatient(string patientId);
+
+        /// <summary>
+        /// Exams whose first or last name holds a word of the name, and whose code holds the code.
+        /// </summary>
+        Task<IEnumerable<Exam>> FussyQuery(string name, string code);
+        Task<IEnumerable<Exam>> Search(ExamFilter filter);
+        Task<bool> Delete(string examUid);
+
+        /// <summary>
+        /// Publishes the report; the answer is its viewer link, "/reportviewer?reportId=N".
+        /// </summary>
+        Task<string> PublishReport(Report report);
+        Task<bool> RecallReport(string examUid);
+
+        /// <summary>
+        /// Hands an exam file (.fibx, .fibx2) to the service's monitored folder; true when it took it.
+        /// </summary>
+        Task<object> UploadExamFile(string path);
     }
 
-    public interface IPatientService
+    public interface IPatientService : IDataService<Patient>
     {
         Task<IEnumerable<Patient>> Query(Expression<Func<Patient, bool>> predicate, bool force = false);
         Task<Patient> Create(Patient patient);
         Task<bool> Update(Patient patient);
+
+        /// <summary>
+        /// The patient with the ID; null when there is none.
+        /// </summary>
+        Task<Patient> GetById(string id);
+        Task<IEnumerable<Patient>> GetByIds(IEnumerable<string> ids);
+
+        /// <summary>
+        /// One page (from 0) of the patients that match the filter.
+        /// </summary>
+        Task<PaginationResponse<Patient>> QueryPatientsWithPagination(int pageSize, int pageIndex, PatientFilter filter);
+
+        /// <summary>
+        /// Marks the patient deleted, with its exams, worklist entries and reports.
+        /// </summary>
+        Task<bool> DeleteById(int id);
     }
 
     public interface IReportingService
@@ -140,12 +181,30 @@ namespace Telvevan.FibroViewLite.Client
         Task Send(FsConnectCommand command);
     }
 
+    public enum ServerEventType
+    {
+        DataBackupStarted,
+        DataBackupCompleted
+    }
+
     /// <summary>
-    /// Tells of changes to exams and worklists.
+    /// Something the service did on its own, as it tells its clients.
+    /// </summary>
+    public class ServerEventArgs : EventArgs
+    {
+        public ServerEventType EventType { get; set; }
+    }
+
+    /// <summary>
+    /// Tells of changes to exams and worklists: the service tells its own listeners and the clients of its hub
+    /// (hub methods "OnExamChanged", "OnWorklistChanged", "OnServerEventArrived"); on the desktop, what the hub
+    /// told (NotificationServiceProxy).
     /// </summary>
     public interface INotificationService
     {
         event EventHandler<ExamEventArgs> OnExamChanged;
+        event EventHandler<WorklistEventArgs> OnWorklistChanged;
+        event EventHandler<ServerEventArgs> OnServerEventArrived;
 
         void Start();
         Task Notify(ExamChange change);

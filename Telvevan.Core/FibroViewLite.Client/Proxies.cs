@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Http;
@@ -7,6 +8,7 @@ using System.Threading.Tasks;
 using Telvevan.Core;
 using Telvevan.Core.Data;
 using Telvevan.Core.Data.Expression;
+using Telvevan.Core.Pagination;
 
 namespace Telvevan.FibroViewLite.Client
 {
@@ -25,6 +27,29 @@ namespace Telvevan.FibroViewLite.Client
 
         public Task<bool> AssignToPatient(string examUid, int patientId) =>
             Post<bool>($"assign/{Uri.EscapeDataString(examUid)}/{patientId}", null);
+
+        public async Task<IEnumerable<Exam>> Query(Expression<Func<Exam, bool>> predicate, bool details = false) =>
+            await Post<Exam[]>($"examquery?details={details}", new StringContent(ExpressionSerializer.Serialize(predicate)));
+
+        public async Task<IEnumerable<ExamBasic>> GetHistoricalExamsByPatient(string patientId) =>
+            await Get<ExamBasic[]>($"historicalexamsbypatient/{Uri.EscapeDataString(patientId)}");
+
+        public async Task<IEnumerable<Exam>> FussyQuery(string name, string code) =>
+            await Get<Exam[]>($"fussyquery?name={Uri.EscapeDataString(name ?? "")}&code={Uri.EscapeDataString(code ?? "")}");
+
+        public async Task<IEnumerable<Exam>> Search(ExamFilter filter) => await Post<Exam[]>("searchexam", filter);
+
+        public Task<bool> Delete(string examUid) => Delete<bool>($"deleteexam/{Uri.EscapeDataString(examUid)}");
+
+        public Task<string> PublishReport(Report report) => Post<string>("api/report/publish", report);
+
+        public Task<bool> RecallReport(string examUid) => Post<bool>($"api/report/recall/{Uri.EscapeDataString(examUid)}", null);
+
+        public async Task<object> UploadExamFile(string path)
+        {
+            using (var file = File.OpenRead(path))
+                return await Post<object>($"uploadexamfile/{Uri.EscapeDataString(Path.GetFileName(path))}", new StreamContent(file));
+        }
     }
 
     public class PatientServiceProxy : ServiceProxy, IPatientService
@@ -39,6 +64,19 @@ namespace Telvevan.FibroViewLite.Client
         public Task<Patient> Create(Patient patient) => Post<Patient>("createpatient", patient);
 
         public Task<bool> Update(Patient patient) => Post<bool>("updatepatient", patient);
+
+        public async Task<IEnumerable<Patient>> GetAll(bool force = false) => await Get<Patient[]>("allpatients");
+
+        public async Task<Patient> GetById(string id) =>
+            (await Get<Patient[]>($"patientbyid/{Uri.EscapeDataString(id)}"))?.FirstOrDefault();
+
+        // The service reads the IDs as numbers; JSON strings of numbers read as numbers too.
+        public async Task<IEnumerable<Patient>> GetByIds(IEnumerable<string> ids) => await Post<Patient[]>("patientbyids", ids);
+
+        public Task<PaginationResponse<Patient>> QueryPatientsWithPagination(int pageSize, int pageIndex, PatientFilter filter) =>
+            Post<PaginationResponse<Patient>>($"querypatientswithpagination/{pageSize}/{pageIndex}", filter);
+
+        public Task<bool> DeleteById(int id) => Get<bool>($"deletepatientbyid/{id}");
     }
 
     public class ReportingServiceProxy : ServiceProxy, IReportingService

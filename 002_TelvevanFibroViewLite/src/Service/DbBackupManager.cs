@@ -6,6 +6,8 @@ using System.Threading;
 using Dapper;
 using Telvevan.Core;
 using Telvevan.Core.Data;
+using Telvevan.Core.Messaging;
+using Telvevan.FibroViewLite.Client;
 
 namespace Telvevan.FibroViewLite.Service
 {
@@ -20,18 +22,21 @@ namespace Telvevan.FibroViewLite.Service
     }
 
     /// <summary>
-    /// Backs the SQLite database up into the workspace's backup folder.
+    /// Backs the SQLite database up into the workspace's backup folder, and tells the hub's clients when it starts
+    /// and ends.
     /// </summary>
     public class DbBackupManager : IDbBackupManager
     {
         private readonly IDBProvider _db;
         private readonly IServerWorkspace _workspace;
         private readonly ILogger _log;
+        private readonly IMessageHubProxy _hub;
         private Timer _timer;
         private int _intervalMinutes;
 
-        public DbBackupManager(IDBProvider db, IServerWorkspace workspace, ILogger log)
+        public DbBackupManager(IDBProvider db, IServerWorkspace workspace, ILogger log, IMessageHubProxy hub)
         {
+            _hub = hub;
             _db = db;
             _workspace = workspace;
             _log = log;
@@ -62,8 +67,10 @@ namespace Telvevan.FibroViewLite.Service
                 var builder = new DbConnectionStringBuilder { ConnectionString = _db.ConnectionString };
                 var name = Path.GetFileNameWithoutExtension(builder["Data Source"].ToString());
                 var file = Path.Combine(_workspace.BackupRoot.FullName, $"{name}.{DateTime.Now:yyyyMMddHHmmss}.db");
+                _hub.Broadcast("OnServerEventArrived", new ServerEventArgs { EventType = ServerEventType.DataBackupStarted }).Forget(_log);
                 using (var connection = _db.CreateConnection())
                     connection.Execute("VACUUM INTO @file", new { file });
+                _hub.Broadcast("OnServerEventArrived", new ServerEventArgs { EventType = ServerEventType.DataBackupCompleted }).Forget(_log);
                 _log.Info($"Database backed up to {file}.");
             }
             catch (Exception e)

@@ -23,6 +23,10 @@ namespace Telvevan.FibroViewLite.Service
         }
 
         public event EventHandler<ExamEventArgs> OnExamChanged;
+        public event EventHandler<WorklistEventArgs> OnWorklistChanged;
+
+        // The service's own events go to the hub's clients only (see DbBackupManager).
+        event EventHandler<ServerEventArgs> INotificationService.OnServerEventArrived { add { } remove { } }
 
         public void Start()
         {
@@ -37,6 +41,7 @@ namespace Telvevan.FibroViewLite.Service
 
         public void NotifyWorklistChanged(WorklistChange change)
         {
+            OnWorklistChanged?.Invoke(this, new WorklistEventArgs { Change = change });
             _hub.Broadcast("OnWorklistChanged", change).Forget(_log);
         }
     }

@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Program.Tests.Service;
+using Telvevan.Core;
+using Telvevan.Core.Data;
+using Telvevan.FibroViewLite.Client;
+using Telvevan.Scores;
+using Xunit;
+
+namespace Program.Tests.Client
+{
+    /// <summary>
+    /// The desktop's jobs through its service layer, against the service on loopback.
+    /// </summary>
+    [Collection("Service")]
+    public class ClientTests
+    {
+        private readonly ServiceFixture _service;
+        private readonly IConfiguration _config;
+        private readonly IWebClient _web = new WebClient();
+
+        public ClientTests(ServiceFixture service)
+        {
+            _service = service;
+            var folder = Path.Combine(service.Workspace, "desktop-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            _config = new HybridConfiguration(Path.Combine(folder, "config.json"), Path.Combine(folder, "defaults.json"));
+            _config.SetValue("Server.EndPoint", service.Url);
+        }
+
+        private static async Task<T> Within<T>(Task<T> task)
+        {
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(30))));
+            return task.Result;
+        }
+
+        [Fact]
+        public async Task PingsAndConnects()
+        {
+            var manager = new ClientServiceManager(_web, _config, new NotificationServiceProxy());
+            var connected = new TaskCompletionSource<bool>();
+            manager.ServiceConnected += (s, e) => connected.TrySetResult(true);
+
+            Assert.True(await manager.PingAsync(_service.Url + "ping"));
+            Assert.False(await manager.PingAsync(_service.Url + "nothing-here"));
+            await manager.Connect(_service.Url);
+
+            Assert.True(await Within(connected.Task));
+            Assert.True(manager.IsConnected);
+            Assert.Equal(_service.Url.TrimEnd('/'), manager.GetServiceEndpoint());
+        }
+
+        [Fact]
+        public async Task LoginIsRefusedAsUnlicensed()
+        {
+            var users = new UserManager(_web, _config);
+            var manager = new ClientServiceManager(_web, _config, new NotificationServiceProxy());
+
+            Assert.Equal(AuthStatus.Unlicensed, await users.Login(_service.Url, "admin", "admin"));
+            Assert.Equal(AuthStatus.Refused, await users.Login(_service.Url, "admin", "wrong"));
+            Assert.Null(users.CurrentUser);
+            Assert.False((await manager.GetActivationInfoAsync()).IsActivated);
+            Assert.False((await manager.ApplyLicense("not a licence")).IsActivated);
+        }
+
+        [Fact]
+        public async Task AnExamQueriedByPredicateReachesTheLicenceGate()
+        {
+            var exams = new ExamServiceProxy(_web, _config);
+            var since = DateTimeOffset.Now.AddDays(-7);
+
+            var refusal = await Assert.ThrowsAsync<HttpRequestException>(() => exams.Query(e => e.Date > since && e.IsDeleted == null, true));
+            Assert.Equal("no valid license", refusal.Message);
+        }
+
+        [Fact]
+        public async Task AnExamIsAssignedAndItsChangeArrives()
+        {
+            var notifications = new NotificationServiceProxy();
+            var manager = new ClientServiceManager(_web, _config, notifications);
+            var exams = new ExamServiceProxy(_web, _config);
+            var uid = Guid.NewGuid().ToString("N");
+            var assigned = new TaskCompletionSource<ExamChange>();
+            notifications.OnExamChanged += (s, e) =>
+            {
+                if (e.ExamChange.Type == ExamChange.ExamChangeType.PatientAssigned && e.ExamChange.ExamUID == uid)
+                    assigned.TrySetResult(e.ExamChange);
+            };
+            await manager.Connect(_service.Url);
+            var patient = await new PatientServiceProxy(_web, _config).Create(new Patient { FirstName = "Wang", LastName = "Fang", Code = uid });
+            await exams.Create(new Exam { ExamUID = uid, Date = DateTimeOffset.Now, DeviceSerialNumber = "F60001" });
+
+            Assert.True(await exams.AssignToPatient(uid, patient.ID));
+
+            Assert.Equal(patient.ID, (await Within(assigned.Task)).PatientId);
+            Assert.Equal(uid, (await exams.GetById(uid)).Code);
+        }
+
+        [Fact]
+        public async Task AWorklistIsCreatedAndFoundByRange()
+        {
+            var worklists = new WorklistServiceProxy(_web, _config);
+            var created = await worklists.Create(new Worklist { Active = true, TargetDevice = "F60001" });
+
+            var found = await worklists.GetByRange(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddHours(1), null);
+
+            Assert.Contains(created.Uid, found.Select(w => w.Uid));
+            Assert.DoesNotContain(created.Uid, (await worklists.GetByRange(DateTime.UtcNow.AddHours(1), null, null)).Select(w => w.Uid));
+        }
+
+        [Fact]
+        public void TheFastScoreOfAKnownCase()
+        {
+            // x = -1.65 + 1.07 ln 50 + 2.66e-8 * 300^3 - 63.3 / 10 = -3.0759; e^x / (1 + e^x) = 0.0441
+            Assert.Equal(0.0441, ScoreCaculator.Fast(10, 300, 50).FAST, 4);
+        }
+    }
+}
