@@ -90,13 +90,15 @@ namespace Program.Tests.Client
                     assigned.TrySetResult(e.ExamChange);
             };
             await manager.Connect(_service.Url);
-            var patient = await new PatientServiceProxy(_web, _config).Create(new Patient { FirstName = "Wang", LastName = "Fang", Code = uid });
+            var patients = new PatientServiceProxy(_web, _config);
+            var patient = await patients.Create(new Patient { FirstName = "Wang", LastName = "Fang", Code = uid });
             await exams.Create(new Exam { ExamUID = uid, Date = DateTimeOffset.Now, DeviceSerialNumber = "F60001" });
 
             Assert.True(await exams.AssignToPatient(uid, patient.ID));
 
             Assert.Equal(patient.ID, (await Within(assigned.Task)).PatientId);
             Assert.Equal(uid, (await exams.GetById(uid)).Code);
+            Assert.True(await patients.DeleteById(patient.ID));
         }
 
         [Fact]
