@@ -67,6 +67,34 @@ namespace Program.Tests.Client
         }
 
         [Fact]
+        public async Task APatientIsCreatedPagedAndDeleted()
+        {
+            var patients = new PatientServiceProxy(_web, _config);
+            var name = "Paged" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var patient = await patients.Create(new Patient { FirstName = name, LastName = "Li", Code = name, Gender = Gender.F });
+
+            var page = await patients.QueryPatientsWithPagination(10, 0, new PatientFilter { PatientName = name });
+            Assert.Equal(patient.ID, page.Data.Single().ID);
+            Assert.Equal(1, page.ItemsCount);
+            Assert.Equal(name, (await patients.GetByIds(new[] { patient.ID.ToString() })).Single().FirstName);
+
+            Assert.True(await patients.DeleteById(patient.ID));
+            Assert.Empty((await patients.QueryPatientsWithPagination(10, 0, new PatientFilter { PatientName = name })).Data);
+        }
+
+        [Fact]
+        public async Task StatisticsAreRead()
+        {
+            var exams = new ExamServiceProxy(_web, _config);
+            await exams.Create(new Exam { ExamUID = Guid.NewGuid().ToString("N"), Date = DateTimeOffset.Now, StiffnessMedianValue = 55, CAPMedian = 250 });
+            var reporting = new ReportingServiceProxy(_web, _config);
+
+            Assert.True((await reporting.GetExamStatistics()).Single(s => s.ExamDate.Date == DateTime.Now.Date).ExamCount >= 1);
+            Assert.Contains(5.5, await reporting.GetStiffnessStatistics());
+            Assert.Contains(250.0, await reporting.GetCapStatistics());
+        }
+
+        [Fact]
         public async Task AnExamQueriedByPredicateReachesTheLicenceGate()
         {
             var exams = new ExamServiceProxy(_web, _config);
