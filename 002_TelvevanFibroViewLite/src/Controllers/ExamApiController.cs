@@ -301,7 +301,7 @@ namespace Telvevan.FibroViewLite.Controllers
                 var ret = await _dbContext.ExamRepo.Connection.ExecuteAsync("update exam set firstname=@firstname, ContactNumber=@contactnumber, Code=@code, lastname=@lastname, gender=@gender, dateofbirthvalue=@birth, patientid=@patientid where examuid = @id",
                     new
                     {
-                        id = examuid,
+                        Id = examuid,
                         patientid,
                         firstname = patient.FirstName,
                         lastname = patient.LastName,
