@@ -142,7 +142,7 @@ namespace Telvevan.FibroViewLite.Desktop.BarCodeScanner
                     _logger.Info("Serial port opened: " + portName);
                 }
             }
-            catch (ManagementException ex)
+            catch (Exception ex)
             {
                 SerialPort = null;
                 _logger.Error(ex);

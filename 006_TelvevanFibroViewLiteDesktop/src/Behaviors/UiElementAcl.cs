@@ -83,7 +83,7 @@ namespace Telvevan.FibroViewLite.Desktop.Behaviors
         /// with &gt;=.
         /// </summary>
         public static readonly DependencyProperty RoleProperty =
-            DependencyProperty.Register("Role", typeof(RoleEnum), typeof(UIElement),
+            DependencyProperty.RegisterAttached("Role", typeof(RoleEnum), typeof(UIElement),
                 new PropertyMetadata(default(RoleEnum), OnRoleChanged));
 
         public static RoleEnum GetRole(DependencyObject obj)

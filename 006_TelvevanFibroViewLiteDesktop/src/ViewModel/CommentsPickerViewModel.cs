@@ -65,6 +65,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 {
                     // An empty script file is created so a later load finds a file; ScriptCode
                     // then stays empty.
+                    Directory.CreateDirectory(Path.GetDirectoryName(scriptPath));
                     File.Create(scriptPath).Close();
                 }
             }

@@ -86,7 +86,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         {
             try
             {
-                var exams = await _examService.Query(exam => (!exam.PatientId.HasValue));
+                var exams = await _examService.Query(exam => string.IsNullOrEmpty(exam.PatientId));
 
                 Count = exams.Count();
 

@@ -49,6 +49,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         private List<Stream> _streams = new List<Stream>();
         private string lastModel = string.Empty;
         private IUserManager _userManager;
+        private ActivationInfo _activationInfo;
         public DateTimeOffset? _prevExamTime;
 
         public DateTimeOffset? _nextExamTime;
@@ -123,6 +124,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                                      
             this._serviceManager = this._container.Resolve<IServiceManager>();
             this._examNotification.OnExamChanged += OnExamChanged;
+            this._serviceManager.Activated += (s, e) => _activationInfo = e.ActivationInfo;
             _configuration.Changed += Configuration_Changed;
             this._userManager = this._container.Resolve<IUserManager>();
             // Exams, activation info and templates are loaded only after a login. Before that the
@@ -1792,11 +1794,11 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                     {
                         reportSource.Parameters.Add(new Parameter($"USImage{i}", files[i - 1]));
                     }
-                    // Slots after the stored images are filled with "blank.png" up to USImage4.
-                    // With two images, USImage3 and USImage4 get the placeholder.
+                    // Slots after the stored images are filled with "blank.png" up to USImage6.
+                    // With two images, USImage3 to USImage6 get the placeholder.
                     if (files.Length < 6)
                     {
-                        for (int i = files.Length + 1; i <= 4; i++)
+                        for (int i = files.Length + 1; i <= 6; i++)
                         {
                             reportSource.Parameters.Add(new Parameter($"USImage{i}", "blank.png"));
                         }
@@ -2337,7 +2339,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
                         // The service returns a relative path. The server endpoint and the current
                         // UI culture are added to it to form the link shown to the user.
-                        url = _configuration.GetStringValue("Server.EndPoint") + url + "&language=" + CultureInfo.CurrentCulture.Name;
+                        url = _configuration.GetStringValue("Server.EndPoint")?.TrimEnd('/') + url + "&language=" + CultureInfo.CurrentCulture.Name;
 
                         this.ExecuteOnUIThread((u) => {
                             var msg = Resources.Message_Publish_Report + Environment.NewLine + u;

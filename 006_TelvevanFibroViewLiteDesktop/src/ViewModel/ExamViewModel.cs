@@ -3,10 +3,8 @@ using Telvevan.Core.Data;
 using Telvevan.Core.Enums;
 using Telvevan.Core.Helpers;
 using Telvevan.Core.Presentation;
-using Telvevan.FibroViewLite.Desktop.UI;
 using Telvevan.FibroViewLite.Plugin;
 using Telvevan.FibroViewLite.Client;
-using Telvevan.FibroViewLite.Client.Local;
 using Telvevan.FSConnect.Localization;
 using System;
 using System.Collections.Generic;
@@ -737,7 +735,6 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             get { return !string.IsNullOrEmpty(this._exam.PatientId); }
             set
             {
-                IsAssigned = value;
                 OnPropertyChanged("IsAssigned");
             }
         }
@@ -747,7 +744,6 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             get { return !string.IsNullOrEmpty(this._exam.WorklistUid); }
             set
             {
-                IsWorklistLinked = value;
                 OnPropertyChanged("IsWorklistLinked");
             }
         }
@@ -852,14 +848,14 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             OnPropertyChanged("ContactNumberMask");
             OnPropertyChanged("DateOfBirth");
             OnPropertyChanged("PatientCode");
-            OnPropertyChanged("PatientFirstName");
+            OnPropertyChanged("PatientFirstname");
             OnPropertyChanged("PatientLasName");
             OnPropertyChanged("PatientName");
             OnPropertyChanged("Name");
             OnPropertyChanged("Gender");
             OnPropertyChanged("DisplayGender");
             OnPropertyChanged("DateOfBirthString");
-            OnPropertyChanged("CheckupPatientNo");
+            OnPropertyChanged("CheckUpPatientNo");
         }
 
         public void UpdateNameStyle()

@@ -169,7 +169,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             if (ValidateModel(nameof(UserName), nameof(Password), nameof(ServerEndpoint)))
             {
                 string serverUrl = $"http://{ServerEndpoint}/";
-                var serverOk = await _serviceManager.PingAsync(serverUrl + "/ping");
+                var serverOk = await _serviceManager.PingAsync(serverUrl + "ping");
                 if (serverOk)
                 {
                     var status = await _userManager.Login(serverUrl, UserName, Password);

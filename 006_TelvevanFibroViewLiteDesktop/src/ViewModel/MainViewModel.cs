@@ -385,12 +385,12 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 LogManagementView = view;
                 AddView(REGION_CONFIGURATION, LogManagementView);
             }
-            if (_container.TryResolveNamed<IView>("LogManagementModuleDeviceManagementView", out view))
+            if (_container.TryResolveNamed<IView>("DataManagementModuleDataManagementView", out view))
             {
                 DataManagementView = view;
                 AddView(REGION_CONFIGURATION, DataManagementView);
             }
-            if (_container.TryResolveNamed<IView>("LogManagementModuleDeviceManagementView", out view))
+            if (_container.TryResolveNamed<IView>("DataManagementModuleDataStatisticsView", out view))
             {
                 DataStatisticsView = view;
                 AddView(REGION_CONFIGURATION, DataStatisticsView);
@@ -423,7 +423,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
             try
             {
-                string DiskUrl = " " + _configuration.GetValue<string>("Server.EndPoint") + "/" + _configuration.GetStringValue("OtherSetting.Server.DiskUrl");
+                string DiskUrl = _configuration.GetValue<string>("Server.EndPoint")?.TrimEnd('/') + "/" + _configuration.GetStringValue("OtherSetting.Server.DiskUrl");
                 var disk = await _webClient.Post<FSConnect.ServerManagementModule.Http.DiskInfo>(DiskUrl);
                 // An empty reply returns early, so the disk name, space and percentage keep their
                 // last shown values.

@@ -1,7 +1,6 @@
 using Telvevan.Core;
 using Telvevan.Core.Presentation;
 using Telvevan.FibroViewLite.Client;
-using Telvevan.FibroViewLite.Desktop.Utilities;
 using Microsoft.Win32;
 using System;
 using System.ComponentModel;

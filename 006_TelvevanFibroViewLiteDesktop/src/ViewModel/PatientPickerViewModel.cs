@@ -6,7 +6,6 @@ using Telvevan.FSConnect.Localization;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using Telvevan.FibroViewLite.Desktop.Views.HDPatientView;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -294,7 +294,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             if (payload.StartsWith("http://ap.clinic-qr.example", StringComparison.OrdinalIgnoreCase)
                 || payload.StartsWith("https://ap.clinic-qr.example", StringComparison.OrdinalIgnoreCase))
             {
-                worklist = _qrcodeService.ParseMessage(new QRCode()
+                worklist = _qrcodeService.ParseMessage(new Telvevan.QRCode.QRCode()
                 {
                     Content = payload
                 }, QRCodeParseOptions.Participation

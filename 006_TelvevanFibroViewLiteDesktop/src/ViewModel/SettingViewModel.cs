@@ -1352,7 +1352,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 				if (obj.Payload is ReportTemplateModel reportTemplateModel)
 				{
 					reportTemplateModel.SelectionName = reportTemplateModel.DisplayName;
-					_reportTemplateManager.Add(reportTemplateModel, notify: false);
+					_reportTemplateManager.Add(reportTemplateModel, save: false);
 					ReportTemplates?.Insert(0, reportTemplateModel);
 					ReportTemplate = reportTemplateModel.File;
 					SetValue<IList<ReportTemplateModel>>(ReportTemplatesSourceConfigKey, ReportTemplates);
@@ -1544,7 +1544,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		/// </summary>
 		private void LaunchDesigner()
 		{
-			if (System.Diagnostics.Process.GetProcessesByName("Telerik.ReportDesigner.exe").Length != 0)
+			if (System.Diagnostics.Process.GetProcessesByName("Telerik.ReportDesigner").Length != 0)
 			{
 				_messageService.ShowMessage(Resources.Message_DesignerIsRunning, 2000, 80);
 			}
@@ -1739,6 +1739,20 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			// Keeps ActivationInfo current when activation completes elsewhere while this screen
 			// is open.
 			_serviceManager.Activated += ServiceManager_Activated;
+		}
+
+		/// <summary>
+		/// Drops the unsaved edits: a new copy of the configuration (and a template manager on it), no dirty marks, the
+		/// templates and activation read again, and every bound property refreshed.
+		/// </summary>
+		private void Reset()
+		{
+			_copy = base._configuration.Clone();
+			_reportTemplateManager = _container.Resolve<IReportTemplateManager>(new NamedParameter("conf", _copy));
+			_dirtyCheck.Clear();
+			_serviceManager.Activated -= ServiceManager_Activated;
+			Init();
+			OnPropertyChanged(string.Empty);
 		}
 
 		private void ServiceManager_Activated(object sender, ActivationEventArgs e)

@@ -1067,14 +1067,14 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 file.Append(@"\");
                 // The viewer is launched through its ClickOnce application reference under the
                 // Start Menu programs folder.
-                file.Append(@"Telvevan.FSConnect.US.appref-ms ");
+                file.Append(@"Telvevan.FSConnect.US.appref-ms");
 
                 var command = file.ToString();
-                // Arguments are pipe-separated: name|gender|birth date|pid|folder. Every space is
-                // removed from the whole string, so "Ann Lee" becomes "AnnLee", and a folder path
-                // loses its spaces too.
-                var args = @$"{p.FullName?.Trim(' ')}|{ParseGender(p.Gender)}|{p.DateOfBirth?.ToString("yyyy-MM-dd")}|{ParsePid(p)}|{ParseFolder(p)}";
-                Process.Start(command, args.Replace(" ", ""));
+                // Arguments are pipe-separated: name|gender|birth date|pid|folder, quoted as the one
+                // argument the viewer reads. Spaces are removed from the name, so "Ann Lee" becomes
+                // "AnnLee"; the folder path keeps its own.
+                var args = @$"{p.FullName?.Replace(" ", "")}|{ParseGender(p.Gender)}|{p.DateOfBirth?.ToString("yyyy-MM-dd")}|{ParsePid(p)}|{ParseFolder(p)}";
+                Process.Start(command, "\"" + args + "\"");
 
             }
             catch (Exception ex)
