@@ -41,7 +41,7 @@ namespace Telvevan.FibroViewLite.Controllers
                         var trustee = share.Trustees?.FirstOrDefault(t => t.Permission == SharePermission.ReadWrite || t.Permission == SharePermission.FullControl);
                         return Json(new
                         {
-                            Path = $"\\\\{Environment.MachineName}\\{share.NetName}"
+                            Name = $"\\\\{Environment.MachineName}\\{share.NetName}"
                         });
                     }
                 }

@@ -7,6 +7,7 @@ using Program.Tests.Service;
 using Telvevan.Core;
 using Telvevan.Core.Data;
 using Telvevan.FibroViewLite.Client;
+using Telvevan.QRCode;
 using Telvevan.Scores;
 using Xunit;
 
@@ -139,6 +140,20 @@ namespace Program.Tests.Client
 
             Assert.Contains(created.Uid, found.Select(w => w.Uid));
             Assert.DoesNotContain(created.Uid, (await worklists.GetByRange(DateTime.UtcNow.AddHours(1), null, null)).Select(w => w.Uid));
+        }
+
+        [Fact]
+        public void ARegistrationCodeIsRead()
+        {
+            var code = new QRCode { Content = "https://ap.clinic-qr.example/r?Id=W42&Name=%E6%9D%8E%E5%9B%9B&Gender=2&BirthDate=1990-05-02&ESPass=P7" };
+
+            var payload = new QRCodeService<ParticipationPayload>().ParseMessage(code, QRCodeParseOptions.Participation | QRCodeParseOptions.Name | QRCodeParseOptions.Birth);
+
+            Assert.Equal("W42", payload.Id);
+            Assert.Equal("李四", payload.Name);
+            Assert.Equal(new DateTime(1990, 5, 2), payload.BirthDate.Value.Date);
+            Assert.Null(payload.Gender);
+            Assert.Null(payload.ESPass);
         }
 
         [Fact]
