@@ -22,11 +22,12 @@ namespace Telvevan.FibroViewLite.Client
         private readonly NotificationServiceProxy _notifications;
         private HubConnection _connection;
 
-        public ClientServiceManager(IWebClient webClient, IConfiguration config, NotificationServiceProxy notifications)
+        /// <param name="notifications">The desktop's <see cref="NotificationServiceProxy"/>, which raises what the hub tells.</param>
+        public ClientServiceManager(IWebClient webClient, IConfiguration config, INotificationService notifications)
         {
             _webClient = webClient;
             _config = config;
-            _notifications = notifications;
+            _notifications = (NotificationServiceProxy)notifications;
         }
 
         public event EventHandler<ActivationEventArgs> Activated;
@@ -284,7 +285,7 @@ namespace Telvevan.FibroViewLite.Client
 
         public async Task<T> Get<T>(string key)
         {
-            var value = await Get<JToken>($"api/config/{Uri.EscapeDataString(key)}");
+            var value = await base.Get<JToken>($"api/config/{Uri.EscapeDataString(key)}");
             return value == null || value.Type == JTokenType.Null ? default(T) : value.ToObject<T>();
         }
 

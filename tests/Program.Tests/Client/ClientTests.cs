@@ -131,6 +131,16 @@ namespace Program.Tests.Client
         }
 
         [Fact]
+        public async Task ServerSettingsAreSetAndRead()
+        {
+            var settings = new ConfigurationServiceProxy(_web, _config);
+            await settings.Set("Desktop", new System.Collections.Generic.Dictionary<string, object> { ["Reporting.Standard.InstitutionId"] = "H-7" });
+
+            Assert.Equal("H-7", await settings.Get<string>("Reporting.Standard.InstitutionId"));
+            Assert.Equal(0, await settings.Get<int>("NoSuchSetting"));
+        }
+
+        [Fact]
         public async Task AWorklistIsCreatedAndFoundByRange()
         {
             var worklists = new WorklistServiceProxy(_web, _config);
