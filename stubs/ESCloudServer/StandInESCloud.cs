@@ -33,10 +33,15 @@ namespace ESCloudServer
         /// <summary>The path and query of every call, patient look-ups and uploads, oldest first.</summary>
         public IList<string> Requests { get { lock (_requests) return _requests.ToList(); } }
 
-        /// <summary>Holds a patient record (ID, FirstName, LastName, Gender, DateOfBirth ..., ReferenceCode).</summary>
+        /// <summary>Holds a patient record (ID, FirstName, LastName, Gender, DateOfBirth ..., ReferenceCode), in place of
+        /// the one of the same ID.</summary>
         public void Add(JObject patient)
         {
-            lock (_patients) _patients.Add(patient);
+            lock (_patients)
+            {
+                _patients.RemoveAll(p => JToken.DeepEquals(p["ID"], patient["ID"]));
+                _patients.Add(patient);
+            }
         }
 
         private void Serve()

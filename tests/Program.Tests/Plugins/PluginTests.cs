@@ -11,8 +11,10 @@ using Autofac;
 using ESCloudServer;
 using FubarDev.FtpServer;
 using FubarDev.FtpServer.FileSystem.DotNet;
+using MsgPack.Serialization;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Program.Tests.Service;
 using Telerik.Reporting.Processing;
 using Telvevan.Core;
@@ -20,6 +22,7 @@ using Telvevan.Core.Data;
 using Telvevan.FibroViewLite;
 using Telvevan.FibroViewLite.Client;
 using Telvevan.FibroViewLite.Plugin;
+using Telvevan.FibroViewLite.Service;
 using Xunit;
 
 namespace Program.Tests.Plugins
@@ -97,6 +100,51 @@ namespace Program.Tests.Plugins
         }
 
         [Fact]
+        public async Task AnImportedExamWhoseCodeTheESCloudKnowsGetsItsPatientCreatedAndAssigned()
+        {
+            var code = "ES" + Uid();
+            using (var cloud = new StandInESCloud(ServiceFixture.FreePort()))
+            {
+                cloud.Add(new JObject { ["ID"] = 7001, ["FirstName"] = "王小明", ["ReferenceCode"] = code });
+                Exam exam, again;
+                try
+                {
+                    await Set(("Plugin.ESCloud.Enabled", true), ("Plugin.ESCloud.UrlPatientInfo", cloud.Url + "patientinfo"));
+                    exam = await Import(code, e => e.PatientId != null);
+                    // The cloud's record changed: a later exam of the code updates the same patient.
+                    cloud.Add(new JObject { ["ID"] = 7001, ["FirstName"] = "Wang Ming", ["ReferenceCode"] = code });
+                    again = await Import(code, e => e.PatientId != null && e.FirstName == "Ming");
+                }
+                finally
+                {
+                    await Set(("Plugin.ESCloud.Enabled", false));
+                }
+                Assert.Equal(new[] { "/patientinfo/" + code, "/patientinfo/" + code }, cloud.Requests);
+                var patient = JsonConvert.DeserializeObject<Patient[]>(await _service.Client.GetStringAsync("allpatients")).Single(p => p.ESCloudID == code);
+                Assert.Equal(new object[] { "7001", "Wang", "Ming", patient.ID.ToString(), patient.ID.ToString() },
+                    new object[] { patient.Code, patient.LastName, patient.FirstName, exam.PatientId, again.PatientId });
+            }
+        }
+
+        [Fact]
+        public async Task BindExamPatientAssignsAStoredExamToThePatientOfItsCode()
+        {
+            var code = "B" + Uid();
+            var created = await _service.Client.PostAsync("createpatient", new StringContent(
+                JsonConvert.SerializeObject(new Patient { Code = code, FirstName = "Bea" }), Encoding.UTF8, "application/json"));
+            var patient = JsonConvert.DeserializeObject<Patient>(await created.Content.ReadAsStringAsync());
+            try
+            {
+                await Set(("Plugin.BindExamPatient.Enabled", true));
+                Assert.Equal(patient.ID.ToString(), (await Import(code, e => e.PatientId != null)).PatientId);
+            }
+            finally
+            {
+                await Set(("Plugin.BindExamPatient.Enabled", false));
+            }
+        }
+
+        [Fact]
         public async Task WithTheESCloudDisabledNothingIsAskedAndThePatientSearchEndsWithoutAResult()
         {
             using (var cloud = new StandInESCloud(ServiceFixture.FreePort()))
@@ -142,6 +190,24 @@ namespace Program.Tests.Plugins
                     await Set(("Plugin.FTPUpload.Enabled", false));
                     await ftp.StopAsync(CancellationToken.None);
                 }
+            }
+        }
+
+        /// <summary>Uploads an archive of a new exam with the code, and waits until the stored exam is as asked.</summary>
+        private async Task<Exam> Import(string code, Func<Exam, bool> until)
+        {
+            var uid = "X" + Uid();
+            var qr = new EsQRCode { FirstName = "Bo", ExamUID = uid, DeviceModel = 'F', Code = code, Gender = 'M' };
+            var archive = ExamImportTests.Archive(ExamImportTests.QRText("2", MessagePackSerializer.Get<EsQRCode>().PackSingleObject(qr)),
+                new Dictionary<string, byte[]> { ["ImageReport.png"] = ExamImportTests.Png(1600, 1600) });
+            (await _service.Client.PostAsync($"uploadexamfile/{uid}.fibx2", new ByteArrayContent(archive))).EnsureSuccessStatusCode();
+            var deadline = DateTime.UtcNow + Wait;
+            while (true)
+            {
+                var exam = JsonConvert.DeserializeObject<Exam[]>(await _service.Client.GetStringAsync("exambyid/" + uid)).SingleOrDefault();
+                if (exam != null && until(exam) || DateTime.UtcNow > deadline)
+                    return exam;
+                await Task.Delay(200);
             }
         }
 

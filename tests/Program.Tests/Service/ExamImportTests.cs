@@ -145,7 +145,7 @@ namespace Program.Tests.Service
         }
 
         /// <summary>The device's text: a link ending in the version and the Base32 payload.</summary>
-        private static string QRText(string version, byte[] payload)
+        internal static string QRText(string version, byte[] payload)
         {
             const string alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
             var text = new StringBuilder("http://localhost/api/echo/" + version + "/");
@@ -159,7 +159,7 @@ namespace Program.Tests.Service
             return text.ToString();
         }
 
-        private static byte[] Archive(string qrText, Dictionary<string, byte[]> images)
+        internal static byte[] Archive(string qrText, Dictionary<string, byte[]> images)
         {
             var writer = new BarcodeWriter { Format = BarcodeFormat.QR_CODE, Options = { Width = 400, Height = 400 } };
             using (var qr = writer.Write(qrText))
@@ -176,7 +176,7 @@ namespace Program.Tests.Service
             return zip.ToArray();
         }
 
-        private static byte[] Png(int width, int height)
+        internal static byte[] Png(int width, int height)
         {
             using (var image = new Bitmap(width, height))
                 return Png(image);
