@@ -121,6 +121,7 @@ namespace Program.Tests.Plugins
                 }
                 Assert.Equal(new[] { "/patientinfo/" + code, "/patientinfo/" + code }, cloud.Requests);
                 var patient = JsonConvert.DeserializeObject<Patient[]>(await _service.Client.GetStringAsync("allpatients")).Single(p => p.ESCloudID == code);
+                await _service.Client.GetStringAsync($"deletepatientbyid/{patient.ID}");
                 Assert.Equal(new object[] { "7001", "Wang", "Ming", patient.ID.ToString(), patient.ID.ToString() },
                     new object[] { patient.Code, patient.LastName, patient.FirstName, exam.PatientId, again.PatientId });
             }
@@ -141,6 +142,7 @@ namespace Program.Tests.Plugins
             finally
             {
                 await Set(("Plugin.BindExamPatient.Enabled", false));
+                await _service.Client.GetStringAsync($"deletepatientbyid/{patient.ID}");
             }
         }
 
@@ -167,29 +169,27 @@ namespace Program.Tests.Plugins
                 .Configure<DotNetFileSystemOptions>(o => o.RootPath = root)
                 .Configure<FtpServerOptions>(o => { o.ServerAddress = "127.0.0.1"; o.Port = port; })
                 .AddFtpServer(builder => builder.UseDotNetFileSystem().EnableAnonymousAuthentication());
-            using (var provider = services.BuildServiceProvider())
+            // The provider is left undisposed: disposing it races with the server's closing connections.
+            var ftp = services.BuildServiceProvider().GetRequiredService<IFtpServerHost>();
+            await ftp.StartAsync(CancellationToken.None);
+            var name = Uid() + ".fibx2";
+            try
             {
-                var ftp = provider.GetRequiredService<IFtpServerHost>();
-                await ftp.StartAsync(CancellationToken.None);
-                var name = Uid() + ".fibx2";
-                try
-                {
-                    await Set(("Plugin.FTPUpload.Enabled", true), ("Plugin.FTPUpload.Server", $"ftp://127.0.0.1:{port}/"),
-                        ("Plugin.FTPUpload.Username", "anonymous"), ("Plugin.FTPUpload.Password", "test@example.org"));
-                    var file = Path.Combine(_service.Workspace, name);
-                    File.WriteAllText(file, "exam archive");
-                    File.Move(file, Path.Combine(_service.Workspace, "Monitoring", name));
-                    var uploaded = Path.Combine(root, name);
-                    var deadline = DateTime.UtcNow + Wait;
-                    while (!(File.Exists(uploaded) && new FileInfo(uploaded).Length == 12) && DateTime.UtcNow < deadline)
-                        await Task.Delay(200);
-                    Assert.Equal("exam archive", File.ReadAllText(uploaded));
-                }
-                finally
-                {
-                    await Set(("Plugin.FTPUpload.Enabled", false));
-                    await ftp.StopAsync(CancellationToken.None);
-                }
+                await Set(("Plugin.FTPUpload.Enabled", true), ("Plugin.FTPUpload.Server", $"ftp://127.0.0.1:{port}/"),
+                    ("Plugin.FTPUpload.Username", "anonymous"), ("Plugin.FTPUpload.Password", "test@example.org"));
+                var file = Path.Combine(_service.Workspace, name);
+                File.WriteAllText(file, "exam archive");
+                File.Move(file, Path.Combine(_service.Workspace, "Monitoring", name));
+                var uploaded = Path.Combine(root, name);
+                var deadline = DateTime.UtcNow + Wait;
+                while (!(File.Exists(uploaded) && new FileInfo(uploaded).Length == 12) && DateTime.UtcNow < deadline)
+                    await Task.Delay(200);
+                Assert.Equal("exam archive", File.ReadAllText(uploaded));
+            }
+            finally
+            {
+                await Set(("Plugin.FTPUpload.Enabled", false));
+                await ftp.StopAsync(CancellationToken.None);
             }
         }
 
