@@ -119,9 +119,10 @@ namespace Program.Tests.Plugins
                 {
                     await Set(("Plugin.ESCloud.Enabled", false));
                 }
-                Assert.Equal(new[] { "/patientinfo/" + code, "/patientinfo/" + code }, cloud.Requests);
                 var patient = JsonConvert.DeserializeObject<Patient[]>(await _service.Client.GetStringAsync("allpatients")).Single(p => p.ESCloudID == code);
                 await _service.Client.GetStringAsync($"deletepatientbyid/{patient.ID}");
+                // An earlier test's import may still ask for its own code.
+                Assert.Equal(2, cloud.Requests.Count(r => r == "/patientinfo/" + code));
                 Assert.Equal(new object[] { "7001", "Wang", "Ming", patient.ID.ToString(), patient.ID.ToString() },
                     new object[] { patient.Code, patient.LastName, patient.FirstName, exam.PatientId, again.PatientId });
             }
@@ -151,7 +152,7 @@ namespace Program.Tests.Plugins
         {
             using (var cloud = new StandInESCloud(ServiceFixture.FreePort()))
             {
-                await Set(("Plugin.ESCloud.UrlPatientInfo", cloud.Url + "patientinfo"));
+                await Set(("Plugin.ESCloud.Enabled", false), ("Plugin.ESCloud.UrlPatientInfo", cloud.Url + "patientinfo"));
                 var results = new List<object>();
                 await Resolve<IPluginManager>().ExecuteFirstEventType(PluginEventType.Exam_QueryDataSerivce, new Exam { Code = "C1" },
                     results.Add, new Dictionary<string, object> { ["ESCloudID"] = "C1" });
