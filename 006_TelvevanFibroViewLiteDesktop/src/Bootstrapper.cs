@@ -15,6 +15,7 @@ using Telvevan.FibroViewLite.Desktop.View;
 using Telvevan.FibroViewLite.Desktop.ViewModel;
 using Telvevan.FibroViewLite.Plugin;
 using Telvevan.FSConnect.Localization;
+using Telvevan.QRCode;
 
 namespace Telvevan.FibroViewLite.Desktop
 {
@@ -53,10 +54,11 @@ namespace Telvevan.FibroViewLite.Desktop
             builder.RegisterType<PluginManager>().As<IPluginManager>().SingleInstance();
             builder.RegisterType<WebClient>().As<IWebClient>().SingleInstance();
             builder.RegisterType<AclManager>().As<IAclManager>().SingleInstance();
-            // The client of the service (002): its proxies, user, service and notification managers.
+            // The client of the service (002): its proxies, user, service and notification managers; QR codes.
             builder.RegisterAssemblyTypes(typeof(IExamService).Assembly)
-                .Where(t => t.Namespace == typeof(IExamService).Namespace || t.Namespace == "Telvevan.QRCode")
-                .AsImplementedInterfaces().SingleInstance();
+                .Where(t => t.Namespace == typeof(IExamService).Namespace)
+                .AsImplementedInterfaces().AsSelf().SingleInstance();
+            builder.RegisterGeneric(typeof(QRCodeService<>)).As(typeof(IQRCodeService<>));
 
             var assembly = typeof(Bootstrapper).Assembly;
             builder.RegisterAssemblyTypes(assembly).Where(t => t.Name.EndsWith("ViewModel")).AsSelf();
