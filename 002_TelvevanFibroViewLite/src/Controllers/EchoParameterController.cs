@@ -30,7 +30,7 @@ namespace Telvevan.FibroViewLite.Controllers
                 var username = _config.GetStringValue("Plugin.FTPUpload.Username");
                 var password = _config.GetStringValue("Plugin.FTPUpload.Password");
                 var domain = _config.GetStringValue("Plugin.FTPUpload.Domain");
-                bool ftpCheck = IsValidFTPConnection(ftpServer, $"{domain}\\{username}", password, out _);
+                bool ftpCheck = IsValidFTPConnection(ftpServer, string.IsNullOrEmpty(domain) ? username : $"{domain}\\{username}", password, out _);
                 return Json(new
                 {
                     sharedFolder = result ? "OK" : "NotOK",

@@ -217,7 +217,7 @@ namespace Telvevan.FibroViewLite.Controllers
 
             if (!string.IsNullOrEmpty(license?.FibroScanDevices))
             {
-                return license?.FibroScanDevices?.Contains(deviceSerialNumber) ?? false;
+                return new ActivationInfo { IsActivated = true, License = license }.IsDeviceLicensed(deviceSerialNumber);
             }
 
             return true;

@@ -41,7 +41,7 @@ namespace Telvevan.FibroViewLite.Controllers
         /// <returns>License validation result</returns>
         protected LicenseValidationResult GetLicense()
         {
-            if (_license == null)
+            if (_license?.Status != LicenseStatus.SigantureValid)
             {
                 var embededPublicCert = GetEmbededPublicCert();
                 _license = LicenseValidator.Validate<FibroViewLiteLicense>(new FileInfo(_licPath), embededPublicCert);

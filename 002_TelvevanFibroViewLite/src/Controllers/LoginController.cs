@@ -52,7 +52,7 @@ namespace Telvevan.FibroViewLite.Controllers
         [HttpPost, Route("api/Login/SignIn")]
         public async Task<IHttpActionResult> SignIn(LoginOnViewModel viewModel)
         {            
-            if (string.IsNullOrEmpty(viewModel.Account) || string.IsNullOrEmpty(viewModel.Password))
+            if (string.IsNullOrEmpty(viewModel?.Account) || string.IsNullOrEmpty(viewModel.Password))
             {
                 return Error("用户名或密码错误");
             }

@@ -45,7 +45,7 @@ namespace Telvevan.FibroViewLite.Controllers
                     return Error(new ArgumentNullException(nameof(report)));
                 }
 
-                if (report.ReportBinary?.Length == 0)
+                if ((report.ReportBinary?.Length ?? 0) == 0)
                 {
                     return Error(new ArgumentNullException(nameof(report.ReportBinary)));
                 }

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Dapper;
 using Microsoft.AspNet.SignalR.Client;
@@ -11,8 +13,10 @@ using Newtonsoft.Json.Linq;
 using Telvevan.Core.Data;
 using Telvevan.Core.Data.Expression;
 using Telvevan.Core.Data.Sqlite;
+using Telvevan.Core.Licensing.License;
 using Telvevan.Core.Pagination;
 using Telvevan.FibroViewLite.Client;
+using Telvevan.FibroViewLite.Controllers;
 using Xunit;
 using static Program.Tests.Service.ServiceFixture;
 
@@ -192,6 +196,12 @@ namespace Program.Tests.Service
                          await client.GetAsync("fussyquery?name=Mei&code=")
                      })
                 Assert.Equal("no valid license", (string)(await Read<JObject>(answer))["error"]);
+
+            // Behind the gate, an exam's serial must be a whole entry of the licence's device list.
+            var check = typeof(ExamApiController).GetMethod("CheckLicense", BindingFlags.NonPublic | BindingFlags.Instance);
+            var licence = new FibroViewLiteLicense { FibroScanDevices = "1234,56" };
+            Assert.Equal(new object[] { false, true, true }, new[] { "12", "1234", "56" }
+                .Select(serial => check.Invoke(FormatterServices.GetUninitializedObject(typeof(ExamApiController)), new object[] { serial, licence })));
         }
 
         [Fact]
@@ -260,6 +270,8 @@ namespace Program.Tests.Service
             var noBody = await client.PostAsync("api/report/publish", Json(null));
             Assert.Equal(HttpStatusCode.InternalServerError, noBody.StatusCode);
             Assert.Contains("report", await noBody.Content.ReadAsStringAsync());
+            var noBinary = await client.PostAsync("api/report/publish", Json(new Report { ExamId = "none", Format = ".pdf" }));
+            Assert.Contains("ReportBinary", await noBinary.Content.ReadAsStringAsync());
 
             var noFilter = await client.GetAsync("api/report?examId=&reportId=&patientId=&patientCode=");
             Assert.Equal(HttpStatusCode.BadRequest, noFilter.StatusCode);
