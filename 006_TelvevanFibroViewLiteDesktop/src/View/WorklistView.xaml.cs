@@ -39,7 +39,7 @@ namespace Telvevan.FibroViewLite.Desktop.View
                 var apmt = dialog.Occurrence?.Appointment;
                 // Appointments starting before today only raise a warning and open nothing; the
                 // comparison is by date, so any time earlier today is still allowed.
-                if (apmt.Start.Date < DateTime.Today)
+                if (apmt?.Start.Date < DateTime.Today)
                 {
                    _vm?.ShowNotification(Core.Presentation.NotificationType.Warning, "只能预约今天及以后的检查.");
                 }

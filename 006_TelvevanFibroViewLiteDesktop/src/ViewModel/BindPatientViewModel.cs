@@ -165,7 +165,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
       {
         // The created patient is bound only when the dialog returned true and the patient has a
         // non-zero ID, which shows it was saved.
-        if (r.Result.Value)
+        if (r.Result == true)
         {
           var p = r.Payload as Patient;
           if (p != null && p.ID != 0)

@@ -282,7 +282,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
         public void SetExamReport(ExamStatisticInterval interval)
         {
-            if (_examStatisticsSource != null)
+            if (_examStatisticsSource != null && _dashboardView != null)
             {
                 IEnumerable<IGrouping<DateTime, ExamStatistic>> groups;
 

@@ -186,12 +186,12 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 Exams = new ObservableCollection<ExamViewModel>();
 
                 System.Collections.Generic.IEnumerable<Exam> exams = null;
-                if (!string.IsNullOrEmpty(PatientCode) || !string.IsNullOrEmpty(PatientName))
+                if (!string.IsNullOrEmpty(PatientCode) || !string.IsNullOrEmpty(PatientName) || !string.IsNullOrEmpty(ExamUID))
                 {
-                    // Once either the patient code or the name is set, the service's search is
+                    // Once the patient code, the name or the exam UID is set, the service's search is
                     // used and the selected period filter plays no part; the period predicate is
-                    // used only when both are empty.
-                    exams = await _examService.Search(new Telvevan.Core.Data.ExamFilter { Code = PatientCode, Name = PatientName });
+                    // used only when all are empty.
+                    exams = await _examService.Search(new Telvevan.Core.Data.ExamFilter { Code = PatientCode, Name = PatientName, ExamUID = ExamUID });
                 }
                 else
                 {

@@ -1543,8 +1543,8 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         /// <summary>
         /// Saves the selected exam to the exam service. If the exam is linked to a worklist, it
         /// then updates that worklist entry. If the patient was edited, it then updates the
-        /// patient. Only the result of the last step that runs decides whether the report is
-        /// refreshed and the dirty state is cleared.
+        /// patient. The report is refreshed and the dirty state is cleared only when every step
+        /// that runs succeeded.
         /// </summary>
         private async Task OnSaveExecuteInternal()
         {
@@ -1607,13 +1607,11 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
                 if (this.SelectedExam.IsWorklistLinked)
                 {
-                    // The worklist result replaces the exam result. A failed worklist update
-                    // therefore suppresses the report refresh even though the exam was saved.
-                    success = await this.UpdateWorklist(model);  
+                    success &= await this.UpdateWorklist(model);
                 }
                 if (this.SelectedExam.IsPatientChanged)
                 {
-                    success = await this._patientService.Update(this.SelectedExam.Patient);
+                    success &= await this._patientService.Update(this.SelectedExam.Patient);
                 }
                 if (success)
                 {
@@ -1881,7 +1879,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         {
             get
             {
-                return this._selectedExam?.ExamType == "SP";
+                return this._selectedExam?.IsSpleenExam == true;
             }
         }
 
@@ -2070,6 +2068,16 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         }
 
         public RelayCommand ExportExamCommand { get; set; }
+
+        /// <summary>
+        /// A CSV field as AppendFormat writes it, quoted with its quotes doubled when it holds a
+        /// comma, a quote or a line break.
+        /// </summary>
+        internal static string CsvField(object value)
+        {
+            var text = Convert.ToString(value);
+            return text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
+        }
         /// <summary>
         /// Exports the listed exams to a CSV file.
         /// </summary>
@@ -2100,7 +2108,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                     for (int i = 0; i < elements.Length; i++)
                     {
                         var model = elements[i];
-                        sb.AppendFormat("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12},{13},{14},{15},{16},{17},{18},{19},{20},{21},{22}",
+                        sb.Append(string.Join(",", new object[] {
                             model.UID,
                             model.Name,
                             model.PatientCode,
@@ -2124,7 +2132,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                             model.Physician,
                             model.Comments,
                             model.Source
-                            );
+                            }.Select(CsvField)));
                         sb.AppendLine();
                     }
                     sw.Stop();

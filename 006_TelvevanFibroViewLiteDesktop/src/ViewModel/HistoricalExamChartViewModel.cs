@@ -231,12 +231,12 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         }
 
         /// <summary>
-        /// SelectedExam must not be null here. An exam that is not in the list gives index -1,
-        /// which moves the window to the left edge.
+        /// No SelectedExam yet, or an exam that is not in the list, gives index -1, which moves
+        /// the window to the left edge.
         /// </summary>
         private void CalcuateSelection()
         {
-            var selectedValue = HistoricalExams.FirstOrDefault(x => x.ExamUID == SelectedExam.UID);
+            var selectedValue = HistoricalExams.FirstOrDefault(x => x.ExamUID == SelectedExam?.UID);
             var selectedIndex = HistoricalExams.IndexOf(selectedValue);
 
             int currentPos = selectedIndex;

@@ -232,7 +232,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                     //创建worklist
                     item.Patient = patient;
                     item.PatientId = patient.ID;
-                    item.SendingApplication = SelectApplyDept; //申请科室
+                    item.ApplyDeptName = SelectApplyDept; //申请科室
                     item.Indication = SelectIndication; //检查指征
                     item.ApplyDocName = SelectDoctor;
                     item.OutPatientNo = OutPatientCode;

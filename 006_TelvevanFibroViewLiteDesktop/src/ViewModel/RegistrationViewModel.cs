@@ -175,14 +175,13 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 {
                     // Devices follow the order of the serial numbers in the comma-separated
                     // "TargetDevices" setting, not the order the service returns them in. Serials
-                    // that are inactive or unknown are skipped. Entries are not trimmed, so "A, B"
-                    // looks for " B".
-                    string[] SNConfig = _container.Resolve<IConfiguration>().GetValue<string>("TargetDevices").Split(',');
+                    // that are inactive or unknown are skipped.
+                    string[] SNConfig = (_container.Resolve<IConfiguration>().GetValue<string>("TargetDevices") ?? "").Split(',');
                     Devices = new ObservableCollection<Device>();
                     IEnumerable<Device> dev = devices.Where(d => d.Active == true);
                     foreach (var item in SNConfig)
                     {
-                        var devi= dev.Where(d => d.SerialNumber == item);
+                        var devi= dev.Where(d => d.SerialNumber == item.Trim());
                         if (devi.Any())
                         {
                             // Load runs on a pool thread, started by Task.Run, so items are added

@@ -24,12 +24,11 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
 		public bool Equals(ReportTemplateModel other)
         {
-			return File == other.File;
+			return other != null && File == other.File;
         }
 		public override int GetHashCode()
 		{
-			// Throws when File is null; set File before hashing or storing.
-			return File.GetHashCode();
+			return File?.GetHashCode() ?? 0;
 		}
 	}
 }

@@ -1061,7 +1061,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		private async void OnCheckFTP()
 		{
 			FtpWebRequest req = (FtpWebRequest)WebRequest.Create("ftp://" + FTPServer);
-			req.Credentials = new NetworkCredential(FTPDomain + "\\" + FTPUsername, FTPPassword);
+			req.Credentials = new NetworkCredential(FTPUsername, FTPPassword, FTPDomain);
 			try
 			{
 				await req.GetResponseAsync();
@@ -1676,7 +1676,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		{
 			IEnumerable<Device> enumerable = await _deviceService.GetAll();
 			TargetDevicesName = enumerable?.Select((Device t) => t.SerialNumber);
-			if (this.TargetDevicesName.Count() == 1)
+			if (this.TargetDevicesName?.Count() == 1)
 			{
 				SelectedTargerName = new ObservableCollection<string>(this.TargetDevicesName);
 			}

@@ -230,9 +230,8 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 else
                 {
                     var wlInfo = await _worklistService.GetById(uID!);
-                    // If the filter has no From, the lifted comparison with null is false, so
-                    // under the "All" filter an unlisted exam is never inserted here.
-                    if ((wlInfo?.Ts?.LocalDateTime) >= SelectedFilter?.TimeRange?.From)
+                    // A filter with no From ("All") takes an unlisted exam of any time.
+                    if ((wlInfo?.Ts?.LocalDateTime) >= (SelectedFilter?.TimeRange?.From ?? DateTimeOffset.MinValue))
                     {
                         wl = ToWorklistViewModel(wlInfo);
                         if (wlInfo?.Status is not null)
@@ -1208,9 +1207,8 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 return;
             }
 
-            // This blocks the calling thread until devices are loaded, because ToAppointment and
-            // ShowInScheduleView read Devices.
-            getDevices?.Wait();
+            // Devices are awaited, because ToAppointment and ShowInScheduleView read Devices.
+            await getDevices;
 
             if (_range is null || !IsConnected)
             {

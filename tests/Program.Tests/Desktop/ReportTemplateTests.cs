@@ -40,5 +40,13 @@ namespace Program.Tests.Desktop
             Assert.Equal("en-US", saved.Language);
             Assert.Equal(3, changes);
         }
+
+        // A template without a file, or a comparison with null, is no error.
+        [Fact]
+        public void TemplatesCompareWithNullAndWithoutFile()
+        {
+            Assert.False(new ReportTemplateModel { File = "liver.trdp" }.Equals((ReportTemplateModel)null));
+            Assert.Equal(new ReportTemplateModel().GetHashCode(), new ReportTemplateModel { DisplayName = "Liver" }.GetHashCode());
+        }
     }
 }
