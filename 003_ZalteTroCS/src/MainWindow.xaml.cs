@@ -1083,7 +1083,7 @@ namespace ZalteTro_CS
 		}
 		/// <summary>
 		/// The current view is saved as a JPEG named by the time to the second. Two saves in the
-		/// same second reuse the same path, and OpenOrCreate overwrites the file in place.
+		/// same second reuse the same path, and the second replaces the first.
 		/// </summary>
 		private void DrawToBitmap()
 		{
@@ -1094,7 +1094,7 @@ namespace ZalteTro_CS
 				Directory.CreateDirectory(workingDirectory);
 			}
 			string realPath = workingDirectory + "\\" + "WirelessUSG" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".jpg";
-			using (System.IO.FileStream fs = new System.IO.FileStream(realPath, FileMode.OpenOrCreate, FileAccess.Write))
+			using (System.IO.FileStream fs = new System.IO.FileStream(realPath, FileMode.Create, FileAccess.Write))
 			{
 
 				RenderTargetBitmap rtbBtmap = new RenderTargetBitmap((int)viewContainer.ActualWidth + 1, (int)viewContainer.ActualHeight + 1, 96d, 96d, System.Windows.Media.PixelFormats.Pbgra32);
@@ -1679,9 +1679,7 @@ namespace ZalteTro_CS
 						Directory.CreateDirectory(workingDirectory);
 					}
 					string filename = "WirelessUSG" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
-					// The output folder already ends in DefaultPath, and DefaultPath is added
-					// again in front of the file name.
-					SourceVideo = workingDirectory + "\\" + Preset.DefaultPath + filename + ".mp4";
+					SourceVideo = workingDirectory + "\\" + filename + ".mp4";
 					silenceVideoFileMaker = new SilenceVideoFileMaker();
 					// The encoder size is the container rounded down to a multiple of 4 at 10
 					// frames per second, matching SaveVideoImage. The queue is made large so

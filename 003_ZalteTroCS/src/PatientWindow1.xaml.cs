@@ -109,8 +109,9 @@ namespace ZalteTro_CS
 
         private void Button_Sure(object sender, RoutedEventArgs e)
         {
-            // These fields are stored before the date is parsed. If ToDateTime throws on empty or
-            // unparseable text, they stay changed and the window stays open.
+            // The date is parsed first: if ToDateTime throws on empty or unparseable text, nothing
+            // is stored and the window stays open.
+            DateTime dt = System.Convert.ToDateTime(Birthday.Text);
             Model.Patient.GetInstance().Name = UserName.Text;
             Model.Patient.GetInstance().UserId = UserId.Text;
             // This value is overwritten by the computed age below.
@@ -127,8 +128,6 @@ namespace ZalteTro_CS
             }
 
             Model.Patient.GetInstance().Birthday = Birthday.Text;
-
-            DateTime dt = System.Convert.ToDateTime(Birthday.Text);
 
             int year = dt.Year;
             int month = dt.Month;

@@ -1089,47 +1089,47 @@ namespace ZalteTro_CS
                     lengthMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = lengthMeasure;
                 }
-                if (mark is USMeasureArea areaMeasure)
+                else if (mark is USMeasureArea areaMeasure)
                 {
                     areaMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = areaMeasure;
                 }
-                if (mark is USMeasureAngle angleMeasure)
+                else if (mark is USMeasureAngle angleMeasure)
                 {
                     angleMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = angleMeasure;
                 }
-                if (mark is USMeasureCRL crlMeasure)
+                else if (mark is USMeasureCRL crlMeasure)
                 {
                     crlMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = crlMeasure;
                 }
-                if (mark is USMeasureBPD bpdMeasure)
+                else if (mark is USMeasureBPD bpdMeasure)
                 {
                     bpdMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = bpdMeasure;
                 }
-                if (mark is USMeasureGS gsMeasure)
+                else if (mark is USMeasureGS gsMeasure)
                 {
                     gsMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = gsMeasure;
                 }
-                if (mark is USMeasureFL flMeasure)
+                else if (mark is USMeasureFL flMeasure)
                 {
                     flMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = flMeasure;
                 }
-                if (mark is USMeasureHC hcMeasure)
+                else if (mark is USMeasureHC hcMeasure)
                 {
                     hcMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = hcMeasure;
                 }
-                if (mark is USMeasureAC acMeasure)
+                else if (mark is USMeasureAC acMeasure)
                 {
                     acMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = acMeasure;
                 }
-                if (mark is USMeasureTrace traceMeasure)
+                else if (mark is USMeasureTrace traceMeasure)
                 {
                     // Set at creation, not on completion, so a second trace is refused even while
                     // the first is still being drawn.
@@ -1137,17 +1137,17 @@ namespace ZalteTro_CS
                     traceMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = traceMeasure;
                 }
-                if (mark is USMeasurePWSpeed speedMeasure)
+                else if (mark is USMeasurePWSpeed speedMeasure)
                 {
                     speedMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = speedMeasure;
                 }
-                if (mark is USMeasurePWSD sdMeasure)
+                else if (mark is USMeasurePWSD sdMeasure)
                 {
                     sdMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = sdMeasure;
                 }
-                if (mark is USMeasurePWHeartRate heartRateMeasure)
+                else if (mark is USMeasurePWHeartRate heartRateMeasure)
                 {
                     heartRateMeasure.measureInfo.Click += new RoutedEventHandler(RemoveCurrentMeasure);
                     this.markView.creatingMeasure = heartRateMeasure;

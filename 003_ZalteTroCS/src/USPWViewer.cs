@@ -1287,63 +1287,63 @@ namespace ZalteTro_CS
                     ((USMeasureLength)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureLength)mark;
                 }
-                if (mark is USMeasureArea)
+                else if (mark is USMeasureArea)
                 {
                     ((USMeasureArea)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureArea)mark;
                 }
-                if (mark is USMeasureAngle)
+                else if (mark is USMeasureAngle)
                 {
                     ((USMeasureAngle)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureAngle)mark;
                 }
-                if (mark is USMeasureCRL)
+                else if (mark is USMeasureCRL)
                 {
                     ((USMeasureCRL)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureCRL)mark;
                 }
-                if (mark is USMeasureBPD)
+                else if (mark is USMeasureBPD)
                 {
                     ((USMeasureBPD)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureBPD)mark;
                 }
-                if (mark is USMeasureGS)
+                else if (mark is USMeasureGS)
                 {
                     ((USMeasureGS)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureGS)mark;
                 }
-                if (mark is USMeasureFL)
+                else if (mark is USMeasureFL)
                 {
                     ((USMeasureFL)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureFL)mark;
                 }
-                if (mark is USMeasureHC)
+                else if (mark is USMeasureHC)
                 {
                     ((USMeasureHC)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureHC)mark;
                 }
-                if (mark is USMeasureAC)
+                else if (mark is USMeasureAC)
                 {
                     ((USMeasureAC)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureAC)mark;
                 }
-                if (mark is USMeasureTrace)
+                else if (mark is USMeasureTrace)
                 {
                     markView.theMarks.isHaveTrace = true;
                     ((USMeasureTrace)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasureTrace)mark;
                 }
-                if (mark is USMeasurePWSpeed)
+                else if (mark is USMeasurePWSpeed)
                 {
                     ((USMeasurePWSpeed)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasurePWSpeed)mark;
                 }
-                if (mark is USMeasurePWSD)
+                else if (mark is USMeasurePWSD)
                 {
                     ((USMeasurePWSD)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasurePWSD)mark;
                 }
-                if (mark is USMeasurePWHeartRate)
+                else if (mark is USMeasurePWHeartRate)
                 {
                     ((USMeasurePWHeartRate)mark).measureInfo.Click += RemoveCurrentMeasure;
                     markView.creatingMeasure = (USMeasurePWHeartRate)mark;

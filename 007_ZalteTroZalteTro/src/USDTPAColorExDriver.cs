@@ -45,11 +45,16 @@ namespace ZalteTro.ZalteTro
             }
             byte[] command = base.MakeGeneralControlCommand(tick);
             byte[] _command = command;
-            // Bit 6 of byte 2 carries the PA state to the probe. The other bits are left as the
-            // base command set them.
+            // Bit 6 of byte 2 (DF) or byte 10 (NT, whose byte 2 is its header) carries the PA
+            // state to the probe. The other bits are left as the base command set them.
             if (currentProbe.buildInPAFunction() && command != null)
             {
-                if (isBuildInPAEnabled)
+                if (isNTDriver())
+                {
+                    _command[10] = (byte)(isBuildInPAEnabled ? 1 : 0);
+                    NTCheckSum(_command);
+                }
+                else if (isBuildInPAEnabled)
                 {
                     _command[2] |= 1 << 6;
                 }

@@ -48,6 +48,17 @@ namespace Program.Tests.Driver
             Assert.Equal(new byte[] { 0x55, 0xAA, 0xFF, 0x00, 20 }, packet.Take(5));
             Assert.Equal(new byte[] { 1, 77, 3 }, new[] { packet[8], packet[17], packet[19] });
             Assert.Equal(0, packet.Sum(b => b) & 0xFF);
+
+            // PA of a dual NT probe goes in byte 10; the header stays and the packet still sums to 0.
+            var pa = (USDTPAColorExDriver)new USProbeSX1CTS("SX-1CTS 1").MakeDriver();
+            pa.onNTCoreState(stat);
+            foreach (bool on in new[] { true, false })
+            {
+                pa.enablePA(on);
+                packet = pa.onNTCoreControl(1).Take(20).ToArray();
+                Assert.Equal(new byte[] { 0x55, 0xAA, 0xFF, (byte)(on ? 1 : 0) }, new[] { packet[0], packet[1], packet[2], packet[10] });
+                Assert.Equal(0, packet.Sum(b => b) & 0xFF);
+            }
         }
 
         [Fact]
