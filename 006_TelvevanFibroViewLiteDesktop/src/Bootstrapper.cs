@@ -63,7 +63,7 @@ namespace Telvevan.FibroViewLite.Desktop
             var assembly = typeof(Bootstrapper).Assembly;
             builder.RegisterAssemblyTypes(assembly).Where(t => t.Name.EndsWith("ViewModel")).AsSelf();
             builder.RegisterType<MainViewModel>().SingleInstance();
-            builder.RegisterType<MainWindow>();
+            // The shell window is an IView too, so it is registered here with the others.
             foreach (var view in assembly.GetTypes().Concat(typeof(ModulePlaceholderView).Assembly.GetTypes())
                 .Where(t => typeof(IView).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
             {
