@@ -149,7 +149,7 @@ namespace Telvevan.Core.Presentation
 
         private Task LogFault(Task task)
         {
-            task.ContinueWith(t => _log.Error("Background work failed", t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
+            task.Forget(_log);
             return task;
         }
 
