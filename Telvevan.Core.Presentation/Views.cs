@@ -76,13 +76,8 @@ namespace Telvevan.Core.Presentation
         public static void SupportTouch(FrameworkElement element)
         {
             Stylus.SetIsPressAndHoldEnabled(element, false);
-            RoutedEventHandler enable = null;
-            enable = (s, e) =>
-            {
-                Pan(element);
-            };
-            element.Loaded += enable;
-            if (element.IsLoaded) enable(element, null);
+            element.Loaded += (s, e) => Pan(element);
+            if (element.IsLoaded) Pan(element);
         }
 
         private static void Pan(DependencyObject element)
