@@ -1,7 +1,6 @@
 using System;
-using System.ComponentModel;
-using System.Reflection;
 using Dapper.Contrib.Extensions;
+using Telvevan.Core.Helpers;
 
 namespace Telvevan.Core.Data
 {
@@ -36,12 +35,7 @@ namespace Telvevan.Core.Data
         public string DisplayGender => GetDisplayGender();
 
         /// <summary>The [Description] of the gender, or null when none is set.</summary>
-        public string GetDisplayGender()
-        {
-            if (Gender == null) return null;
-            var field = typeof(Gender).GetField(Gender.Value.ToString());
-            return field?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? Gender.Value.ToString();
-        }
+        public string GetDisplayGender() => Gender?.GetDescription();
 
         /// <summary>Age in whole years on today's date, or null without a birth date.</summary>
         public string GetAge()
