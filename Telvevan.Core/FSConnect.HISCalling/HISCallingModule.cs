@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
-using Newtonsoft.Json;
 using Telvevan.Core;
 using Telvevan.Core.Data;
 using Telvevan.Core.Modularity;
@@ -67,8 +65,7 @@ namespace Telvevan.FSConnect.HISCalling
 
         public async Task<bool> Queue(CallingItem item)
         {
-            var content = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
-            var response = await _web.Post<bool>(Url("calling"), content);
+            var response = await _web.Post<bool>(Url("calling"), ServiceProxy.Json(item));
             return !response.HasError && response.Value;
         }
     }

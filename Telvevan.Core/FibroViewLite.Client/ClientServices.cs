@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR.Client;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Telvevan.Core;
 using Telvevan.Core.Data;
@@ -242,7 +240,7 @@ namespace Telvevan.FibroViewLite.Client
         }
 
         private Task<ApiResponse<JObject>> Post(string url, object body) =>
-            _webClient.Post<JObject>(url, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
+            _webClient.Post<JObject>(url, ServiceProxy.Json(body));
 
         private static AuthStatus Status(ApiResponse<JObject> response, AuthStatus success)
         {

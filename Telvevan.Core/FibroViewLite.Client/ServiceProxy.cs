@@ -39,7 +39,10 @@ namespace Telvevan.FibroViewLite.Client
         protected async Task<T> Post<T>(string path, object body) =>
             Value(await _webClient.Post<T>(Url(path), body as HttpContent ?? Json(body)));
 
-        protected static HttpContent Json(object body) =>
+        /// <summary>
+        /// The body as JSON content.
+        /// </summary>
+        protected internal static HttpContent Json(object body) =>
             new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
 
         private static T Value<T>(ApiResponse<T> response)
