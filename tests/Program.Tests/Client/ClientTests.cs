@@ -10,6 +10,7 @@ using Telvevan.FibroViewLite.Client;
 using Telvevan.QRCode;
 using Telvevan.Scores;
 using Xunit;
+using static Program.Tests.Service.ServiceFixture;
 
 namespace Program.Tests.Client
 {
@@ -30,12 +31,6 @@ namespace Program.Tests.Client
             Directory.CreateDirectory(folder);
             _config = new HybridConfiguration(Path.Combine(folder, "config.json"), Path.Combine(folder, "defaults.json"));
             _config.SetValue("Server.EndPoint", service.Url);
-        }
-
-        private static async Task<T> Within<T>(Task<T> task)
-        {
-            Assert.Same(task, await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(30))));
-            return task.Result;
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
@@ -132,8 +131,7 @@ namespace Program.Tests.Plugins
         public async Task BindExamPatientAssignsAStoredExamToThePatientOfItsCode()
         {
             var code = "B" + Uid();
-            var created = await _service.Client.PostAsync("createpatient", new StringContent(
-                JsonConvert.SerializeObject(new Patient { Code = code, FirstName = "Bea" }), Encoding.UTF8, "application/json"));
+            var created = await _service.Client.PostAsync("createpatient", ServiceFixture.Json(new Patient { Code = code, FirstName = "Bea" }));
             var patient = JsonConvert.DeserializeObject<Patient>(await created.Content.ReadAsStringAsync());
             try
             {
@@ -220,8 +218,7 @@ namespace Program.Tests.Plugins
         /// <summary>Sets the service's settings as its clients do.</summary>
         private async Task Set(params (string Key, object Value)[] settings)
         {
-            var body = JsonConvert.SerializeObject(settings.ToDictionary(s => s.Key, s => s.Value));
-            var response = await _service.Client.PostAsync("api/config/set/plugins", new StringContent(body, Encoding.UTF8, "application/json"));
+            var response = await _service.Client.PostAsync("api/config/set/plugins", ServiceFixture.Json(settings.ToDictionary(s => s.Key, s => s.Value)));
             response.EnsureSuccessStatusCode();
         }
 

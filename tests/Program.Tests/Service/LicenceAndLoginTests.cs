@@ -6,11 +6,11 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Telvevan.Core.Licensing;
 using Telvevan.Core.Licensing.License;
 using Xunit;
+using static Program.Tests.Service.ServiceFixture;
 
 namespace Program.Tests.Service
 {
@@ -110,11 +110,6 @@ namespace Program.Tests.Service
         {
             var response = await _service.Client.PostAsync(route, Json(body));
             return JObject.Parse(await response.Content.ReadAsStringAsync());
-        }
-
-        private static StringContent Json(object body)
-        {
-            return new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         }
 
         /// <summary>The licence format: Base64(JSON) "." Base64(RSA SHA-256 signature over the JSON).</summary>

@@ -108,12 +108,6 @@ namespace Program.Tests.Service
             return command.Task;
         }
 
-        private static async Task<T> Within<T>(Task<T> task)
-        {
-            Assert.Same(task, await Task.WhenAny(task, Task.Delay(30000)));
-            return await task;
-        }
-
         [Fact]
         public async Task ExamIsCreatedAssignedUpdatedCommentedAndDeleted()
         {

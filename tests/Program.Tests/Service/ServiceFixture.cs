@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using log4net;
 using Newtonsoft.Json;
 using Telvevan.Core;
@@ -51,6 +52,13 @@ namespace Program.Tests.Service
 
         public static StringContent Json(object body) =>
             new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+
+        /// <summary>The task's result, which must come within 30 seconds.</summary>
+        public static async Task<T> Within<T>(Task<T> task)
+        {
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(30))));
+            return await task;
+        }
 
         public static int FreePort()
         {
