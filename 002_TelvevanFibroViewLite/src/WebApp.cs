@@ -108,7 +108,7 @@ namespace Telvevan.FibroViewLite
             _moduleManager.Startup(serviceContainer);
 
             // Exam events are subscribed only after every plugin is registered, so the first event
-            // reaches all four plugins.
+            // reaches all five plugins.
             notification.OnExamChanged += ExamNotification_OnExamArrived;
 
             var ssd = _scope.Resolve<IExamMonitor>();
