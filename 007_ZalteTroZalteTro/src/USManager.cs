@@ -151,10 +151,6 @@ namespace ZalteTro.ZalteTro
             }
             foreach (string ssid in networks)
             {
-                if (currentProbe != null && ssid == currentProbe.probeSSID)
-                {
-                    continue;
-                }
                 USProbe probe = MakeProbe(ssid);
                 if (probe != null && wifi.Connect(ssid))
                 {
