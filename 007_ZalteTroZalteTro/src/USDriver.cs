@@ -254,11 +254,15 @@ namespace ZalteTro.ZalteTro
             USLog.LogInfo("probe live: " + live);
         }
 
-        public virtual void OnCoreData(byte[] data)
+        /// <summary>
+        /// The image lines of a frame, with the probe's defects recovered; null while frames are
+        /// dropped or when the frame does not fit the probe.
+        /// </summary>
+        protected byte[] PackageFrame(byte[] data)
         {
             if (JitFreeze())
             {
-                return;
+                return null;
             }
             if (thePackager == null)
             {
@@ -266,10 +270,15 @@ namespace ZalteTro.ZalteTro
             }
             if (thePackager.Package(data) < 2)
             {
-                return;
+                return null;
             }
-            byte[] rawData = theProbe.RecoverDefect(thePackager.RawData());
-            if (rawData.Length != theProbe.LineCount() * theProbe.SampleCount())
+            return theProbe.RecoverDefect(thePackager.RawData());
+        }
+
+        public virtual void OnCoreData(byte[] data)
+        {
+            byte[] rawData = PackageFrame(data);
+            if (rawData == null || rawData.Length != theProbe.LineCount() * theProbe.SampleCount())
             {
                 return;
             }

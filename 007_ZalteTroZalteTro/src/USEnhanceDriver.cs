@@ -193,20 +193,12 @@ namespace ZalteTro.ZalteTro
         /// </summary>
         public override void OnCoreData(byte[] data)
         {
-            if (JitFreeze())
-            {
-                return;
-            }
-            if (thePackager == null)
-            {
-                thePackager = new USPackager(theProbe.LineCount(), 0);
-            }
-            if (thePackager.Package(data) < 2)
+            byte[] rawData = PackageFrame(data);
+            if (rawData == null)
             {
                 return;
             }
             byte angleIndex = thePackager.CompoundAngleIndex();
-            byte[] rawData = theProbe.RecoverDefect(thePackager.RawData());
             if (theReverter != null)
             {
                 rawData = theReverter.revertBScan(rawData);
