@@ -119,7 +119,7 @@ namespace ZalteTro.ZalteTro
         /// <summary>
         /// Sets byte 5 of an NT packet so that all its bytes sum to 0 mod 256.
         /// </summary>
-        protected static void NTCheckSum(byte[] command)
+        protected internal static void NTCheckSum(byte[] command)
         {
             command[5] = 0;
             int sum = 0;

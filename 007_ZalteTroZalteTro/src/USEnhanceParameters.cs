@@ -105,12 +105,7 @@ namespace ZalteTro.ZalteTro
             cmd[4] = (byte)cmd.Length;
             cmd[6] = 0x40;
             Fill(cmd, 8);
-            int sum = 0;
-            foreach (byte b in cmd)
-            {
-                sum += b;
-            }
-            cmd[5] = (byte)(-sum & 0xff);
+            USDriver.NTCheckSum(cmd);
             return cmd;
         }
 
