@@ -19,10 +19,5 @@ namespace ZalteTro.ZalteTro
         {
             this.transducerSelection = transducerSelection;
         }
-
-        public override USDriver MakeDriver()
-        {
-            return base.MakeDriver();
-        }
     }
 }
