@@ -70,17 +70,6 @@ namespace ZalteTro_CS
             return rawImage is USBMEnhanceImage enhanceImage ? enhanceImage.FocusList() : base.FocusList(rawImage);
         }
 
-        /// <summary>
-        /// Screen pixels per sample along the M line in the B image.
-        /// </summary>
-        private double PixelsPerSample(int line, int sampleCount)
-        {
-            USDSCor dsc = USDSCor.GetInstance(DscName);
-            USDSCor.USPoint top = dsc.DscMap(new USDSCor.USPoint(line, 0));
-            USDSCor.USPoint bottom = dsc.DscMap(new USDSCor.USPoint(line, sampleCount - 1));
-            return Math.Sqrt((bottom.X - top.X) * (bottom.X - top.X) + (bottom.Y - top.Y) * (bottom.Y - top.Y)) / (sampleCount - 1);
-        }
-
         private void DrawMMode()
         {
             List<USRawBMSample> samples = bmImage.rawBM.bmSamples;
@@ -102,14 +91,17 @@ namespace ZalteTro_CS
             }
             WriteableBitmap bitmap = new WriteableBitmap(columns, sampleCount, 96, 96, PixelFormats.Gray8, null);
             bitmap.WritePixels(new Int32Rect(0, 0, columns, sampleCount), pixels, columns, 0);
+            // The M line's ends in the B image; the trace is drawn at the line's screen pixels per
+            // sample.
             int line = samples[samples.Count - 1].GetSampleLine();
-            mModeImage.Source = bitmap;
-            mModeImage.Width = mModeArea.ActualWidth;
-            mModeImage.Height = sampleCount * PixelsPerSample(line, sampleCount);
-
             USDSCor dsc = USDSCor.GetInstance(DscName);
             USDSCor.USPoint top = dsc.DscMap(new USDSCor.USPoint(line, 0));
             USDSCor.USPoint bottom = dsc.DscMap(new USDSCor.USPoint(line, sampleCount - 1));
+            double pixelsPerSample = Math.Sqrt((bottom.X - top.X) * (bottom.X - top.X) + (bottom.Y - top.Y) * (bottom.Y - top.Y)) / (sampleCount - 1);
+            mModeImage.Source = bitmap;
+            mModeImage.Width = mModeArea.ActualWidth;
+            mModeImage.Height = sampleCount * pixelsPerSample;
+
             BMLineCanvas.Children.Clear();
             BMLineCanvas.Children.Add(new Line { X1 = top.X, Y1 = top.Y, X2 = bottom.X, Y2 = bottom.Y, Stroke = Brushes.White, StrokeThickness = 1, StrokeDashArray = new DoubleCollection() { 2, 2 } });
         }
