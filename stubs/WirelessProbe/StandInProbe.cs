@@ -275,9 +275,10 @@ namespace WirelessProbe
                 {
                     WriteImageLine(data, (1 + l) * LINE + 12, l, lines);
                 }
+                byte[] audio = Mode == 3 && suffix > 0 ? AudioBlock() : null;
                 for (int s = 0; s < suffix; s++)
                 {
-                    WriteSuffixLine(data, (1 + lines + s) * LINE + 12, s);
+                    WriteSuffixLine(data, (1 + lines + s) * LINE + 12, s, audio);
                 }
                 frame++;
                 return data;
@@ -337,15 +338,15 @@ namespace WirelessProbe
 
         /// <summary>
         /// Colour: two half lines of 256 velocities of a flow that pulses with the frame.
-        /// PW: 8 lines of audio, then spectrum lines of 128 bins with a peak that follows the
-        /// pulse.
+        /// PW: 8 lines of the frame's audio block, then spectrum lines of 128 bins with a peak that
+        /// follows the pulse.
         /// </summary>
-        private void WriteSuffixLine(byte[] data, int at, int index)
+        private void WriteSuffixLine(byte[] data, int at, int index, byte[] audio)
         {
             double pulse = Math.Sin(frame * 0.7);
             if (Mode == 3 && index < 8)
             {
-                Array.Copy(AudioBlock(), index * SAMPLES, data, at, SAMPLES);
+                Array.Copy(audio, index * SAMPLES, data, at, SAMPLES);
                 return;
             }
             for (int s = 0; s < SAMPLES; s++)
