@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 namespace Telvevan.Core.Data
 {
     /// <summary>
-    /// A WHERE clause built from loose matches. The callers run the clause as plain SQL text, so a value is written
-    /// into it only after every quote and backslash is made a LIKE wildcard ('_'), which still matches them.
+    /// A WHERE clause built from loose matches. The searched values are not written into the SQL: each match names a
+    /// parameter (@name), and the query that runs the clause is handed <see cref="GetParameters"/>.
     /// </summary>
     public interface ISqlCriteria
     {
@@ -17,6 +18,9 @@ namespace Telvevan.Core.Data
 
         /// <summary>"WHERE condition", or empty when there is no condition.</summary>
         string GetFullSql();
+
+        /// <summary>The values of the parameters that the condition names, by name.</summary>
+        IDictionary<string, object> GetParameters();
     }
 
     public abstract class SqlCriteria : ISqlCriteria
@@ -34,6 +38,11 @@ namespace Telvevan.Core.Data
             var condition = GetCondition();
             return string.IsNullOrEmpty(condition) ? string.Empty : "WHERE " + condition;
         }
+
+        public virtual IDictionary<string, object> GetParameters() => new Dictionary<string, object>();
+
+        internal static IDictionary<string, object> Merge(IEnumerable<ISqlCriteria> criterias) =>
+            criterias.SelectMany(c => c.GetParameters()).ToDictionary(p => p.Key, p => p.Value);
     }
 
     /// <summary>No condition.</summary>
@@ -42,11 +51,13 @@ namespace Telvevan.Core.Data
         public override string GetCondition() => string.Empty;
     }
 
-    /// <summary>Column LIKE '%value%'.</summary>
+    /// <summary>Column LIKE @name, the parameter holding '%value%'.</summary>
     public class MatchCriteria : SqlCriteria
     {
+        private static long _count;
         private readonly string _column;
         private readonly string _value;
+        private readonly string _name = "match" + Interlocked.Increment(ref _count);
 
         public MatchCriteria(string column, string value)
         {
@@ -54,11 +65,10 @@ namespace Telvevan.Core.Data
             _value = value ?? string.Empty;
         }
 
-        public override string GetCondition()
-        {
-            var literal = new string(_value.Select(c => c == '\'' || c == '\\' ? '_' : c).ToArray());
-            return $"{_column} LIKE '%{literal}%'";
-        }
+        public override string GetCondition() => $"{_column} LIKE @{_name}";
+
+        public override IDictionary<string, object> GetParameters() =>
+            new Dictionary<string, object> { [_name] = "%" + _value + "%" };
     }
 
     public class AndCriteria : SqlCriteria
@@ -68,6 +78,8 @@ namespace Telvevan.Core.Data
         public AndCriteria(IEnumerable<ISqlCriteria> criterias) { _criterias = criterias; }
 
         public override string GetCondition() => Join(_criterias, " AND ");
+
+        public override IDictionary<string, object> GetParameters() => Merge(_criterias);
 
         internal static string Join(IEnumerable<ISqlCriteria> criterias, string op)
         {
@@ -83,5 +95,7 @@ namespace Telvevan.Core.Data
         public OrCriteria(params ISqlCriteria[] criterias) { _criterias = criterias; }
 
         public override string GetCondition() => AndCriteria.Join(_criterias, " OR ");
+
+        public override IDictionary<string, object> GetParameters() => Merge(_criterias);
     }
 }

@@ -184,7 +184,7 @@ namespace Telvevan.FibroViewLite.Controllers
                 var criteria = new AndCriteria(new ISqlCriteria[] { codeCriteria, nameCriteria });
                 query = "SELECT * FROM EXAM " + criteria.GetFullSql();
 
-                IEnumerable<Exam> exams = await Dapper.SqlMapper.QueryAsync<Exam>(_dbContext.ExamRepo.Connection, query);
+                IEnumerable<Exam> exams = await Dapper.SqlMapper.QueryAsync<Exam>(_dbContext.ExamRepo.Connection, query, criteria.GetParameters());
                 var licenseInfo = GetLicense();
                 if (licenseInfo?.Status == LicenseStatus.Enabled)
                 {

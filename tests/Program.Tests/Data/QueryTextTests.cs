@@ -11,23 +11,21 @@ namespace Program.Tests.Data
     public class QueryTextTests
     {
         [Fact]
-        public async Task FussyCriteriaMatchNamesWithQuotesAndCombineCodeWithAnd()
+        public async Task FussyCriteriaMatchQuotesAsThemselvesThroughParametersAndCombineCodeWithAnd()
         {
             using (var context = new DbContext(Db.Fresh()))
             {
                 var connection = context.ExamRepo.Connection;
                 await connection.InsertAsync(new Exam { ExamUID = "1", FirstName = "O'Brien", Code = "K7" });
-                await connection.InsertAsync(new Exam { ExamUID = "2", LastName = "Brien", Code = "Z9" });
-                await connection.InsertAsync(new Exam { ExamUID = "3", LastName = "O\\'; DROP TABLE exam; --", Code = "K7" });
+                await connection.InsertAsync(new Exam { ExamUID = "2", LastName = "O'Brien", Code = "Z9" });
+                await connection.InsertAsync(new Exam { ExamUID = "3", LastName = "OxBrien", Code = "K7" });
 
-                // As ExamApiController.FussyQuery builds it: names OR-ed, then AND-ed with the code.
+                // As ExamApiController.FussyQuery builds and runs it: names OR-ed, then AND-ed with the code.
                 var names = new NoneCriteria().OrMatch("FirstName", "O'Brien").OrMatch("LastName", "O'Brien");
                 var criteria = new AndCriteria(new ISqlCriteria[] { new MatchCriteria("Code", "K7"), names });
-                var found = await connection.QueryAsync<Exam>("SELECT * FROM EXAM " + criteria.GetFullSql());
+                Assert.DoesNotContain("Brien", criteria.GetFullSql());
+                var found = await connection.QueryAsync<Exam>("SELECT * FROM EXAM " + criteria.GetFullSql(), criteria.GetParameters());
                 Assert.Equal(new[] { "1" }, found.Select(e => e.ExamUID));
-
-                var all = new AndCriteria(new ISqlCriteria[] { new NoneCriteria(), new NoneCriteria().OrMatch("LastName", "\\'; DROP") });
-                Assert.Equal(new[] { "3" }, (await connection.QueryAsync<Exam>("SELECT * FROM EXAM " + all.GetFullSql())).Select(e => e.ExamUID));
                 Assert.Equal(string.Empty, new AndCriteria(new ISqlCriteria[] { new NoneCriteria() }).GetFullSql());
             }
         }
