@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace ESCloudServer
@@ -69,7 +70,7 @@ namespace ESCloudServer
 
         public void Dispose() => _listener.Close();
 
-        /// <summary>ESCloudServer --port 8095 [--patients patients.json (an array of records)]; stops on "q".</summary>
+        /// <summary>ESCloudServer --port 8095 [--patients patients.json (an array of records, held as written)]; stops on "q".</summary>
         public static void Main(string[] args)
         {
             int port = 8095;
@@ -82,7 +83,8 @@ namespace ESCloudServer
             using (var cloud = new StandInESCloud(port))
             {
                 if (patients != null)
-                    foreach (JObject patient in JArray.Parse(File.ReadAllText(patients)))
+                    foreach (JObject patient in JsonConvert.DeserializeObject<JArray>(File.ReadAllText(patients),
+                                 new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }))
                         cloud.Add(patient);
                 Console.WriteLine($"stand-in ES Cloud at {cloud.Url}patientinfo");
                 string line;

@@ -18,8 +18,6 @@ namespace Telerik.Reporting.Processing
     public class RenderingResult
     {
         public byte[] DocumentBytes { get; set; }
-        public string DocumentName { get; set; }
-        public string MimeType { get; set; }
         public Exception[] Errors { get; set; } = new Exception[0];
         public bool HasErrors => Errors.Length > 0;
     }
@@ -50,8 +48,7 @@ namespace Telerik.Reporting.Processing
             try
             {
                 if (!string.Equals(format, "PDF", StringComparison.OrdinalIgnoreCase)) throw new NotSupportedException("Rendering format not supported: " + format);
-                var lines = Describe(reportSource, out var name);
-                return new RenderingResult { DocumentBytes = Pdf(lines), DocumentName = name, MimeType = "application/pdf" };
+                return new RenderingResult { DocumentBytes = Pdf(Describe(reportSource, out _)) };
             }
             catch (Exception e)
             {

@@ -40,6 +40,5 @@ namespace Telerik.Windows.Controls
     public class RadCartesianChart : Control
     {
         public FrameworkElement HorizontalAxis { get; set; }
-        public FrameworkElement VerticalAxis { get; set; }
     }
 }

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Input;
 using System.Windows.Media;
 
 namespace Telerik.Windows.Controls
@@ -56,7 +55,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>A text box for a nullable number: typed text sets <see cref="Value"/> (kept within
-    /// Minimum..Maximum), Up/Down keys step it by SmallChange.</summary>
+    /// Minimum..Maximum).</summary>
     public class RadNumericUpDown : TextBox
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(double?),
@@ -66,8 +65,6 @@ namespace Telerik.Windows.Controls
             typeof(RadNumericUpDown), new PropertyMetadata(double.MinValue, (d, e) => d.CoerceValue(ValueProperty)));
         public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(nameof(Maximum), typeof(double),
             typeof(RadNumericUpDown), new PropertyMetadata(double.MaxValue, (d, e) => d.CoerceValue(ValueProperty)));
-        public static readonly DependencyProperty NumberDecimalDigitsProperty = DependencyProperty.Register(nameof(NumberDecimalDigits),
-            typeof(int), typeof(RadNumericUpDown), new PropertyMetadata(-1, (d, e) => ((RadNumericUpDown)d).ShowValue()));
 
         private bool _typing;
 
@@ -79,9 +76,6 @@ namespace Telerik.Windows.Controls
         public double? Value { get => (double?)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
         public double Minimum { get => (double)GetValue(MinimumProperty); set => SetValue(MinimumProperty, value); }
         public double Maximum { get => (double)GetValue(MaximumProperty); set => SetValue(MaximumProperty, value); }
-        /// <summary>Decimal places shown; negative shows the value as it is.</summary>
-        public int NumberDecimalDigits { get => (int)GetValue(NumberDecimalDigitsProperty); set => SetValue(NumberDecimalDigitsProperty, value); }
-        public double SmallChange { get; set; } = 1;
 
         private object Coerce(double? value) => value == null ? null : (object)Math.Min(Maximum, Math.Max(Minimum, value.Value));
 
@@ -99,7 +93,7 @@ namespace Telerik.Windows.Controls
             if (_typing) return;
             _typing = true;
             var v = Value;
-            Text = v == null ? string.Empty : NumberDecimalDigits >= 0 ? v.Value.ToString("F" + NumberDecimalDigits) : v.Value.ToString();
+            Text = v == null ? string.Empty : v.Value.ToString();
             _typing = false;
         }
 
@@ -107,16 +101,6 @@ namespace Telerik.Windows.Controls
         {
             base.OnLostFocus(e);
             ShowValue();
-        }
-
-        protected override void OnPreviewKeyDown(KeyEventArgs e)
-        {
-            if (e.Key == Key.Up || e.Key == Key.Down)
-            {
-                Value = (Value ?? 0) + (e.Key == Key.Up ? SmallChange : -SmallChange);
-                e.Handled = true;
-            }
-            base.OnPreviewKeyDown(e);
         }
     }
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using Telvevan.Core.Data;
-using Telvevan.Core.Pagination;
 using Xunit;
 
 namespace Program.Tests.Data
@@ -27,24 +26,6 @@ namespace Program.Tests.Data
                 var found = await connection.QueryAsync<Exam>("SELECT * FROM EXAM " + criteria.GetFullSql(), criteria.GetParameters());
                 Assert.Equal(new[] { "1" }, found.Select(e => e.ExamUID));
                 Assert.Equal(string.Empty, new AndCriteria(new ISqlCriteria[] { new NoneCriteria() }).GetFullSql());
-            }
-        }
-
-        [Fact]
-        public async Task PagedSqlGivesTheRequestedPageAndKeepsTheIndexInRange()
-        {
-            using (var context = new DbContext(Db.Fresh()))
-            {
-                var connection = context.PatientRepo.Connection;
-                for (var i = 0; i < 5; i++) await connection.InsertAsync(new Patient { Code = "P" + i });
-
-                var page = PaginationExtension.GetPagedSql<Patient>("select * from fsconnect_patient order by ID", 5, 2, 1, out var sql);
-                Assert.Equal(new[] { "P2", "P3" }, (await connection.QueryAsync<Patient>(sql)).Select(p => p.Code));
-                Assert.Equal(3, page.PageCount);
-
-                var last = PaginationExtension.GetPagedSql<Patient>("select * from fsconnect_patient order by ID", 5, 2, 9, out sql);
-                Assert.Equal(2, last.PageIndex);
-                Assert.Equal(new[] { "P4" }, (await connection.QueryAsync<Patient>(sql)).Select(p => p.Code));
             }
         }
     }

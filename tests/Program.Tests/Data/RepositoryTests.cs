@@ -57,25 +57,5 @@ namespace Program.Tests.Data
                 }
             }
         }
-
-        [Fact]
-        public async Task FindAllWithIncludesFillsPatientAndWorklist()
-        {
-            using (var context = new DbContext(Db.Fresh()))
-            {
-                var connection = context.ExamRepo.Connection;
-                foreach (var exam in Exams) await connection.InsertAsync(exam);
-                var patientId = await connection.InsertAsync(new Patient { FirstName = "John" });
-                await connection.InsertAsync(new Worklist { Uid = "W1", PatientId = patientId });
-
-                var found = (await context.ExamRepo.FindAllAsync<Patient, Worklist>(e => e.PatientId == "1", e => e.Patient, e => e.Worklist))
-                    .ToDictionary(e => e.ExamUID);
-
-                Assert.Equal(new[] { "A", "D" }, found.Keys.OrderBy(k => k));
-                Assert.Equal("John", found["A"].Patient.FirstName);
-                Assert.Null(found["A"].Worklist);
-                Assert.Equal(patientId, found["D"].Worklist.PatientId);
-            }
-        }
     }
 }

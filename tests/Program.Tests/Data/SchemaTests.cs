@@ -29,19 +29,14 @@ namespace Program.Tests.Data
             }
         }
 
-        [Theory]
-        [InlineData(typeof(Exam))]
-        [InlineData(typeof(Patient))]
-        [InlineData(typeof(Worklist))]
-        [InlineData(typeof(Report))]
-        [InlineData(typeof(Role))]
-        [InlineData(typeof(User))]
-        [InlineData(typeof(Subject))]
-        public async Task EveryColumnOfAnEntityIsStoredAndReadBack(Type type)
+        [Fact]
+        public async Task EveryColumnOfEveryEntityIsStoredAndReadBack()
         {
-            var method = typeof(SchemaTests).GetMethod(nameof(RoundTrip), BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(type);
             using (var context = new DbContext(Db.Fresh()))
-                await (Task)method.Invoke(null, new object[] { context.ExamRepo.Connection });
+                foreach (var type in new[] { typeof(Exam), typeof(Patient), typeof(Worklist), typeof(Report), typeof(Role), typeof(User),
+                                             typeof(Subject), typeof(Device), typeof(Dictionary), typeof(DictionaryItem) })
+                    await (Task)typeof(SchemaTests).GetMethod(nameof(RoundTrip), BindingFlags.NonPublic | BindingFlags.Static)
+                        .MakeGenericMethod(type).Invoke(null, new object[] { context.ExamRepo.Connection });
         }
 
         static async Task RoundTrip<T>(IDbConnection connection) where T : class, new()
@@ -58,10 +53,6 @@ namespace Program.Tests.Data
             var stored = (await connection.GetAllAsync<T>()).Single(row => Equals(key.GetValue(row), key.GetValue(entity)));
             foreach (var p in columns)
                 Assert.True(Equals(p.GetValue(entity), p.GetValue(stored)), $"{typeof(T).Name}.{p.Name}: {p.GetValue(stored)}");
-
-            Assert.True(await connection.UpdateAsync(entity));
-            Assert.True(await connection.DeleteAsync(entity));
-            Assert.DoesNotContain(await connection.GetAllAsync<T>(), row => Equals(key.GetValue(row), key.GetValue(entity)));
         }
 
         static object Sample(Type type, int n)

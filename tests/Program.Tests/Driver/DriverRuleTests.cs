@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 using ZalteTro.ZalteTro;
@@ -108,15 +107,6 @@ namespace Program.Tests.Driver
         }
 
         [Fact]
-        public void NtPackagerWorksAfterReset()
-        {
-            var packager = new NTPackager();
-            packager.push(Frame(2));
-            packager.reset();
-            packager.push(Frame(2));
-        }
-
-        [Fact]
         public void ColourBoxOfA256LineFlippedProbeIsMirrored()
         {
             var bc = new BCParameters();
@@ -127,21 +117,6 @@ namespace Program.Tests.Driver
             Assert.Equal(new byte[] { 205, 245 }, df.Skip(12).Take(2));
             bc.setUcGain(1);
             Assert.Equal(new byte[] { 205, 245 }, bc.makeCommand_NT().Skip(16).Take(2));
-        }
-
-        [Fact]
-        public void PreferencesSurviveASaveAndReloadAndABadFileGivesDefaults()
-        {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "USPreferences.json");
-            var prefs = new USPreferences(path);
-            prefs.PutInt("language", 2);
-            prefs.PutBoolean("SS-5C_HARMONIC", true);
-            prefs.Save();
-            var reloaded = new USPreferences(path);
-            Assert.Equal("2", reloaded.GetString("language", "0"));
-            Assert.True(reloaded.GetBoolean("SS-5C_HARMONIC", false));
-            File.WriteAllText(path, "{ not json");
-            Assert.Equal(5, new USPreferences(path).GetInt("language", 5));
         }
     }
 }

@@ -66,6 +66,13 @@ namespace Program.Tests.Driver
             Assert.Equal(3 * 525, frame.Length);
             Assert.Equal(0xFF, frame[8]);
             Assert.Equal(9, frame[2 * 525 + 100]);
+
+            // A reset (the core's reconnect) drops the lines gathered so far: the next frame holds only new ones.
+            packager.reset();
+            packager.push(new[] { Line(true, 5), Line(false, 6), Line(true, 7), Line(false, 8) }.SelectMany(l => l).ToArray());
+            Assert.Equal(2, frames.Done.Count);
+            Assert.Equal(2 * 525, frames.Done[1].Length);
+            Assert.Equal(5, frames.Done[1][100]);
         }
     }
 }

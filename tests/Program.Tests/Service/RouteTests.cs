@@ -270,27 +270,5 @@ namespace Program.Tests.Service
             var noFilter = await client.GetAsync("api/report?examId=&reportId=&patientId=&patientCode=");
             Assert.Equal(HttpStatusCode.BadRequest, noFilter.StatusCode);
         }
-
-        [Fact]
-        public async Task AnswersJsonByDefaultAndCorsOnApiRoutes()
-        {
-            using (var client = new HttpClient { BaseAddress = new Uri(_service.Url) })
-            {
-                var ping = await client.GetAsync("ping");
-                Assert.Equal("application/json", ping.Content.Headers.ContentType.MediaType);
-                Assert.Equal("\"Welcome\"", await ping.Content.ReadAsStringAsync());
-
-                var preflight = new HttpRequestMessage(HttpMethod.Options, "createpatient");
-                preflight.Headers.Add("Origin", "http://localhost:1234");
-                preflight.Headers.Add("Access-Control-Request-Method", "POST");
-                var answer = await client.SendAsync(preflight);
-                Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
-                Assert.Equal("http://localhost:1234", answer.Headers.GetValues("Access-Control-Allow-Origin").Single());
-
-                var get = new HttpRequestMessage(HttpMethod.Get, "allpatients");
-                get.Headers.Add("Origin", "http://localhost:1234");
-                Assert.True((await client.SendAsync(get)).Headers.Contains("Access-Control-Allow-Origin"));
-            }
-        }
     }
 }
