@@ -18,8 +18,8 @@ namespace Telvevan.Core.Presentation
         public Size Size { get; set; }
         public string Title { get; set; }
         public bool OpenModal { get; set; }
-        /// <summary>Shows the window's close button.</summary>
-        public bool CanClose { get; set; }
+        /// <summary>Shows the window's close button (the default); false keeps the window until its view closes it.</summary>
+        public bool CanClose { get; set; } = true;
         /// <summary>Fills the container instead of taking Size.</summary>
         public bool FullScreen { get; set; }
         /// <summary>A window of the same view that is still open gets the new payload instead of a second window.</summary>

@@ -13,7 +13,7 @@ namespace Telvevan.FibroViewLite.Desktop.View
     public static class ViewHelpers
     {
         public static readonly DependencyProperty PasswordProperty = DependencyProperty.RegisterAttached("Password", typeof(string),
-            typeof(ViewHelpers), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnPasswordChanged));
+            typeof(ViewHelpers), new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnPasswordChanged));
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.RegisterAttached("SelectedItems", typeof(IList),
             typeof(ViewHelpers), new PropertyMetadata(null, OnSelectedItemsChanged));
 
