@@ -34,10 +34,11 @@ namespace Telvevan.Core.Data
     public enum WorklistStatus
     {
         New = 0,
+        /// <summary>Booked (arrival is marked by Active): the desktop creates it as Pending and lists and schedules it as In.</summary>
         Scheduled = 1,
         Schedule = Scheduled,
-        Pending = 2,
-        In = 3,
+        Pending = Scheduled,
+        In = Scheduled,
         /// <summary>The exam is done and waits for its report.</summary>
         Done = 4,
         Completed = Done,

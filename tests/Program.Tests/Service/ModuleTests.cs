@@ -74,6 +74,20 @@ namespace Program.Tests.Service
         }
 
         [Fact]
+        public async Task AnAppointmentTheDesktopCreatesIsInItsDefaultListAndScheduleAndArrives()
+        {
+            var from = DateTime.UtcNow.AddMinutes(-1);
+            var time = new DateTimeOffset(2030, 2, 3, 10, 0, 0, TimeSpan.Zero);
+            var uid = (string)(await Post("api/worklist/create", new { Status = WorklistStatus.Pending, TimeBegin = time, TargetDevice = "F50003" }))["Uid"];
+            var statuses = new[] { (int)WorklistStatus.ReportWaiting, (int)WorklistStatus.In };
+            Assert.Contains(await Post("api/worklist/getbyrange", new { From = from, Statuses = statuses }), w => (string)w["Uid"] == uid);
+
+            Assert.True((bool)await Post("api/worklist/patientarrived/" + uid, new { Time = time, Arrived = true, SerialNumber = "F50003" }));
+            Assert.Contains(await Post("api/worklist/getbyrangetimebegin", new { From = time.AddHours(-1), To = time.AddHours(1) }),
+                w => (string)w["Uid"] == uid && (WorklistStatus)(int)w["Status"] == WorklistStatus.In && (bool)w["Active"]);
+        }
+
+        [Fact]
         public async Task TheHISOrdersOfAPatientJoinTheWorklistAndACallReachesTheHIS()
         {
             using (var his = new StandInHIS(ServiceFixture.FreePort()))
