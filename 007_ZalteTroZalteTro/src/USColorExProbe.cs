@@ -58,6 +58,7 @@ namespace ZalteTro.ZalteTro
         /// </summary>
         public override void loadDefaultParams()
         {
+            base.loadDefaultParams();
             USPreferences inst = USPreferences.GetInstance();
 
             /////////////

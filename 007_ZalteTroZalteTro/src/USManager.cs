@@ -161,6 +161,20 @@ namespace ZalteTro.ZalteTro
         }
 
         /// <summary>
+        /// Joins the network the user chose; a probe's network makes its probe the current one.
+        /// </summary>
+        public bool ConnectNetwork(string ssid)
+        {
+            USProbe probe = MakeProbe(ssid);
+            bool joined = wifi.Connect(ssid);
+            if (joined && probe != null)
+            {
+                Attach(probe);
+            }
+            return joined;
+        }
+
+        /// <summary>
         /// The probe class of the network's model, e.g. USProbeSX1C for "SX-1C 1234"; null for a
         /// model that is not supported or has no class.
         /// </summary>
@@ -193,10 +207,10 @@ namespace ZalteTro.ZalteTro
                 }
                 currentDriver?.SuspendCore();
                 currentProbe = probe;
-                Notify(observer => observer.OnProbeFound(probe));
                 USDriver driver = probe.MakeDriver();
                 driver.theManager = this;
                 currentDriver = driver;
+                Notify(observer => observer.OnProbeFound(probe));
                 driver.ResumeCore();
             }
         }

@@ -11,7 +11,7 @@ namespace ZalteTro_CS.View
 {
     /// <summary>
     /// The WiFi networks in range, the probe's network first among them; choosing one and Select
-    /// joins it, and the probe scan then finds the probe on it.
+    /// joins it, and a probe's network makes its probe the one used.
     /// </summary>
     public partial class WiFiWindow : Window
     {
@@ -56,7 +56,7 @@ namespace ZalteTro_CS.View
             network.Connecting = Visibility.Visible;
             btnSelect.IsEnabled = false;
             WirelessUSGCallbackManager.GetInstance().OnWifiConnecting();
-            bool connected = await Task.Run(() => wifi.Connect(network.SSID));
+            bool connected = await Task.Run(() => USManager.GetInstance(null).ConnectNetwork(network.SSID));
             network.Connecting = Visibility.Hidden;
             btnSelect.IsEnabled = true;
             StateLabel.Content = connected ? Properties.Resources.ConnectedToDevice + ": " + network.SSID : Properties.Resources.WifiConnectFailed;

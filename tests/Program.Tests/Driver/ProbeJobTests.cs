@@ -20,6 +20,7 @@ namespace Program.Tests.Driver
         class Observer : IUSManagerObserver
         {
             public readonly List<object> Events = new List<object>();
+            public Action<USProbe> Found;
 
             void Add(object e)
             {
@@ -37,7 +38,7 @@ namespace Program.Tests.Driver
                 }
             }
 
-            public void OnProbeFound(USProbe probe) { Add(probe); }
+            public void OnProbeFound(USProbe probe) { Add(probe); Found?.Invoke(probe); }
             public void OnProbeConnection(bool conn) { Add(conn ? "connected" : "disconnected"); }
             public void OnProbeLive(bool live) { Add(live ? "live" : "frozen"); }
             public void OnProbeMenu(int menuIndex) { }
@@ -124,6 +125,47 @@ namespace Program.Tests.Driver
                 Assert.True(USManager.GetInstance().GetCurrentDriver().IsLive());
             }
             Eventually(() => seen.All<string>().Contains("disconnected"), "the disconnection");
+        }
+
+        [Fact]
+        public void OnConnectAColourProbeIsSentItsDefaultDynamicRangeFocusAndTgc()
+        {
+            using (var session = new Session("SL-3C", 160))
+            {
+                Eventually(() => session.Probe.DynamicRange == 80, "the default dynamic range at the probe");
+                Assert.Equal(2, session.Driver.GetFocusPos());
+                Assert.Equal(0x80, session.Driver.GetVGain(7));
+            }
+        }
+
+        [Fact]
+        public void AnExamPresetAppliedAtDiscoveryReachesTheProbe()
+        {
+            seen.Found = probe => USManager.GetInstance().GetCurrentDriver().ExaminationSetting(JObject.Parse("{'dr':100}"));
+            try
+            {
+                using (var session = new Session("SS-5C", 160))
+                {
+                    Eventually(() => session.Probe.DynamicRange == 100, "the preset at the probe");
+                }
+            }
+            finally
+            {
+                seen.Found = null;
+            }
+        }
+
+        [Fact]
+        public void TheNetworkChosenGivesTheProbeUsed()
+        {
+            using (var session = new Session("SS-5C", 160))
+            {
+                string chosen = session.Ssid + "2";
+                Environment.SetEnvironmentVariable(WifiAdapter.NETWORKS_SETTING, session.Ssid + ";" + chosen);
+                Assert.True(USManager.GetInstance().ConnectNetwork(chosen));
+                Eventually(() => seen.All<USEnhanceImage>().Any(i => i.probeCap.probeSSID == chosen), "an image of the chosen probe");
+                Assert.Equal(chosen, USManager.GetInstance().GetCurrentProbe().probeSSID);
+            }
         }
 
         [Fact]
