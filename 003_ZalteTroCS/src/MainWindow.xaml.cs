@@ -3201,6 +3201,10 @@ namespace ZalteTro_CS
 			}
 		public void OnMiscs(Dictionary<string, string> commands)
 		{
+			if (commands.TryGetValue("SAVE_BUTTON", out string click) && click == "CLICKED")
+			{
+				this.Dispatcher.Invoke((Action)(() => MainButton_Click(btnSave, null)));
+			}
 		}
 	}
 }
