@@ -37,7 +37,7 @@ namespace Oraycn.MFile
 
         public void Initialize(string path, VideoCodecType codec, int width, int height, int frameRate, VideoQuality quality)
         {
-            frames = new BlockingCollection<IVideoFrame>(VideoQueueSize);
+            frames = new BlockingCollection<IVideoFrame>();
             var source = new RawVideoPipeSource(frames.GetConsumingEnumerable()) { FrameRate = frameRate };
             // ffmpeg's quantiser: 1 best .. 31 worst.
             int quantiser = 31 - 10 * (int)quality;
@@ -46,10 +46,13 @@ namespace Oraycn.MFile
                     .WithVideoCodec(codec == VideoCodecType.MPEG4 ? "mpeg4" : "libx264")
                     .WithCustomArgument("-q:v " + quantiser + " -pix_fmt yuv420p"))
                 .ProcessSynchronously());
+            // A failed encoder takes no more frames: AddVideoFrame fails instead of waiting.
+            writing.ContinueWith(task => frames.CompleteAdding(), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void AddVideoFrame(Bitmap frame)
         {
+            SpinWait.SpinUntil(() => frames.Count < VideoQueueSize || frames.IsAddingCompleted);
             frames.Add(new BitmapFrame(frame));
         }
 
