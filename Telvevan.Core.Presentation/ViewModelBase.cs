@@ -189,7 +189,6 @@ namespace Telvevan.Core.Presentation
                 Title = title,
                 Size = new Size(width, height),
                 OpenModal = true,
-                CanClose = true,
                 Callback = callback,
             }));
             command.Execute(payload);
