@@ -134,10 +134,23 @@ namespace Telvevan.FSConnect.US
             if (!string.IsNullOrEmpty(_payload?.WorkspaceLocation) && !string.IsNullOrEmpty(imagePath) && imagePath.StartsWith("ImagePath:"))
             {
                 // Substring(10) drops the 10-character "ImagePath:" prefix. Files are named to the
-                // second, so two saves in one second give the same target and File.Move throws on
-                // the second.
-                File.Move(imagePath.Substring(10), Path.Combine(_payload.WorkspaceLocation, DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg"));
+                // second; a numeric suffix is added when that name is already taken.
+                File.Move(imagePath.Substring(10), WorkspaceTarget(".jpg"));
             }
+        }
+
+        /// <summary>
+        /// The workspace file named to the second, with a numeric suffix when that name is taken.
+        /// </summary>
+        private string WorkspaceTarget(string extension)
+        {
+            var stamp = DateTime.Now.ToString("yyyyMMddHHmmss");
+            var target = Path.Combine(_payload.WorkspaceLocation, stamp + extension);
+            for (int i = 1; File.Exists(target); i++)
+            {
+                target = Path.Combine(_payload.WorkspaceLocation, stamp + "_" + i + extension);
+            }
+            return target;
         }
 
         public void OnSaveReport(string reportPath, string patientjson)
@@ -153,9 +166,9 @@ namespace Telvevan.FSConnect.US
             // Videos are reported with an "OnSaveVideo:" prefix, unlike images.
             if (!string.IsNullOrEmpty(_payload?.WorkspaceLocation) && !string.IsNullOrEmpty(videoPath) && videoPath.StartsWith("OnSaveVideo:"))
             {
-                // Substring(12) drops the 12-character "OnSaveVideo:" prefix; the same one-second
-                // naming collision applies.
-                File.Move(videoPath.Substring(12), Path.Combine(_payload.WorkspaceLocation, DateTime.Now.ToString("yyyyMMddHHmmss") + ".mp4"));
+                // Substring(12) drops the 12-character "OnSaveVideo:" prefix; videos are named as
+                // images are.
+                File.Move(videoPath.Substring(12), WorkspaceTarget(".mp4"));
             }
         }
 
