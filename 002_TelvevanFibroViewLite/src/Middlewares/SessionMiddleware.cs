@@ -83,9 +83,10 @@ namespace Telvevan.FibroViewLite.Middlewares
             }
             catch (Exception ex)
             {
-                // Errors from later middleware are written to the trace output and not rethrown,
-                // so the client gets whatever response was already set.
+                // Errors from later middleware are written to the trace output and then rethrown,
+                // so the host can report the failure to the client.
                 await context.TraceOutput.WriteLineAsync(ex.ToString());
+                throw;
             }
         }
 
