@@ -109,6 +109,10 @@ namespace Telvevan.FibroViewLite
                     {
                         IntPtr acePtr;
                         res = NetShareWinApi.GetAce(pAcl, j, out acePtr);
+                        // The first byte of the ACE header is its type; only access-allowed
+                        // entries (type 0) grant a permission.
+                        if (Marshal.ReadByte(acePtr) != 0)
+                            continue;
 
                         var ace = (NetShareWinApi.ACCESS_ALLOWED_ACE)Marshal.PtrToStructure(acePtr, typeof(NetShareWinApi.ACCESS_ALLOWED_ACE));
                         var sidStart = Marshal.OffsetOf(typeof(NetShareWinApi.ACCESS_ALLOWED_ACE), "SidStart");
@@ -126,10 +130,10 @@ namespace Telvevan.FibroViewLite
                         var domainname = new StringBuilder(256);
                         var domainnamebufsize = (uint)domainname.Capacity;
                         NetShareWinApi.SID_NAME_USE sidtype;
-                        // A null system name resolves the SID on the local machine; both name
+                        // The SID is resolved on the server that holds the share; both name
                         // buffers hold 256 characters.
                         NetShareWinApi.LookupAccountSid(
-                            null,
+                            serverName,
                             sidbytes,
                             username,
                             ref stringbuilder_capacity,
