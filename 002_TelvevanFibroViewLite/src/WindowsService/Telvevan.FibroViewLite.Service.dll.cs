@@ -128,7 +128,7 @@ namespace Telvevan.FibroViewLite.WindowsService
 
 		private static void RegisterFileServer(IAppBuilder app, IServerWorkspace serverWorkspace)
 		{
-			ServicePointManager.SecurityProtocol = (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
+			ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
 
 			ServicePointManager.ServerCertificateValidationCallback += ((object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None);
 			PhysicalFileSystem fileSystem = new PhysicalFileSystem(serverWorkspace.ContentRoot.FullName);
