@@ -79,16 +79,18 @@ namespace ZalteTro_CS.Examinations
 
         public static string Readfile()
         {
-            StreamReader streamReader = new StreamReader(new FileStream("defaultexamination.json", FileMode.Open));
             StringBuilder stringBuilder = new StringBuilder();
-            while (true)
+            using (StreamReader streamReader = new StreamReader(new FileStream("defaultexamination.json", FileMode.Open)))
             {
-                string text = streamReader.ReadLine();
-                if (text == null)
+                while (true)
                 {
-                    break;
+                    string text = streamReader.ReadLine();
+                    if (text == null)
+                    {
+                        break;
+                    }
+                    stringBuilder.Append(text);
                 }
-                stringBuilder.Append(text);
             }
             new JObject();
             // Only the "KL-4C" entry of the defaults file is returned, as JSON text.
