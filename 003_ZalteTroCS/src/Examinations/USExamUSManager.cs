@@ -548,6 +548,10 @@ namespace ZalteTro_CS.Examinations
 
                     // The second pass only adds what is missing: saved user values are kept, and
                     // defaults newly introduced in examination.json are merged in.
+                    if (((JObject)CustomExaminationsParams.SelectToken(transducerMark)).ContainsKey(examinationMode) == false)
+                    {
+                        ((JObject)CustomExaminationsParams.SelectToken(transducerMark)).Add(new JProperty(examinationMode, new JObject()));
+                    }
                     var defaultKeys = new List<string>();
                     // If the root ancestor has no default entry, this cast throws and the method
                     // returns the list still empty.
