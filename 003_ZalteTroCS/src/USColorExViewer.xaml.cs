@@ -253,9 +253,9 @@ namespace ZalteTro_CS
             }
             if (rawImage.IsColorExImage())
             {
-                // The colour image takes its MI/TIS from the PW entry, and the power image from
-                // the Color entry.
-                USProbe.USParam param = rawImage.probeCap.getUSParam(ProbeMode.PW, enhanceImage.harmonic);
+                // The colour image takes its MI/TIS from the Color entry, and so does the power
+                // image.
+                USProbe.USParam param = rawImage.probeCap.getUSParam(ProbeMode.Color, enhanceImage.harmonic);
                 MILabel.Content = param.MI.ToString("0.0");
                 TISLabel.Content = param.TIS.ToString("0.0");
                 PutColorImage((USColorExImage)rawImage);
