@@ -248,17 +248,14 @@ namespace ZalteTro_CS
         }
         public override void Clear(Canvas canvas)
         {
-             // Removes canvas children one at a time from index 1, skipping index 0, until only
-             // one is left. A Grid at index 1 would never be removed, so the recursion would not
-             // end.
-             if (canvas.Children.Count > 1)
+             // Removes canvas children one at a time from the end down to index 1, skipping index 0.
+             // Grids are kept in place.
+             for (int i = canvas.Children.Count - 1; i >= 1; i--)
              {
-                 if(!(canvas.Children[1] is Grid))
+                 if(!(canvas.Children[i] is Grid))
                  {
-                     canvas.Children.Remove(canvas.Children[1]);
+                     canvas.Children.Remove(canvas.Children[i]);
                  }
-
-                 Clear(canvas);
              }
         }
     }
