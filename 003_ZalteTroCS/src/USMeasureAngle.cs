@@ -283,8 +283,8 @@ namespace ZalteTro_CS
         }
 
         /// <summary>
-        /// Existing anchors are switched to the shared images given here. This replaces their
-        /// per-anchor copies.
+        /// Existing anchors get their own copies of the images given here, sharing only the
+        /// bitmap source.
         /// </summary>
         public override void SetAnchorBitmap(Image bitmap, Image SelectedBitmap)
         {
@@ -292,21 +292,35 @@ namespace ZalteTro_CS
 
             if (firstAnchor != null)
             {
-                firstAnchor.AnchorBitmap = AnchorBitmap;
-                firstAnchor.SelectedAnchorBitmap = SelectedBitmap;
+                firstAnchor.AnchorBitmap = CopyImage(bitmap);
+                firstAnchor.SelectedAnchorBitmap = CopyImage(SelectedBitmap);
             }
 
             if (secondAnchor != null)
             {
-                secondAnchor.AnchorBitmap = AnchorBitmap;
-                secondAnchor.SelectedAnchorBitmap = SelectedBitmap;
+                secondAnchor.AnchorBitmap = CopyImage(bitmap);
+                secondAnchor.SelectedAnchorBitmap = CopyImage(SelectedBitmap);
             }
 
             if (thirdAnchor != null)
             {
-                thirdAnchor.AnchorBitmap = bitmap;
-                thirdAnchor.SelectedAnchorBitmap = SelectedBitmap;
+                thirdAnchor.AnchorBitmap = CopyImage(bitmap);
+                thirdAnchor.SelectedAnchorBitmap = CopyImage(SelectedBitmap);
             }
+        }
+
+        private static Image CopyImage(Image source)
+        {
+            if (source == null)
+            {
+                return null;
+            }
+
+            Image image = new Image();
+            image.Width = 30;
+            image.Height = 30;
+            image.Source = source.Source;
+            return image;
         }
 
         public override Anchor GetSelectedAnchor()
@@ -353,21 +367,17 @@ namespace ZalteTro_CS
         }
 
         /// <summary>
-        /// Removes canvas children one at a time from index 1, skipping index 0, until only one is
-        /// left. This clears every mark, not just this one, and a Grid at index 1 stops the
-        /// recursion from ending.
+        /// Removes canvas children from index 1 onward, keeping index 0 and any Grid. This clears
+        /// every mark, not just this one.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.RemoveAt(i);
                 }
-
-                Clear(canvas);
-                return;
             }
         }
     }
