@@ -315,19 +315,28 @@ namespace ZalteTro_CS
             base.SetAnchorBitmap(bitmap, SelectedBitmap);
             if (firstAnchor != null)
             {
-                firstAnchor.AnchorBitmap = AnchorBitmap;
-                firstAnchor.SelectedAnchorBitmap = SelectedBitmap;
+                firstAnchor.AnchorBitmap = CopyAnchorImage(AnchorBitmap);
+                firstAnchor.SelectedAnchorBitmap = CopyAnchorImage(SelectedBitmap);
             }
             if (secondAnchor != null)
             {
-                secondAnchor.AnchorBitmap = AnchorBitmap;
-                secondAnchor.SelectedAnchorBitmap = SelectedBitmap;
+                secondAnchor.AnchorBitmap = CopyAnchorImage(AnchorBitmap);
+                secondAnchor.SelectedAnchorBitmap = CopyAnchorImage(SelectedBitmap);
             }
             if (thirdAnchor != null)
             {
-                thirdAnchor.AnchorBitmap = bitmap;
-                thirdAnchor.SelectedAnchorBitmap = SelectedBitmap;
+                thirdAnchor.AnchorBitmap = CopyAnchorImage(bitmap);
+                thirdAnchor.SelectedAnchorBitmap = CopyAnchorImage(SelectedBitmap);
             }
+        }
+
+        private static Image CopyAnchorImage(Image source)
+        {
+            Image image = new Image();
+            image.Width = 30;
+            image.Height = 30;
+            image.Source = source.Source;
+            return image;
         }
 
         public override USMeasure.Anchor GetSelectedAnchor()
@@ -456,15 +465,17 @@ namespace ZalteTro_CS
 
         public override void Clear(Canvas canvas)
         {
-            // Removes children from index 1 one at a time, recursing after each removal, so the
-            // child at index 0 is always kept. A Grid at index 1 is not removed.
+            // Removes children from index 1 on, so the child at index 0 is always kept. Grids
+            // are not removed.
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                Clear(canvas);
             }
             else
             {
