@@ -222,11 +222,11 @@ namespace ZalteTro_CS
             base.SetAnchorBitmap(bitmap, selectedBitmap);
             if (firstAnchor != null)
             {
-                firstAnchor.AnchorBitmap = AnchorBitmap;
+                firstAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
             if (secondAnchor != null)
             {
-                secondAnchor.AnchorBitmap = AnchorBitmap;
+                secondAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
         }
 
@@ -267,18 +267,20 @@ namespace ZalteTro_CS
         }
 
         /// <summary>
-        /// Removes children from index 1 one at a time, recursing after each removal, so the child
-        /// at index 0 is always kept. A Grid at index 1 is not removed.
+        /// Removes children from index 1 on, so the child at index 0 is always kept. Grids are not
+        /// removed.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                Clear(canvas);
             }
             else
             {
