@@ -366,11 +366,11 @@ namespace ZalteTro_CS
             {
                 // Only the normal image is swapped here. The anchors keep the selected image they
                 // were created with.
-                firstAnchor.AnchorBitmap = AnchorBitmap;
+                firstAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
             if (secondAnchor != null)
             {
-                secondAnchor.AnchorBitmap = AnchorBitmap;
+                secondAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
         }
 
@@ -413,17 +413,19 @@ namespace ZalteTro_CS
 
         /// <summary>
         /// Removes children from index 1 onward one at a time, leaving the child at index 0. Grid
-        /// children at index 1 are not removed.
+        /// children are not removed.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is Grid))
+                    {
+                        canvas.Children.Remove(canvas.Children[i]);
+                    }
                 }
-                Clear(canvas);
             }
             else return;
         }
