@@ -199,7 +199,7 @@ namespace ZalteTro_CS
             {
                 // If only one anchor has received a time, its year differs from the default value,
                 // so the label shows "ILLEGAL" until both ends have times.
-                if (end.Year == start.Year)
+                if (end.Year == start.Year && start != default(DateTime))
                 {
                     var time = end.Subtract(start);
                     // Abs makes the order of the anchors irrelevant; the one-decimal format rounds.
@@ -378,11 +378,11 @@ namespace ZalteTro_CS
             if (firstAnchor != null)
             {
                 // Only the normal image is swapped here. The anchors keep their selected image.
-                firstAnchor.AnchorBitmap = AnchorBitmap;
+                firstAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
             if (secondAnchor != null)
             {
-                secondAnchor.AnchorBitmap = AnchorBitmap;
+                secondAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
         }
 
@@ -423,17 +423,19 @@ namespace ZalteTro_CS
 
         /// <summary>
         /// Removes children from index 1 onward one at a time, leaving the child at index 0. Grid
-        /// children at index 1 are not removed.
+        /// children are not removed.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                Clear(canvas);
             }
             else return;
         }
