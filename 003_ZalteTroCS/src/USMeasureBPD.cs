@@ -131,11 +131,12 @@ namespace ZalteTro_CS
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is System.Windows.Controls.Grid))
+                UIElement child = canvas.Children.Cast<UIElement>().Skip(1).FirstOrDefault(c => !(c is System.Windows.Controls.Grid));
+                if (child != null)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(child);
+                    this.Clear(canvas);
                 }
-                this.Clear(canvas);
             }
             else
             {
