@@ -368,17 +368,17 @@ namespace ZalteTro_CS
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            int i = 1;
+            while (canvas.Children.Count > i)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
-                return;
+                else
+                    i++;
             }
-            else
-                return;
+            return;
         }
     }
 }
