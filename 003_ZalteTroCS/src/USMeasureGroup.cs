@@ -100,8 +100,8 @@ namespace ZalteTro_CS
                     measure.Clear(canvas);
                 }
                 measureList.Clear();
-                // Resetting the count makes all four slots free again. Their order is whatever
-                // returns left behind, not necessarily 0..3.
+                // Resetting the store and the count makes all four types free again, in order 0..3.
+                anchorTypeStore = new int[4] { 0, 1, 2, 3 };
                 validAnchorTypeCount = 4;
             }
         }
