@@ -211,11 +211,11 @@ namespace ZalteTro_CS
             base.SetAnchorBitmap(bitmap, selectedBitmap);
             if (firstAnchor != null)
             {
-                firstAnchor.AnchorBitmap = AnchorBitmap;
+                firstAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
             if (secondAnchor != null)
             {
-                secondAnchor.AnchorBitmap = AnchorBitmap;
+                secondAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
         }
 
@@ -246,17 +246,19 @@ namespace ZalteTro_CS
         }
 
         /// <summary>
-        /// Removes canvas children from index 1 onward, skipping a Grid at that index.
+        /// Removes canvas children from index 1 onward, skipping any Grid.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                Clear(canvas);
                 return;
             }
             else
