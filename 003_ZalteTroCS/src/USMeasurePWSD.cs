@@ -318,12 +318,12 @@ namespace ZalteTro_CS
             // AddAnchor sources.
             if (firstAnchor != null)
             {
-                firstAnchor.AnchorBitmap = AnchorBitmap;
+                firstAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
 
             if (secondAnchor != null)
             {
-                secondAnchor.AnchorBitmap = AnchorBitmap;
+                secondAnchor.AnchorBitmap = new Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
         }
 
@@ -363,15 +363,16 @@ namespace ZalteTro_CS
 
         public override void Clear(Canvas canvas)
         {
-            // Index 0 is kept. Each pass removes the child at index 1 unless it is a Grid, then
-            // recurses on the shorter list.
+            // Index 0 is kept. Each pass removes the first child after index 0 that is not a Grid,
+            // then recurses on the shorter list.
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                UIElement target = canvas.Children.Cast<UIElement>().Skip(1).FirstOrDefault(c => !(c is Grid));
+                if (target != null)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(target);
+                    Clear(canvas);
                 }
-                Clear(canvas);
             }
             else
             {
