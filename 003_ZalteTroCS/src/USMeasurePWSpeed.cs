@@ -126,7 +126,10 @@ namespace ZalteTro_CS
             }
 
             // DrawResult reads firstAnchor.positionY, so this call expects an anchor to exist.
-            DrawResult(canvas);
+            if (firstAnchor != null)
+            {
+                DrawResult(canvas);
+            }
 
         }
 
@@ -275,15 +278,16 @@ namespace ZalteTro_CS
 
         public override void Clear(Canvas canvas)
         {
-            // Index 0 is kept. Each pass removes the child at index 1 unless it is a Grid, then
-            // recurses on the shorter list.
+            // Index 0 is kept. Every later child is removed unless it is a Grid.
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                Clear(canvas);
             }
             else
             {
