@@ -76,8 +76,9 @@ namespace ZalteTro_CS.View
             {
                 MemoryStream ms = new MemoryStream(bitData);
                 Bitmap bitmap = new Bitmap(ms);
+                bmp = new Bitmap(bitmap);
+                bitmap.Dispose();
                 ms.Close();
-                bmp = bitmap;
             }
             catch (Exception e)
             {
