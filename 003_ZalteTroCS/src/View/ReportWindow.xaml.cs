@@ -115,13 +115,14 @@ namespace ZalteTro_CS.View
         public event ClosePatientWindowDelegate ClosePatientWindowEventHandler;
 
         /// <summary>
-        /// Returns the shared window, creating it on the first call.
+        /// Returns the shared window, creating it on the first call or after the previous one closed.
         /// </summary>
         public static ReportWindow1 GetInstance()
         {
             if (instance == null)
             {
                 instance = new ReportWindow1();
+                instance.Closed += (s, e) => { if (instance == s) instance = null; };
             }
             return instance;
         }
