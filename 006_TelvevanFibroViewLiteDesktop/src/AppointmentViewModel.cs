@@ -1129,8 +1129,7 @@ namespace Telvevan.FibroViewLite.Desktop
         }
 
         /// <summary>
-        /// True when an exam is linked and is not marked deleted, which includes an exam record
-        /// that could not be loaded.
+        /// True when an exam is linked and is marked deleted.
         /// </summary>
         public bool IsExamDeleted
         {
@@ -1138,7 +1137,7 @@ namespace Telvevan.FibroViewLite.Desktop
             {
                 if (IsExamFinished)
                 {
-                    return SelectedExam?.IsDeleted != true;
+                    return SelectedExam?.IsDeleted == true;
                 }
                 else
                 {
