@@ -10,13 +10,13 @@ namespace Telvevan.FibroViewLite.Desktop.Behaviors
 {
     /// <summary>
     /// Shows, hides or enables elements by combining a permission check with a minimum user role.
-    /// An element joins the static list when its Acl or Role value changes, and nothing removes it.
+    /// An element joins the static list when its Acl or Role value changes, and is dropped once it has been collected.
     /// </summary>
     public class UIElementAcl
     {
         #region Private variables
 
-        private static IList<UIElement> _managedUiElements = new List<UIElement>();
+        private static IList<WeakReference<UIElement>> _managedUiElements = new List<WeakReference<UIElement>>();
         private static IAclManager _aclManager;
         private static IUserManager _userManager;
 
@@ -35,8 +35,8 @@ namespace Telvevan.FibroViewLite.Desktop.Behaviors
                 new PropertyMetadata(default(AclEnum), OnAclChanged));
 
         /// <summary>
-        /// Rules are applied only when one of these two events fires. Registering an element does
-        /// not apply anything until then. A second call subscribes the handlers again.
+        /// Rules are applied when one of these two events fires. Registering an element applies
+        /// them once the managers are set. A second call subscribes the handlers again.
         /// </summary>
         public static void InitializeAcl(IAclManager aclManager, IUserManager userManager)
         {
@@ -117,9 +117,13 @@ namespace Telvevan.FibroViewLite.Desktop.Behaviors
             if (d is UIElement)
             {
                 var uiElement = d as UIElement;
-                if (uiElement != null && !_managedUiElements.Contains(uiElement))
+                if (uiElement != null && !_managedUiElements.Any(r => r.TryGetTarget(out var t) && t == uiElement))
                 {
-                    _managedUiElements.Add(uiElement);
+                    _managedUiElements.Add(new WeakReference<UIElement>(uiElement));
+                }
+                if (uiElement != null && _aclManager != null)
+                {
+                    ApplyUiElementAcl(uiElement, GetAcl(uiElement), GetRole(uiElement), GetUsage(uiElement));
                 }
             }
         }
@@ -129,9 +133,13 @@ namespace Telvevan.FibroViewLite.Desktop.Behaviors
             if (d is UIElement)
             {
                 var uiElement = d as UIElement;
-                if (uiElement != null && !_managedUiElements.Contains(uiElement))
+                if (uiElement != null && !_managedUiElements.Any(r => r.TryGetTarget(out var t) && t == uiElement))
                 {
-                    _managedUiElements.Add(uiElement);
+                    _managedUiElements.Add(new WeakReference<UIElement>(uiElement));
+                }
+                if (uiElement != null && _aclManager != null)
+                {
+                    ApplyUiElementAcl(uiElement, GetAcl(uiElement), GetRole(uiElement), GetUsage(uiElement));
                 }
             }
         }
@@ -142,8 +150,13 @@ namespace Telvevan.FibroViewLite.Desktop.Behaviors
 
         private static void RefreshAcl()
         {
-            foreach (var uiElement in _managedUiElements)
+            foreach (var reference in _managedUiElements.ToList())
             {
+                if (!reference.TryGetTarget(out var uiElement))
+                {
+                    _managedUiElements.Remove(reference);
+                    continue;
+                }
                 // Invoke runs the update on the element's own dispatcher, whichever thread raised
                 // the event, and blocks until it finishes.
                 uiElement.Dispatcher.Invoke(() =>
