@@ -28,8 +28,8 @@ namespace Telvevan.FibroViewLite.Desktop.View {
         private void CommentDictPicker_ItemsPicked(object sender, DictionaryPicker.DictionaryItemsPickedEventArgs args) {
             string newValue = args.NewItemsValue;
             string oldValue = args.OldItemsValue;
-            if (!string.IsNullOrEmpty(oldValue) && !string.IsNullOrEmpty(tbComments.Text) && tbComments.Text.EndsWith(oldValue)) {
-                tbComments.Text = tbComments.Text.Replace(oldValue, newValue);
+            if (!string.IsNullOrEmpty(oldValue) && !string.IsNullOrEmpty(tbComments.Text) && tbComments.Text.EndsWith(oldValue, StringComparison.Ordinal)) {
+                tbComments.Text = tbComments.Text.Substring(0, tbComments.Text.Length - oldValue.Length) + newValue;
                 return;
             }
             tbComments.Text = (tbComments.Text + Environment.NewLine + newValue).Trim();
