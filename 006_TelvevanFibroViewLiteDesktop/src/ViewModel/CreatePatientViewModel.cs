@@ -200,12 +200,15 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 {
                     // The duplicate check matches first name, last name, gender and code exactly,
                     // so a patient differing only in case or spacing is not found.
+                    // The patient being edited is never reported as its own duplicate.
+                    var editingId = _payloadPatient != null ? _payloadPatient.ID : 0;
                     var patients = await _patientService.Query(
                         p =>
                             p.FirstName == FirstName
                             && p.Gender == Gender
                             && p.LastName == LastName
-                            && p.Code == Code, false);
+                            && p.Code == Code
+                            && p.ID != editingId, false);
                     var patient = patients.FirstOrDefault();
 
                     if (patient != null)
