@@ -179,7 +179,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 {
                     ExecuteOnUIThread(() =>
                     {
-                        SetExamReport(ExamStatisticInterval.Date);
+                        SetExamReport(SelectedExamStatiscsInterval);
                     });
                 }
 
