@@ -95,8 +95,8 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 {
                     this._birthDate = value;
                     // Age holds the birth date as text in yyyy/MM/dd; setting BirthDate to null
-                    // throws here because Value is read without a check.
-                    this.Age = BirthDate.Value.ToString("yyyy/MM/dd");
+                    // clears Age.
+                    this.Age = value?.ToString("yyyy/MM/dd");
                     this.OnPropertyChanged(() => this.Age);
                     this.OnPropertyChanged(() => this.BirthDate);
                 }
@@ -399,6 +399,23 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                         {
                             this.ShowNotification(NotificationType.Danger, Resources.Label_PatientUpdateFailed);
                             return;
+                        }
+                        if (this.ViewContainer.Payload is Patient original)
+                        {
+                            original.FirstName = _payloadPatient.FirstName;
+                            original.LastName = _payloadPatient.LastName;
+                            original.Code = _payloadPatient.Code;
+                            original.DateOfBirth = _payloadPatient.DateOfBirth;
+                            original.Height = _payloadPatient.Height;
+                            original.Weight = _payloadPatient.Weight;
+                            original.Gender = _payloadPatient.Gender;
+                            original.Contact = _payloadPatient.Contact;
+                            original.HospitalCardNo = _payloadPatient.HospitalCardNo;
+                            original.DsPatientUid = _payloadPatient.DsPatientUid;
+                            original.LongDataField = _payloadPatient.LongDataField;
+                            original.AeraCode = _payloadPatient.AeraCode;
+                            original.CheckupPatientNo = _payloadPatient.CheckupPatientNo;
+                            original.ESPass = _payloadPatient.ESPass;
                         }
                     }
                     this.ShowMessage(Resources.Save_Succeed);
