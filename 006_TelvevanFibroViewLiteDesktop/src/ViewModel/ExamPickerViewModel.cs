@@ -139,18 +139,18 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         public void BuildFilterList()
         {
             // The list is built once per view model; a second payload keeps the existing filters
-            // and the current selection.
-            if(_filters != null) { return; }
+            // and the selected filter, and searches again for the new patient.
+            if(_filters != null) { ClearExamList(); SelectedExam = null; if (_serviceManager.IsConnected) { ExecuteOnBackgroudThread(SearchExams); } return; }
             // Each period is counted back from midnight today, so "today" with AddDays(-1) is any
             // Date after yesterday's midnight, and seven days is anything after midnight seven
             // days ago.
             Filters = new ObservableCollection<ExamFilter>
             {
                 new ExamFilter { Label = Resources.MainWindow_Filter_Today,           Predicate = e => e.Date >  DateTime.Now.Date.AddDays(-1)  && e.IsDeleted != true },
-                new ExamFilter { Label = Resources.MainWindow_Filter_LastSevenDays,   Predicate = e => e.Date >  DateTime.Now.Date.AddDays(-7)  && e.IsDeleted == null },
-                new ExamFilter { Label = Resources.MainWindow_Filter_LastThirtyDays,  Predicate = e => e.Date >  DateTime.Now.Date.AddDays(-30) && e.IsDeleted == null },
-                new ExamFilter { Label = Resources.MainWindow_Filter_LastOneYear,     Predicate = e => e.Date >  DateTime.Now.Date.AddYears(-1) && e.IsDeleted == null },
-                new ExamFilter { Label = Resources.MainWindow_Filter_All,             Predicate = e => e.IsDeleted == null },
+                new ExamFilter { Label = Resources.MainWindow_Filter_LastSevenDays,   Predicate = e => e.Date >  DateTime.Now.Date.AddDays(-7)  && e.IsDeleted != true },
+                new ExamFilter { Label = Resources.MainWindow_Filter_LastThirtyDays,  Predicate = e => e.Date >  DateTime.Now.Date.AddDays(-30) && e.IsDeleted != true },
+                new ExamFilter { Label = Resources.MainWindow_Filter_LastOneYear,     Predicate = e => e.Date >  DateTime.Now.Date.AddYears(-1) && e.IsDeleted != true },
+                new ExamFilter { Label = Resources.MainWindow_Filter_All,             Predicate = e => e.IsDeleted != true },
             };
             // Setting the selected filter here goes through the setter, which starts the first
             // search.
