@@ -1300,7 +1300,10 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                     }
                 }
 
-                ShowNotification(NotificationType.Information, Resources.Label_UploadExamFileSuccess);
+                if (uploaded > 0)
+                {
+                    ShowNotification(NotificationType.Information, Resources.Label_UploadExamFileSuccess);
+                }
             }
             catch (Exception ex)
             {
