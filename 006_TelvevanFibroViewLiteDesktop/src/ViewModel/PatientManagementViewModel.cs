@@ -417,10 +417,9 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                     {
                         try
                         {
-                            // If the chosen file already exists, EPPlus opens it, and Add below
-                            // fails when that workbook already has a "Patients" sheet; the inner
-                            // catch reports the error.
-                            using (ExcelPackage pck = new ExcelPackage(new System.IO.FileInfo(saveFileDialog1.FileName)))
+                            // The workbook is built in memory and written to the chosen file on
+                            // save, replacing any existing file; the inner catch reports errors.
+                            using (ExcelPackage pck = new ExcelPackage())
                             {
                                 pck.Workbook.Worksheets.Add("Patients");
                                 // Worksheets are indexed from 1 in this EPPlus version, so index 1
@@ -464,7 +463,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                                     worksheet.Column(i).AutoFit();
                                 }
 
-                                pck.Save();
+                                pck.SaveAs(new System.IO.FileInfo(saveFileDialog1.FileName));
 
                                 // The success message appears only after Save returns without an
                                 // exception.
