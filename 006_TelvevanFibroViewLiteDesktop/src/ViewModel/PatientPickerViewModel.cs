@@ -20,7 +20,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
     {
         private IPatientService _patientService;
         private Patient _selectedPatient;
-        private ObservableCollection<Patient> _patients;
+        private ObservableCollection<Patient> _patients = new ObservableCollection<Patient>();
         private ChildWindowCommand _createPatientWindowCommand;
 
         public PatientPickerViewModel(IServiceContainer container) : base(container)
