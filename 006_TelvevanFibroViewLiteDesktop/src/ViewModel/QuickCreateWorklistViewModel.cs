@@ -89,7 +89,16 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             }
             // The result of GetAll is filtered to active devices. A null result leaves the list as
             // it was and leaves no device selected.
-            IEnumerable<Device> result = await _devide.GetAll();
+            IEnumerable<Device> result;
+            try
+            {
+                result = await _devide.GetAll();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ex);
+                return;
+            }
             if(result != null)
             {
                 TargetDevices = new ObservableCollection<Device>(result.Where(d => d.Active == true));
@@ -112,9 +121,18 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         //从数据项中获取对应值更新指定列表
         private async void GetItem(string DicItemName, ObservableCollection<string> olist)
         {
-            // SingleOrDefault throws when two dictionaries share the name. Nothing catches that
-            // exception in this async void method.
-            var dictionary = (await _dictionaryService.Query(d => d.Name == DicItemName, false)).SingleOrDefault();
+            // SingleOrDefault throws when two dictionaries share the name. That exception, like a
+            // failed query, is shown to the user and leaves the list unfilled.
+            Dictionary dictionary;
+            try
+            {
+                dictionary = (await _dictionaryService.Query(d => d.Name == DicItemName, false)).SingleOrDefault();
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ex);
+                return;
+            }
             if (dictionary != null)
             {
                 var dItems = dictionary.Items;
@@ -279,14 +297,13 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             {
                 return _birthDate;
             }
-            // Setting a value also rewrites Age as "yyyy/MM/dd". Setting null makes .Value throw,
-            // and the catch shows that as an error after the field has already been cleared.
+            // Setting a value also rewrites Age as "yyyy/MM/dd". Setting null clears Age.
             set
             {
                 try
                 {
                     _birthDate = value;
-                    this.Age = BirthDate.Value.ToString("yyyy/MM/dd");
+                    this.Age = BirthDate?.ToString("yyyy/MM/dd");
                     OnPropertyChanged("Age");
                     OnPropertyChanged("BirthDate");
                 }
