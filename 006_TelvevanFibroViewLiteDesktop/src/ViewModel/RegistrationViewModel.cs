@@ -272,7 +272,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             }
             catch(Exception ex)
             {
-                throw;
+                ShowErrorNotification(ex);
             }
             finally
             {
