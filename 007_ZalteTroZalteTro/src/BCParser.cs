@@ -126,10 +126,26 @@ namespace ZalteTro.ZalteTro
             var maxLine = lines[15];
             var lineCount = maxLine - minLine + 1;
             // A span of 16 or fewer means there are no gaps between the sent lines, so the frame
-            // is returned as a copy with the same 16-line layout.
+            // is returned as a copy with the same 16-line layout, with its odd samples filled.
             if (lineCount <= 16) {
                 sbyte[] temp = new sbyte[rawColor.Length];
                 rawColor.CopyTo(temp, 0);
+                for (int l = 0; l < 16; l++)
+                {
+                    for (int i = sampleStart + 1; i <= sampleEnd; i += 2)
+                    {
+                        int p = l * 512 + i;
+                        sbyte prev = temp[p - 1];
+                        sbyte next = temp[p + 1];
+                        if ((prev > 0 && next > 0) || (prev < 0 && next < 0))
+                            temp[p] = (sbyte)((prev + next) / 2);
+                        else
+                            if (Math.Abs(prev) > Math.Abs(next))
+                            temp[p] = prev;
+                        else
+                            temp[p] = next;
+                    }
+                }
                 return temp;
             }
 
@@ -292,6 +308,14 @@ namespace ZalteTro.ZalteTro
             {
                 byte[] temp = new byte[rawPower.Length];
                 rawPower.CopyTo(temp, 0);
+                for (int l = 0; l < 16; l++)
+                {
+                    for (int i = sampleStart + 1; i <= sampleEnd; i += 2)
+                    {
+                        int p = l * 512 + i;
+                        temp[p] = (byte)((temp[p - 1] + temp[p + 1]) / 2);
+                    }
+                }
                 return temp;
             }
 
