@@ -481,7 +481,7 @@ namespace ZalteTro.ZalteTro
 
             updateBDParam = true;
 
-            TheColorProbe().SetDefaultDynamicRange(dynamicRange);
+            TheColorProbe().SetBDDefaultDynamicRange(dynamicRange);
         }
 
         public void SetBDFocusPos(int focusPos)
