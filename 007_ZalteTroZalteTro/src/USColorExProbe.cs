@@ -31,8 +31,8 @@ namespace ZalteTro.ZalteTro
         protected int bdDefaultFocusPos;
         protected int bdDefaultDynamicRange;
         /// <summary>
-        /// No line in loadDefaultParams reads bdDefaultPRFIndex, so it stays 0 until
-        /// SetBdDefaultPRFIndex runs.
+        /// loadDefaultParams reads bdDefaultPRFIndex from the stored preference, falling back
+        /// to 0.
         /// </summary>
         protected int bdDefaultPRFIndex;
 
@@ -104,6 +104,7 @@ namespace ZalteTro.ZalteTro
             bdDefaultFocusPos = inst.GetInt(keyBDFocusPos(), /* def */ 2);
             //! V19.9.14 BD DR : <def> 60 %
             bdDefaultDynamicRange = inst.GetInt(keyBDDynamicRange(), /* def */ 60);
+            bdDefaultPRFIndex = inst.GetInt(keyBDPRFIndex(), /* def */ 0);
 
         }
 
