@@ -167,12 +167,12 @@ namespace ZalteTro.ZalteTro
             string dictText =
                 "{" +
                 "'thyroid':{'gain':80,'zoom':3}," +
-                "'smallparts':{'gain':60,'zoom':2,'}," +
-                "'pediatrics':{'gain':60,'zoom':2,'}," +
-                "'vascular':{'gain':60,'zoom':2,'}," +
-                "'carotid':{'gain':60,'zoom':2,'}," +
-                "'breast':{'gain':60,'zoom':2,'}," +
-                "'msk':{'gain':40,'zoom':1,'}" +
+                "'smallparts':{'gain':60,'zoom':2}," +
+                "'pediatrics':{'gain':60,'zoom':2}," +
+                "'vascular':{'gain':60,'zoom':2}," +
+                "'carotid':{'gain':60,'zoom':2}," +
+                "'breast':{'gain':60,'zoom':2}," +
+                "'msk':{'gain':40,'zoom':1}" +
                 "}";
             // The preset text is parsed as given. Entries here carry only gain and zoom.
             MakeExaminationSettings(dictText);
