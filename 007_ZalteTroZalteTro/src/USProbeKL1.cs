@@ -61,7 +61,7 @@ namespace ZalteTro.ZalteTro
 
             // 检查预设值
             string sets = "{" +
-                            "'thyriod':{'gain':80,'harmonic':true,'dr':70,'enhLevel':2,'focuspos':3}," +
+                            "'thyroid':{'gain':80,'harmonic':true,'dr':70,'enhLevel':2,'focuspos':3}," +
                             "'smallparts':{'gain':80,'harmonic':true,'dr':70,'enhLevel':2,'focuspos':2}," +
                             "'pediatrics':{'gain':80,'harmonic':true,'dr':70,'enhLevel':2,'focuspos':2}," +
                             "'vascular':{'gain':80,'harmonic':true,'dr':70,'enhLevel':2,'focuspos':3}," +
