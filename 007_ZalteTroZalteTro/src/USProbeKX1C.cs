@@ -605,9 +605,10 @@ namespace ZalteTro.ZalteTro
 
                 colorParameter.bdHarmonicAvailable = false;
 
-                // As in the linear branch, defaults are reloaded last so they follow the
-                // phased-array parameters.
+                // As in the linear branch, defaults are reloaded after the parameters so they
+                // follow the phased-array parameters. The mode flag is then set again.
                 loadDefaultParams();
+                this.isPAEnabled = isPAEnabled;
             }
 
         }
