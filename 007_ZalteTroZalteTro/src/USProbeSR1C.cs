@@ -140,11 +140,10 @@ namespace ZalteTro.ZalteTro
             }
             int lc = LineCount();
             int sc = SampleCount();
-            float sectorAngle1 = 0.3f;
+            float sectorAngle1 = imagingParameter.linearWidth / lc;
             float linearWidth1 = 0.122173056f;
             USCompounder theComp = new USCompounder();
-            // This uses InitWithParams, while SL5CS calls initWithLine with nearly the same
-            // constants.
+            // The pitch is linearWidth / lineCount, 64.128 / 128 = 0.501 mm, as in SX7TB.
             theComp.InitWithParams(lc, sc, sectorAngle1, linearWidth1, depthRatio);
             return theComp;
         }
