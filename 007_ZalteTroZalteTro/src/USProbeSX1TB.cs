@@ -49,7 +49,7 @@ namespace ZalteTro.ZalteTro
       enhanceParameter.focusPos[2, 0] = 10;
       enhanceParameter.focusPos[2, 1] = 25;
       enhanceParameter.focusPos[3, 0] = 10;
-      enhanceParameter.focusPos[3, 1] = 3f;
+      enhanceParameter.focusPos[3, 1] = 30;
       enhanceParameter.harmonicFocusCount = 2;
       enhanceParameter.harmonicFocusPos[0, 0] = 4;
       enhanceParameter.harmonicFocusPos[0, 1] = 10;
