@@ -187,7 +187,7 @@ namespace ZalteTro.ZalteTro
             return true;
         }
 
-        public BCProcor makeBCProcor()
+        internal override BCProcor MakeBCProcor()
         {
             // Starts from the base processor and turns on both line doubling and sample doubling.
             var procor = base.MakeBCProcor();
@@ -196,7 +196,7 @@ namespace ZalteTro.ZalteTro
             return procor;
         }
 
-        public USReverter makeReverter()
+        internal override USReverter MakeReverter()
         {
             var reverter = base.MakeReverter();
             reverter.bscanSamplePerLine = imagingParameter.sampleCount;
@@ -204,7 +204,7 @@ namespace ZalteTro.ZalteTro
             reverter.colorSamplePerLine = imagingParameter.sampleCount / 2;
             reverter.enableBScanRevert = true;
             reverter.enableColorRevert = true;
-            // colorDoubled is set to match the doubling enabled in makeBCProcor.
+            // colorDoubled is set to match the doubling enabled in MakeBCProcor.
             reverter.colorDoubled = true;
             return reverter;
         }
