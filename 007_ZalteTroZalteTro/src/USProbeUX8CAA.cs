@@ -15,9 +15,9 @@ namespace ZalteTro.ZalteTro
 
             // imaging parameters
             imagingParameter.deadRegion = 45;
-            // The constructor sets 48.9 degrees, while the non-PA branch of setIsPAEnabled and the
-            // compounder use 49.9, so the geometry depends on which path last ran.
-            imagingParameter.sectorAngle = DEG2RAD(48.9f);
+            // The constructor sets 49.9 degrees, the same as the non-PA branch of setIsPAEnabled
+            // and the compounder.
+            imagingParameter.sectorAngle = DEG2RAD(49.9f);
             imagingParameter.isLinear = false;
             imagingParameter.lineCount = 128;
             imagingParameter.sampleCount = 512;
