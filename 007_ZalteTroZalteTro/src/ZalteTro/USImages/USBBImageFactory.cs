@@ -152,7 +152,7 @@ namespace ZalteTro.USImages
                     {
                         RightImage = (USBMEnhanceImage)newImage;
                     }
-                    if (newImage as USBMImage != null)
+                    else if (newImage as USBMImage != null)
                     {
                         RightImage = (USBMImage)newImage;
                     }
