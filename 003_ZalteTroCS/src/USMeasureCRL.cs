@@ -129,18 +129,19 @@ namespace ZalteTro_CS
         }
 
         /// <summary>
-        /// Removes children from index 1 onward, one per recursive call. Child 0 and a Grid at
-        /// index 1 are kept.
+        /// Removes children from index 1 onward. Child 0 and any Grid are kept.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is System.Windows.Controls.Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is System.Windows.Controls.Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                this.Clear(canvas);
             }
             else
             {

@@ -166,18 +166,20 @@ namespace ZalteTro_CS
 
 
         /// <summary>
-        /// Repeatedly removes the canvas child at index 1 unless it is a Grid; child 0 is always
+        /// Removes the canvas children from index 1 onward unless they are Grids; child 0 is always
         /// kept.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                Clear(canvas);
                 return;
             }
             else

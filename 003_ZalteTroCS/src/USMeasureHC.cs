@@ -201,17 +201,19 @@ namespace ZalteTro_CS
         }
 
         /// <summary>
-        /// Repeatedly drops the child at index 1 unless it is a Grid; index 0 stays.
+        /// Drops the children from index 1 onward unless they are Grids; index 0 stays.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                Clear(canvas);
                 return;
             }
             else

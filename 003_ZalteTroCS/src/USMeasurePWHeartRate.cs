@@ -306,11 +306,11 @@ namespace ZalteTro_CS
             base.SetAnchorBitmap(bitmap, selectedBitmap);
             if (firstAnchor != null)
             {
-                firstAnchor.AnchorBitmap = AnchorBitmap;
+                firstAnchor.AnchorBitmap = new System.Windows.Controls.Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
             if (secondAnchor != null)
             {
-                secondAnchor.AnchorBitmap = AnchorBitmap;
+                secondAnchor.AnchorBitmap = new System.Windows.Controls.Image { Width = 30, Height = 30, Source = AnchorBitmap.Source };
             }
         }
 
@@ -347,18 +347,20 @@ namespace ZalteTro_CS
         }
 
         /// <summary>
-        /// Removes the canvas children one at a time from index 1, calling itself after each step.
-        /// Child 0 is always kept. A Grid at index 1 is not removed.
+        /// Removes the canvas children from index 1 onward. Child 0 is always kept. Grids are not
+        /// removed.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
             if (canvas.Children.Count > 1)
             {
-                if (!(canvas.Children[1] is System.Windows.Controls.Grid))
+                for (int i = canvas.Children.Count - 1; i >= 1; i--)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    if (!(canvas.Children[i] is System.Windows.Controls.Grid))
+                    {
+                        canvas.Children.RemoveAt(i);
+                    }
                 }
-                this.Clear(canvas);
             }
             else
             {
