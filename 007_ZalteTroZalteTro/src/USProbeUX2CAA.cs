@@ -163,7 +163,7 @@ namespace ZalteTro.ZalteTro
             int _lineCount = LineCount();
             int _sampleCount = SampleCount();
 
-            float _linePitch = 0.3f;
+            float _linePitch = imagingParameter.linearWidth / _lineCount;
             float _sectorAngle = 0.122173056f;
 
             // A new compounder is made on every call, unlike the shared static one in UW1CA and
