@@ -118,5 +118,47 @@ namespace Program.Tests.Driver
             bc.setUcGain(1);
             Assert.Equal(new byte[] { 205, 245 }, bc.makeCommand_NT().Skip(16).Take(2));
         }
+
+        [Fact]
+        public void ColourLinesSentSideBySideKeepEverySampleAfterTheFirstFrame()
+        {
+            var parser = new BCParser();
+            byte[] suffix = Enumerable.Repeat((byte)20, 16 * 512).ToArray();
+            for (int frame = 0; frame < 2; frame++)
+            {
+                var color = parser.ParseRawColor(new USRawColor { sampleEnd = 511, lines = Enumerable.Range(40, 16).ToArray() }, suffix);
+                var power = parser.ParseRawPower(new USRawPower { sampleEnd = 511, lines = Enumerable.Range(40, 16).ToArray() }, suffix);
+                Assert.Equal(new sbyte[] { 20, 20 }, color.interpolatedColorData.Skip(600).Take(2));
+                Assert.Equal(new byte[] { 20, 20 }, power.interpolatedPowerData.Skip(600).Take(2));
+            }
+        }
+
+        [Fact]
+        public void EachModelBuildsItsOwnHeadsAndModes()
+        {
+            Assert.Equal(7, new USProbeSL1("SL-1 1").supportedExaminations.Count);
+
+            var dual = (USColorExDriver)new USProbeSX5C("SX-5C 1").MakeDriver();
+            Assert.True(dual.theReverter.colorDoubled);
+
+            var pa = (USPAColorExDriver)new USProbeKX1C("KX-1C 1").MakeDriver();
+            pa.enablePA(true);
+            Assert.True(pa.IsPAEnabled());
+        }
+
+        [Fact]
+        public void DopplerSettingsComeBackOnTheNextConnection()
+        {
+            var probe = new USProbeSS3C("SS-3C 7");
+            ((USColorDriver)probe.MakeDriver()).SetBDDynamicRange(45);
+            Assert.Equal(45, probe.GetBDDefaultDynamicRange());
+
+            // Two values in turn, so one stored by an earlier run cannot pass for the one set here.
+            foreach (int value in new[] { 1, 2 })
+            {
+                new USProbeSS5C("SS-5C 7").SetBdDefaultPRFIndex(value);
+                Assert.Equal(value, new USProbeSS5C("SS-5C 7").BdDefaultPRFIndex());
+            }
+        }
     }
 }

@@ -44,6 +44,13 @@ namespace Program.Tests.Scanner
 
             Assert.Equal(new[] { "abdomen", "gynecology", "obstetric", "cardiac", "urology", "kidney" }, examinations.Select(e => e.examinationName));
             Assert.Equal("80", (string)custom[probe.TransducerMark()]["3"]["abdomen"]["gain"]);
+
+            // A probe saved only in another mode gets this mode's presets from the defaults too.
+            File.WriteAllText("customexamination.json", "{\"" + probe.TransducerMark() + "\":{\"4\":{}}}");
+            custom = manager.LoadCustomParameters(SaveMode.EXAM_TYPE_USERS);
+            Assert.Equal(6, manager.MakeExaminationSettings(probe, probe.TransducerMark()).Count);
+            Assert.Equal("80", (string)custom[probe.TransducerMark()]["3"]["abdomen"]["gain"]);
+            File.Delete("customexamination.json");
         }
 
         [Fact]
