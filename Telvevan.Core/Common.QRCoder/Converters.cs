@@ -9,7 +9,7 @@ namespace Telvevan.Common.QRCoder
     /// </summary>
     public class MsgPackCliSerializer : IBinarySerializer
     {
-        public T Deserialize<T>(byte[] data) => (T)MessagePackSerializer.Get<T>().UnpackSingleObject(data);
+        public T Deserialize<T>(byte[] data) => MessagePackSerializer.Get<T>().UnpackSingleObject(data);
     }
 
     public class Base64Converter : IStringBytesConverter
