@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests.Desktop
 {
-    // The desktop's report templates (settings job "report templates"), through its ReportTemplateManager over the
+    // The desktop's report templates, through its ReportTemplateManager over the
     // desktop's settings file: a template added without save stays out of the settings, one added with save and a
     // removal are written to them.
     public class ReportTemplateTests
