@@ -21,7 +21,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         private IPatientService _patientService;
         private IWorklistService _worklistService;
         private IDictionaryService _dictionaryService;
-        private IDeviceService _devide;
+        private IDeviceService _deviceService;
         private readonly IServiceContainer _container;
         private IConfiguration _copy;
         private DateTime? _birthDate;
@@ -54,7 +54,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             _patientService = container.Resolve<IPatientService>();
             _worklistService = container.Resolve<IWorklistService>();
             _dictionaryService = container.Resolve<IDictionaryService>();
-            _devide = container.Resolve<IDeviceService>();
+            _deviceService = container.Resolve<IDeviceService>();
             _container = container;
             Indication = new ObservableCollection<string>();
             ApplyDept = new ObservableCollection<string>();
@@ -83,7 +83,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         //获取所有设备
         private async void GetDevice()
         {
-            if(_devide == null)
+            if(_deviceService == null)
             {
                 return;
             }
@@ -92,7 +92,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             IEnumerable<Device> result;
             try
             {
-                result = await _devide.GetAll();
+                result = await _deviceService.GetAll();
             }
             catch (Exception ex)
             {
