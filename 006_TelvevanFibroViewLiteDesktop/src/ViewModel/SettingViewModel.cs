@@ -44,9 +44,9 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			public int Compare(string x, string y)
 			{
 				string name = System.Globalization.CultureInfo.CurrentCulture.Name;
-				int num = (x == null) ? (-1) : ((x != name) ? Math.Abs(x.GetHashCode()) : 0);
-				int num2 = (y == null) ? (-1) : ((y != name) ? Math.Abs(y.GetHashCode()) : 0);
-				return num.CompareTo(num2);
+				int xKey = (x == null) ? (-1) : ((x != name) ? Math.Abs(x.GetHashCode()) : 0);
+				int yKey = (y == null) ? (-1) : ((y != name) ? Math.Abs(y.GetHashCode()) : 0);
+				return xKey.CompareTo(yKey);
 			}
 		}
 
@@ -303,15 +303,15 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		/// </summary>
 		private void SaveCheckSetting()
 		{
-			string text = string.Join(",", SelectedCheckVisibleName);
-			List<string> list = CheckVisibilitySettings?.Keys.ToList();
-			if (list == null)
+			string selectedNames = string.Join(",", SelectedCheckVisibleName);
+			List<string> keys = CheckVisibilitySettings?.Keys.ToList();
+			if (keys == null)
 			{
 				return;
 			}
-			foreach (string item in list)
+			foreach (string item in keys)
 			{
-				if (text.Contains(item))
+				if (selectedNames.Contains(item))
 				{
 					CheckVisibilitySettings[item] = "Visible";
 				}
@@ -1218,12 +1218,12 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		private string GetEulaUrl()
 		{
 			string serviceEndpoint = _serviceManager.GetServiceEndpoint();
-			string text = Resources.Culture?.Name;
-			if (text == null)
+			string cultureName = Resources.Culture?.Name;
+			if (cultureName == null)
 			{
-				text = System.Globalization.CultureInfo.CurrentCulture?.Name;
+				cultureName = System.Globalization.CultureInfo.CurrentCulture?.Name;
 			}
-			string text2 = text;
+			string text2 = cultureName;
 			if (text2 == "zh-CHS")
 			{
 				return serviceEndpoint + "/eula/eula_cn.html";
@@ -1308,12 +1308,12 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		/// </summary>
 		private string CopyFileToWorkspace(string srcFile, string fileNameWithoutExten)
 		{
-			string text = Path.Combine(_clientWorkSpace.ConfigRoot.FullName, fileNameWithoutExten);
-			if (!string.Equals(srcFile, text, StringComparison.OrdinalIgnoreCase))
+			string targetFile = Path.Combine(_clientWorkSpace.ConfigRoot.FullName, fileNameWithoutExten);
+			if (!string.Equals(srcFile, targetFile, StringComparison.OrdinalIgnoreCase))
 			{
-				File.Copy(srcFile, text, overwrite: true);
+				File.Copy(srcFile, targetFile, overwrite: true);
 			}
-			return text;
+			return targetFile;
 		}
 
 		/// <summary>
@@ -1323,20 +1323,20 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		/// </summary>
 		private string CopyReportTemplate(string fileName)
 		{
-			FileInfo fileInfo = new FileInfo(fileName);
-			string fullName = _clientWorkSpace.TemplateRoot.FullName;
-			string text = Path.Combine(fullName, Path.GetFileName(fileName));
-			if (File.Exists(text))
+			FileInfo sourceInfo = new FileInfo(fileName);
+			string templateFolder = _clientWorkSpace.TemplateRoot.FullName;
+			string targetFile = Path.Combine(templateFolder, Path.GetFileName(fileName));
+			if (File.Exists(targetFile))
 			{
-				string fileName2 = $"{Path.GetFileNameWithoutExtension(fileName)}_{DateTime.Now:yyMMddHHmmss}{Path.GetExtension(fileName)}";
-				text = Path.Combine(fullName, fileName2);
+				string stampedName = $"{Path.GetFileNameWithoutExtension(fileName)}_{DateTime.Now:yyMMddHHmmss}{Path.GetExtension(fileName)}";
+				targetFile = Path.Combine(templateFolder, stampedName);
 			}
-			FileInfo fileInfo2 = new FileInfo(text);
-			if (!string.Equals(fileInfo.FullName, fileInfo2.FullName, StringComparison.OrdinalIgnoreCase))
+			FileInfo targetInfo = new FileInfo(targetFile);
+			if (!string.Equals(sourceInfo.FullName, targetInfo.FullName, StringComparison.OrdinalIgnoreCase))
 			{
-				File.Copy(fileName, text, overwrite: true);
+				File.Copy(fileName, targetFile, overwrite: true);
 			}
-			return text;
+			return targetFile;
 		}
 
 		/// <summary>
@@ -1416,18 +1416,18 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			_configuration.Save();
 			_copy.IsDirty = false;
 			await _serviceManager.GetActivationInfoAsync();
-			Tuple<bool, string> tuple = await SaveServerChange();
+			Tuple<bool, string> serverResult = await SaveServerChange();
 			// Dirty marks are cleared and the window is closed only when the server call succeeds.
 			// On failure the local save has already happened, and the same fields are sent again
 			// on the next save.
-			if (tuple.Item1)
+			if (serverResult.Item1)
 			{
 				this._dirtyCheck.Clear();
 				base.ViewContainer?.Close(true);
 			}
 			else
 			{
-				_messageService.ShowMessage(tuple.Item2, 2000, 80);
+				_messageService.ShowMessage(serverResult.Item2, 2000, 80);
 			}
 		}
 
@@ -1441,77 +1441,77 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		{
 			try
 			{
-				IDictionary<string, object> dictionary = new ExpandoObject();
-				bool flag = false;
+				IDictionary<string, object> changes = new ExpandoObject();
+				bool anyChanged = false;
 				if (IsDirty("EnableESCloud"))
 				{
-					dictionary["Plugin.ESCloud.Enabled"] = EnableESCloud;
-					flag = true;
+					changes["Plugin.ESCloud.Enabled"] = EnableESCloud;
+					anyChanged = true;
 				}
 				if (IsDirty("EnableBindExamPatient"))
 				{
-					dictionary["Plugin.BindExamPatient.Enabled"] = EnableBindExamPatient;
-					flag = true;
+					changes["Plugin.BindExamPatient.Enabled"] = EnableBindExamPatient;
+					anyChanged = true;
 				}
 				if (IsDirty("EnableAutoFTP"))
 				{
-					dictionary["Plugin.FTPUpload.Enabled"] = EnableAutoFTP;
-					flag = true;
+					changes["Plugin.FTPUpload.Enabled"] = EnableAutoFTP;
+					anyChanged = true;
 				}
 				if (IsDirty("Institution"))
 				{
-					dictionary["Reporting.Standard.InstitutionName"] = Institution;
-					flag = true;
+					changes["Reporting.Standard.InstitutionName"] = Institution;
+					anyChanged = true;
 				}
 				if (IsDirty("InstitutionId"))
 				{
-					dictionary["Reporting.Standard.InstitutionId"] = InstitutionId;
-					flag = true;
+					changes["Reporting.Standard.InstitutionId"] = InstitutionId;
+					anyChanged = true;
 				}
 				if (IsDirty("ReportTitle"))
 				{
-					dictionary["Reporting.Standard.Title"] = ReportTitle;
-					flag = true;
+					changes["Reporting.Standard.Title"] = ReportTitle;
+					anyChanged = true;
 				}
 				if (IsDirty("MaxAttempts"))
 				{
-					dictionary["Connectivity.MaxAttempts"] = MaxAttempts;
-					flag = true;
+					changes["Connectivity.MaxAttempts"] = MaxAttempts;
+					anyChanged = true;
 				}
 				if (IsDirty("ErrorRetryInterval"))
 				{
-					dictionary["Connectivity.ErrorRetryInterval"] = ErrorRetryInterval;
-					flag = true;
+					changes["Connectivity.ErrorRetryInterval"] = ErrorRetryInterval;
+					anyChanged = true;
 				}
 				if (IsDirty("QRCodeVersion"))
 				{
-					dictionary["Reporting.Standard.QRCodeVersion"] = QRCodeVersion;
-					flag = true;
+					changes["Reporting.Standard.QRCodeVersion"] = QRCodeVersion;
+					anyChanged = true;
 				}
 				if (IsDirty("IsAutoPublish"))
 				{
-					dictionary["Plugin.AutoPublish"] = IsAutoPublish;
-					flag = true;
+					changes["Plugin.AutoPublish"] = IsAutoPublish;
+					anyChanged = true;
 				}
 				if (IsDirty("RetentionCheckIntervalMinutes"))
 				{
-					dictionary["ChannelMessage.RetentionCheckIntervalMinutes"] = RetentionCheckIntervalMinutes;
-					flag = true;
+					changes["ChannelMessage.RetentionCheckIntervalMinutes"] = RetentionCheckIntervalMinutes;
+					anyChanged = true;
 				}
 				if (IsDirty("RetentionInDays"))
 				{
-					dictionary["ChannelMessage.RetentionInDays"] = RetentionInDays;
-					flag = true;
+					changes["ChannelMessage.RetentionInDays"] = RetentionInDays;
+					anyChanged = true;
 				}
 				if (IsDirty("SaveRawMessageToDisk"))
 				{
-					dictionary["ChannelMessage.SaveRawMessageToDisk"] = SaveRawMessageToDisk;
-					flag = true;
+					changes["ChannelMessage.SaveRawMessageToDisk"] = SaveRawMessageToDisk;
+					anyChanged = true;
 				}
 				if (IsDirty("EnableClientCalling"))
 				{
-					dictionary["EnableClientCalling"] = EnableClientCalling;
-					flag = true;
+					changes["EnableClientCalling"] = EnableClientCalling;
+					anyChanged = true;
 					// The restart prompt waits for ApplicationIdle on the UI thread, so the
 					// configuration upload below starts before the user answers it.
 					ExecuteOnUIThread(delegate
@@ -1526,9 +1526,9 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 				}
 				// When nothing is dirty the server is not called, and the result still counts as
 				// success.
-				if (flag)
+				if (anyChanged)
 				{
-					await _configService.Set("Desktop", dictionary);
+					await _configService.Set("Desktop", changes);
 				}
 				return new Tuple<bool, string>(item1: true, null);
 			}
@@ -1576,10 +1576,10 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		{
 			try
 			{
-				string text = Assembly.GetExecutingAssembly().Location + ".manifest";
-				if (File.Exists(text))
+				string manifestPath = Assembly.GetExecutingAssembly().Location + ".manifest";
+				if (File.Exists(manifestPath))
 				{
-					XDocument xDocument = XDocument.Load(text);
+					XDocument xDocument = XDocument.Load(manifestPath);
 					XNamespace xNamespace = "urn:schemas-microsoft-com:asm.v1";
 					return new System.Version(xDocument.Element(xNamespace.GetName("assembly")).Element(xNamespace.GetName("assemblyIdentity")).Attribute("version").Value);
 				}
@@ -1639,14 +1639,14 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			try
 			{
 				base.IsBusy = true;
-				string institution = await _configService.Get<string>("Reporting.Standard.InstitutionId");
+				string institutionId = await _configService.Get<string>("Reporting.Standard.InstitutionId");
 				string qrcodeVersion = await _configService.Get<string>("Reporting.Standard.QRCodeVersion");
 				bool saveRawMessageToDisk = await _configService.Get<bool>("ChannelMessage.SaveRawMessageToDisk");
 				int retentionCheckIntervalMinutes = await _configService.Get<int>("ChannelMessage.RetentionCheckIntervalMinutes");
 				int retentionInDays = await _configService.Get<int>("ChannelMessage.RetentionInDays");
 				base.ExecuteOnUIThread(delegate
 				{
-					InstitutionId = institution;
+					InstitutionId = institutionId;
 					QRCodeVersion = qrcodeVersion;
 					RetentionInDays = retentionInDays;
 					RetentionCheckIntervalMinutes = retentionCheckIntervalMinutes;
@@ -1674,8 +1674,8 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		/// </summary>
 		private async Task Load()
 		{
-			IEnumerable<Device> enumerable = await _deviceService.GetAll();
-			TargetDevicesName = enumerable?.Select((Device t) => t.SerialNumber);
+			IEnumerable<Device> devices = await _deviceService.GetAll();
+			TargetDevicesName = devices?.Select((Device t) => t.SerialNumber);
 			if (this.TargetDevicesName?.Count() == 1)
 			{
 				SelectedTargerName = new ObservableCollection<string>(this.TargetDevicesName);
@@ -1717,7 +1717,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			{
 				// Sorted by language group, then by display name. Templates that have a language
 				// get a "[ language ] " prefix in their selection name.
-				IEnumerable<ReportTemplateModel> value = _reportTemplateManager.GetReportTemplates()
+				IEnumerable<ReportTemplateModel> templates = _reportTemplateManager.GetReportTemplates()
 					.OrderBy((ReportTemplateModel x) => x.Language, new TemplateLanguageComparer())
 					.ThenBy((ReportTemplateModel x) => x.DisplayName)
 					.Select(delegate (ReportTemplateModel reportTemplateModel)
@@ -1733,7 +1733,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 						}
 						return reportTemplateModel;
 					});
-				ReportTemplates = new ObservableCollection<ReportTemplateModel>(value);
+				ReportTemplates = new ObservableCollection<ReportTemplateModel>(templates);
 				ActivationInfo = await _serviceManager.GetActivationInfoAsync();
 			});
 			// Keeps ActivationInfo current when activation completes elsewhere while this screen
