@@ -1223,8 +1223,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			{
 				cultureName = System.Globalization.CultureInfo.CurrentCulture?.Name;
 			}
-			string text2 = cultureName;
-			if (text2 == "zh-CHS")
+			if (cultureName == "zh-CHS")
 			{
 				return serviceEndpoint + "/eula/eula_cn.html";
 			}
@@ -1252,8 +1251,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
 		private void OpenOutputFolder(bool? result, string fileName)
 		{
-			bool? flag = result;
-			if (flag == true)
+			if (result == true)
 			{
 				AutoExportOutput = fileName;
 			}
@@ -1261,8 +1259,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
 		private void OpenImageSignature(bool? result, string fileName)
 		{
-			bool? flag = result;
-			if (flag == true)
+			if (result == true)
 			{
 				ImageSignature = CopyFileToWorkspace(fileName, "img_signature");
 				OnPropertyChanged("ImageSignature");
@@ -1271,8 +1268,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
 		private void OpenInstitutionImagePath(bool? result, string fileName)
 		{
-			bool? flag = result;
-			if (flag == true)
+			if (result == true)
 			{
 				InstitutionImagePath = CopyFileToWorkspace(fileName, "img_institution");
 				OnPropertyChanged("InstitutionImagePath");
@@ -1281,8 +1277,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
 		private void OpenReportTemplate(bool? result, string fileName)
 		{
-			bool? flag = result;
-			if (flag == true)
+			if (result == true)
 			{
 				ReportTemplate = fileName;
 			}
@@ -1290,8 +1285,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
 		private void NewReportTemplate(bool? result, string fileName)
 		{
-			bool? flag = result;
-			if (flag == true)
+			if (result == true)
 			{
 				fileName = CopyReportTemplate(fileName);
 				OpenChildWindow("NewReportTemplateView", Resources.Title_ChildWindow_Add_ReportTemplate, 340, 200, NewReportTemplateCallback, new ReportTemplateModel
@@ -1376,7 +1370,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			_copy.SetValue(key, value);
 			// Only true is ever stored, so a key's presence is what counts as dirty; IsDirty
 			// relies on ContainsKey alone.
-			if (_dirtyCheck.TryGetValue(caller, out bool value2))
+			if (_dirtyCheck.TryGetValue(caller, out _))
 			{
 				_dirtyCheck[caller] = true;
 			}
