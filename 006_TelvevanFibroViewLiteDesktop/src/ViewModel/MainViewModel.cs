@@ -469,18 +469,12 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
         }
 
-        /// <summary>
-        /// Feature #702 : User message at USB disk insertion
-        /// </summary>
         void UserManager_LoginSuccessedEvent(UserInfo userinfo)
         {
             // File dropping is allowed only while a user is logged in.
             CanDropFile = true;
         }
 
-        /// <summary>
-        /// Feature #702 : User message at USB disk insertion
-        /// </summary>
         void UserManager_LogoutSuccessedEvent(UserInfo obj)
         {
             // Logging out turns file dropping off again.
