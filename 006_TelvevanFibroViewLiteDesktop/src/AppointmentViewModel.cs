@@ -366,7 +366,7 @@ namespace Telvevan.FibroViewLite.Desktop
                     if (!string.IsNullOrWhiteSpace(targetDeviceSN))
                     {
                         var preSelectedDevice = Devices.FirstOrDefault(d => d.SerialNumber == targetDeviceSN);
-                        if ((object)preSelectedDevice != null)
+                        if (preSelectedDevice != null)
                         {
                             SelectedDevice = preSelectedDevice;
                         }

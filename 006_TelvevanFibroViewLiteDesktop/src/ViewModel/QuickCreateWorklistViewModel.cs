@@ -259,17 +259,17 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                     item.Active = true;
                     // TimeBegin is set here and then set again below. All the time stamps take the
                     // local time at save.
-                    item.TimeBegin = (DateTimeOffset)DateTime.Now;   //检查信息输入时间
+                    item.TimeBegin = DateTime.Now;   //检查信息输入时间
                     // With no device selected, TargetDevice is left null.
                     item.TargetDevice = SelectDevice?.SerialNumber;
                     item.ApplyDeptName = SelectApplyDept;
                     item.ApplyDocName = SelectDoctor;
                     item.IsArrived = true;
                     item.Status = WorklistStatus.Schedule;
-                    item.TimeArrival = (DateTimeOffset)DateTime.Now;
-                    item.TimeBegin = (DateTimeOffset)DateTime.Now;
-                    item.TimeEnd = (DateTimeOffset)DateTime.Now;
-                    item.Ts = (DateTimeOffset)DateTime.Now;
+                    item.TimeArrival = DateTime.Now;
+                    item.TimeBegin = DateTime.Now;
+                    item.TimeEnd = DateTime.Now;
+                    item.Ts = DateTime.Now;
 
                     item = await _worklistService.Create(item);
                     ShowMessage(Resources.Save_Succeed);
