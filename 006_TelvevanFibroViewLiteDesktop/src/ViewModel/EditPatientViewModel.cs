@@ -350,7 +350,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                         // Age text that parses as a date is taken as the birth date, and BirthDate
                         // is replaced only when the year differs, which keeps month and day if
                         // only the format changed.
-                        if (DateTime.TryParse(this.Age.ToString(), out birthDate))
+                        if (DateTime.TryParse(this.Age, out birthDate))
                         {
                             if (BirthDate?.Year != birthDate.Year)
                             {

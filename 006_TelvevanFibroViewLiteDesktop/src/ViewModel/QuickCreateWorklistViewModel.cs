@@ -107,7 +107,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                     // Only the first entry counts, so for "A,B" the device with serial number "A"
                     // is preselected. If that serial number is not found, SelectDevice becomes
                     // null.
-                    var deviceId = ConfigTargetDevices.Split(',')[0].ToString();
+                    var deviceId = ConfigTargetDevices.Split(',')[0];
                     SelectDevice = TargetDevices.Where(d => d.SerialNumber == deviceId).FirstOrDefault();
                 }
                 // A single active device always wins, even over the configured serial number,
@@ -165,7 +165,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                     if (!string.IsNullOrEmpty(Age))
                     {
                         DateTime bDate;
-                        if (DateTime.TryParse(Age.ToString(), out bDate))
+                        if (DateTime.TryParse(Age, out bDate))
                         {
                             var year = BirthDate?.Year;
                             // BirthDate is replaced only when the year differs, so a full date
