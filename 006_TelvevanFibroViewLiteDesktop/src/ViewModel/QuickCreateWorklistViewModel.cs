@@ -227,7 +227,6 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                         var work = works.FirstOrDefault();
                         if (work != null)
                         {
-                            var tips = string.Format(Resources.Message_Existed_WL);
                             this.ShowNotification(NotificationType.Warning, Resources.Message_Existed_WL);
                             return;
                         }
