@@ -363,11 +363,11 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                             // birth date becomes 1984-01-02, set only when the year differs. Text
                             // that is neither a date nor a number throws into the catch below and
                             // closes the dialog.
-                            int currentYear = DateTime.Now.Year - Convert.ToInt32(_age);
-                            string currentYear1 = currentYear + "-01-02";
-                            if (_birthDate?.Year != Convert.ToDateTime(currentYear1).Year)
+                            int birthYear = DateTime.Now.Year - Convert.ToInt32(_age);
+                            string birthDateText = birthYear + "-01-02";
+                            if (_birthDate?.Year != Convert.ToDateTime(birthDateText).Year)
                             {
-                                BirthDate = DateTime.ParseExact(currentYear1, "yyyy-MM-dd", CultureInfo.CurrentCulture);
+                                BirthDate = DateTime.ParseExact(birthDateText, "yyyy-MM-dd", CultureInfo.CurrentCulture);
                                 OnPropertyChanged(() => this.BirthDate);
                             } 
                         }

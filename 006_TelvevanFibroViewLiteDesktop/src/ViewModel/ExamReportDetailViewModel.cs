@@ -47,7 +47,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         private readonly IDictionary<string, bool> _dirtyCheck = new Dictionary<string, bool>();
         private string newComment = string.Empty;
         private List<Stream> _streams = new List<Stream>();
-        private string lastModel = string.Empty;
+        private string lastExamUID = string.Empty;
         private IUserManager _userManager;
         private ActivationInfo _activationInfo;
         public DateTimeOffset? _prevExamTime;
@@ -568,9 +568,9 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         {
             // With auto-publish on, a repeat event for the exam handled last is dropped, because
             // auto-publish itself raises a further event for the same exam.
-            if (lastModel == change.ExamUID && _copy.GetValue<bool>("Plugin.AutoPublish"))
+            if (lastExamUID == change.ExamUID && _copy.GetValue<bool>("Plugin.AutoPublish"))
                 return;
-            this.lastModel = change.ExamUID;
+            this.lastExamUID = change.ExamUID;
             if (change.ExamUID != this.SelectedExam?.UID)
             {
 
@@ -588,9 +588,9 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         /// </summary>
         private async Task ExamAssigned(Core.Data.ExamChange change)
         {
-            if (lastModel == change.ExamUID && _copy.GetValue<bool>("Plugin.AutoPublish"))
+            if (lastExamUID == change.ExamUID && _copy.GetValue<bool>("Plugin.AutoPublish"))
                 return;
-            this.lastModel = change.ExamUID;
+            this.lastExamUID = change.ExamUID;
             // Exams not in the current list are ignored, including the notification.
             var examVm = this.Exams?.FirstOrDefault(ee => ee.UID == change.ExamUID);
             if (examVm == null)
@@ -811,8 +811,8 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             if (i > 0)
             {
                 var previousExam = exams.ElementAt(i - 1);
-                var nextExamVm = await this.GetExamById(previousExam.ExamUID, previousExam.PatientID);
-                SetSelectedExam(nextExamVm);
+                var previousExamVm = await this.GetExamById(previousExam.ExamUID, previousExam.PatientID);
+                SetSelectedExam(previousExamVm);
                 this._handledExam = null;
                 this.OnPropertyChanged(nameof(this.HandledExam));
             }
@@ -1232,11 +1232,11 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         {
             try
             {
-                var currExam = SelectedExam?.Patient;
-                if (currExam == null) return;
+                var patient = SelectedExam?.Patient;
+                if (patient == null) return;
                 var prefixFolder = _container.Resolve<IWorkspace>().GetFolder("us");
 
-                var dir = string.Format("{0}", currExam.ID);
+                var dir = string.Format("{0}", patient.ID);
                 dir = Path.Combine(prefixFolder.FullName, dir);
                 if (Directory.Exists(dir))
                 {
