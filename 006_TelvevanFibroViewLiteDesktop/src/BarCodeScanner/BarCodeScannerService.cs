@@ -37,8 +37,8 @@ namespace Telvevan.FibroViewLite.Desktop.BarCodeScanner
         void Init()
         {
             // WITHIN 2 makes WMI poll for new devices every 2 seconds.
-            WqlEventQuery dataReceived_creation = new WqlEventQuery("SELECT * FROM __InstanceCreationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_USBControllerdevice'");
-            _mwe_creation = new ManagementEventWatcher(dataReceived_creation);
+            WqlEventQuery usbCreationQuery = new WqlEventQuery("SELECT * FROM __InstanceCreationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_USBControllerdevice'");
+            _mwe_creation = new ManagementEventWatcher(usbCreationQuery);
             _mwe_creation.EventArrived += new EventArrivedEventHandler(USBEvent);
             _mwe_creation.Start();
         }

@@ -182,11 +182,11 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                             // that is neither a date nor a number throws here, and the catch below
                             // reports it.
                             int year = DateTime.Now.Year - Convert.ToInt32(_age);
-                            string d = year.ToString() + "-01-01";
+                            string birthDateText = year.ToString() + "-01-01";
                             var byear = _birthDate?.Year;
-                            if (byear != Convert.ToDateTime(d).Year)
+                            if (byear != Convert.ToDateTime(birthDateText).Year)
                             {
-                                BirthDate = DateTime.ParseExact(d, "yyyy-MM-dd", System.Globalization.CultureInfo.CurrentCulture);
+                                BirthDate = DateTime.ParseExact(birthDateText, "yyyy-MM-dd", System.Globalization.CultureInfo.CurrentCulture);
 
                                 // This second notice for BirthDate is redundant, because the
                                 // BirthDate setter already raises it.

@@ -56,15 +56,15 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
             // Only known devices whose serial number appears in the list are kept; a null or empty
             // target field matches none.
-            var tmp = _devices.Where(d => targetDevices?.Contains(d.SerialNumber) == true);
-            if (tmp != null && tmp.Any())
+            var matches = _devices.Where(d => targetDevices?.Contains(d.SerialNumber) == true);
+            if (matches != null && matches.Any())
             {
                 // The first match becomes the target device, and all matches are joined with
                 // spaces into the display text, using the serial number where no display name
                 // exists.
-                this.TargetDevice = tmp.First();
+                this.TargetDevice = matches.First();
                 StringBuilder sb = new StringBuilder();
-                foreach (var t in tmp)
+                foreach (var t in matches)
                 {
                     sb.Append((t.DisplayName ?? t.SerialNumber) + " ");
                 }
@@ -191,16 +191,16 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         {
             try
             {
-                var opt = await _svc.GetById(Uid);
+                var refreshed = await _svc.GetById(Uid);
                 // The fetched entry does not bring the patient along, so the current one is
                 // carried over before replacing the entry.
-                opt.Patient = _worklist.Patient;
-                _worklist = opt;
+                refreshed.Patient = _worklist.Patient;
+                _worklist = refreshed;
                 // Targets are parsed again because the refreshed entry may name other devices.
                 ParseTargetResource();
                 base.RaisePropertyChanged(nameof(Status));
                 base.RaisePropertyChanged(nameof(Active));
-                return opt;
+                return refreshed;
             }
             catch (Exception)
             {
