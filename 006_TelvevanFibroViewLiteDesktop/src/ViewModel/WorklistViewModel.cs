@@ -270,15 +270,15 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
         {
             if (wl is not null)
             {
-                var c = await wl.Refresh();
+                var refreshed = await wl.Refresh();
 
-                if (c is not null)
+                if (refreshed is not null)
                 {
-                    if (c.Status.HasValue)
+                    if (refreshed.Status.HasValue)
                     {
                         // After a refresh, an item whose status has left the ticked set is dropped
                         // from the list.
-                        if (!SelectedWorkListStatus.Contains((WorklistStatus)c.Status))
+                        if (!SelectedWorkListStatus.Contains((WorklistStatus)refreshed.Status))
                         {
                             Worklists?.Remove(wl);
                         }
