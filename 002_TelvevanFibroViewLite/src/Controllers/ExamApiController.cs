@@ -390,26 +390,26 @@ namespace Telvevan.FibroViewLite.Controllers
             {
                 _log.Debug($"ExamApi Delete [{id}]");
 
-                using (var translation = _dbContext.BeginTransaction(IsolationLevel.ReadCommitted))
+                using (var transaction = _dbContext.BeginTransaction(IsolationLevel.ReadCommitted))
                 {
                     try
                     {
-                        var result = await translation.Connection.ExecuteAsync(
+                        var result = await transaction.Connection.ExecuteAsync(
                             "update exam set isdeleted=1 where examuid=@id", new
                             {
                                 id
-                            }, translation);
+                            }, transaction);
 
                         var sql = "";
 
                         sql = "update fsconnect_report set isdeleted=1 where ExamId=@id;";
 
-                        await translation.Connection.ExecuteAsync(sql, new
+                        await transaction.Connection.ExecuteAsync(sql, new
                         {
                             id
-                        }, translation);
+                        }, transaction);
 
-                        translation.Commit();
+                        transaction.Commit();
 
                         if (result > 0)
                         {
@@ -425,7 +425,7 @@ namespace Telvevan.FibroViewLite.Controllers
                     }
                     catch (Exception)
                     {
-                        translation.Rollback();
+                        transaction.Rollback();
                         throw;
                     }
                 }

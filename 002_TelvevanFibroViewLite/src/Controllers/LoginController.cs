@@ -196,7 +196,7 @@ namespace Telvevan.FibroViewLite.Controllers
         [HttpPost, Route("api/Login/ResetPassword")]
         public async Task<IHttpActionResult> ResetPassword(ResetPasswordViewModel viewModel)
         {
-            IDbTransaction transation = null;
+            IDbTransaction transaction = null;
             IDbConnection connection = null;
             try
             {
@@ -210,8 +210,8 @@ namespace Telvevan.FibroViewLite.Controllers
                     }
                     recoveryCode = activationInfo.License.RecoveryCode;
                 }
-                transation = _dbContext.BeginTransaction();
-                connection = transation.Connection;
+                transaction = _dbContext.BeginTransaction();
+                connection = transaction.Connection;
                 var x0 = await _dbContext.UserRepo.FindAllAsync(x => x.Account == viewModel.Account);
                 var exist = x0.FirstOrDefault();
                 if (exist == null)
@@ -226,26 +226,26 @@ namespace Telvevan.FibroViewLite.Controllers
                 }
                 exist.Password = PasswordHash.CreateHash(viewModel.Password);
                 exist.UpdateTime = DateTime.Now;
-                var ret = await connection.UpdateAsync(exist, transation);
+                var ret = await connection.UpdateAsync(exist, transaction);
                 if (ret)
                 {
-                    transation.Commit();
+                    transaction.Commit();
                     return Success("修改成功");
                 }
 
-                transation.Rollback();
+                transaction.Rollback();
                 return Error("修改失败");
                 
             }
             catch (Exception ex)
             {
-                transation?.Rollback();
+                transaction?.Rollback();
                 return Error(ex.Message, ex);
             }
             finally
             {
                 connection?.Dispose();
-                transation?.Dispose();
+                transaction?.Dispose();
             }
         }
 

@@ -130,7 +130,7 @@ namespace Telvevan.FibroViewLite.Controllers
             try
             {
                 _log.Debug($@"PatientApi DeleteById [{id}]");
-                using (var translation = _dbContext.BeginTransaction(IsolationLevel.ReadCommitted))
+                using (var transaction = _dbContext.BeginTransaction(IsolationLevel.ReadCommitted))
                 {
                     try
                     {
@@ -139,14 +139,14 @@ namespace Telvevan.FibroViewLite.Controllers
                         cmd += $"update exam set isdeleted=1 where PatientId={id};";
                         cmd += $"update fsconnect_worklist set isdeleted=1 where PatientId={id};";
                         cmd += $"update fsconnect_report set isdeleted=1 where PatientId={id};";
-                        await translation.Connection.ExecuteAsync(cmd, transaction: translation);
+                        await transaction.Connection.ExecuteAsync(cmd, transaction: transaction);
                         _log.Debug($@"PatientApi DeleteById [{id}] success]");
-                        translation.Commit();
+                        transaction.Commit();
                         return Json(true);
                     }
                     catch (Exception)
                     {
-                        translation.Rollback();
+                        transaction.Rollback();
                         throw;
                     }
                 }

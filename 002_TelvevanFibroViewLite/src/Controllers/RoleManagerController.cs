@@ -144,16 +144,16 @@ namespace Telvevan.FibroViewLite.Controllers
                 return this.Error("请求数据错误");
             }
 
-            IDbTransaction transation = null;
+            IDbTransaction transaction = null;
             IDbConnection connection = null;
 
             try
             {
-                transation = this._dbContext.BeginTransaction();
+                transaction = this._dbContext.BeginTransaction();
                 // The connection comes from the transaction, so the read and the write below share
                 // one connection and can be rolled back together.
-                connection = transation.Connection;
-                var all = (await connection.GetAllAsync<Role>(transation)).AsQueryable();
+                connection = transaction.Connection;
+                var all = (await connection.GetAllAsync<Role>(transaction)).AsQueryable();
 
                 // Codes must be unique. The comparison is exact and case-sensitive, and it runs
                 // inside the same transaction as the insert.
@@ -174,32 +174,32 @@ namespace Telvevan.FibroViewLite.Controllers
 
                
                 // InsertAsync returns the new key, so a positive value means a row was written.
-                var rst = await connection.InsertAsync(roleModel, transation);
+                var rst = await connection.InsertAsync(roleModel, transaction);
 
                 if (rst > 0)
                 {
-                    transation.Commit();
+                    transaction.Commit();
                     return this.Success("添加成功");
                 }
                 else
                 {
-                    transation.Rollback();
+                    transaction.Rollback();
                     return this.Error("添加失败");
                 }
             }
             catch (Exception ex)
             {
 
-                transation?.Rollback();
+                transaction?.Rollback();
                 return this.Error(ex.Message, ex);
             }
             finally
             {
                 // This cleanup runs on every path, including early returns. It disposes the
                 // transaction first and then the connection it came from.
-                if (transation != null)
+                if (transaction != null)
                 {
-                    transation.Dispose();
+                    transaction.Dispose();
                 }
 
                 if (connection != null)
@@ -223,13 +223,13 @@ namespace Telvevan.FibroViewLite.Controllers
                 return this.Error("请求数据错误");
             }
 
-            IDbTransaction transation = null;
+            IDbTransaction transaction = null;
             IDbConnection connection = null;
 
             try
             {
-                transation = this._dbContext.BeginTransaction();
-                connection = transation.Connection;
+                transaction = this._dbContext.BeginTransaction();
+                connection = transaction.Connection;
 
                 var users = (await this._dbContext.UserRepo.Connection.GetAllAsync<User>()).AsQueryable();
 
@@ -246,31 +246,31 @@ namespace Telvevan.FibroViewLite.Controllers
                 model.Name = viewModel.Name;              
                 model.UpdateTime = DateTime.Now;
 
-                var rst = await connection.UpdateAsync(model, transation);
+                var rst = await connection.UpdateAsync(model, transaction);
 
                 // UpdateAsync returns false when no row matched. In that case the transaction is
                 // rolled back.
                 if (rst)
                 {
-                    transation.Commit();
+                    transaction.Commit();
                     return this.Success("修改成功");
                 }
                 else
                 {
-                    transation.Rollback();
+                    transaction.Rollback();
                     return this.Error("修改失败");
                 }
             }
             catch (Exception ex)
             {
-                transation?.Rollback();
+                transaction?.Rollback();
                 return this.Error(ex.Message, ex);
             }
             finally
             {
-                if (transation != null)
+                if (transaction != null)
                 {
-                    transation.Dispose();
+                    transaction.Dispose();
                 }
 
                 if (connection != null)
@@ -297,13 +297,13 @@ namespace Telvevan.FibroViewLite.Controllers
                 return this.Error("请求数据错误");
             }
 
-            IDbTransaction transation = null;
+            IDbTransaction transaction = null;
             IDbConnection connection = null;
 
             try
             {
-                transation = this._dbContext.BeginTransaction();
-                connection = transation.Connection;
+                transaction = this._dbContext.BeginTransaction();
+                connection = transaction.Connection;
              
                 var role = (await this._dbContext.RoleRepo.FindAllAsync(x => x.ID == roleID)).FirstOrDefault();
 
@@ -324,30 +324,30 @@ namespace Telvevan.FibroViewLite.Controllers
                     return  this.Error("不允许删除默认Administrator角色.");
                 }
 
-                var rst = await connection.DeleteAsync(role, transation);
+                var rst = await connection.DeleteAsync(role, transaction);
 
                 if (rst)
                 {
-                    transation.Commit();
+                    transaction.Commit();
                     return this.Success("删除成功");
                 }
                 else
                 {
-                    transation.Rollback();
+                    transaction.Rollback();
                     return this.Error("删除失败");
                 }
             }
             catch (Exception ex)
             {
 
-                transation?.Rollback();
+                transaction?.Rollback();
                 return this.Error(ex.Message, ex);
             }
             finally
             {
-                if (transation != null)
+                if (transaction != null)
                 {
-                    transation.Dispose();
+                    transaction.Dispose();
                 }
 
                 if (connection != null)
