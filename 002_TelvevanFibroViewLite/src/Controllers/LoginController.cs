@@ -59,20 +59,20 @@ namespace Telvevan.FibroViewLite.Controllers
 
             try
             {
-                var x0 = await _dbContext.UserRepo.FindAllAsync(x => x.Account == viewModel.Account);
-                var exist = x0.FirstOrDefault();
-                if (exist == null)
+                var users = await _dbContext.UserRepo.FindAllAsync(x => x.Account == viewModel.Account);
+                var user = users.FirstOrDefault();
+                if (user == null)
                 {
                     return Error("用户名或密码错误");
                 }
 
-                if (!PasswordHash.ValidatePassword(viewModel.Password, exist.Password))
+                if (!PasswordHash.ValidatePassword(viewModel.Password, user.Password))
                 {
                     return Error("用户名或密码错误");
                 }
 
                 //从桌面直连程序非admin或常规用户，跳过此验证
-                if (!viewModel.IgnoreRoleCheck && exist.RoleCode != "administrator" && exist.RoleCode != "service")
+                if (!viewModel.IgnoreRoleCheck && user.RoleCode != "administrator" && user.RoleCode != "service")
                 {
                     return Error("Permission Denied.");                    
                 }
@@ -92,22 +92,22 @@ namespace Telvevan.FibroViewLite.Controllers
                 }
 
                 var session = Request.GetOwinContext().GetSession();
-                session["UserID"] = exist.ID;
-                session["Account"] = exist.Account;
-                session["Name"] = exist.Name;
-                session["RoleCode"] = exist.RoleCode;
-                var x01 = await _dbContext.RoleRepo.FindAllAsync(x => x.Code == exist.RoleCode);
+                session["UserID"] = user.ID;
+                session["Account"] = user.Account;
+                session["Name"] = user.Name;
+                session["RoleCode"] = user.RoleCode;
+                var roles = await _dbContext.RoleRepo.FindAllAsync(x => x.Code == user.RoleCode);
                 var result = new
                 {
-                    ID = exist.ID,
-                    Account = exist.Account,
-                    Name = exist.Name,
-                    RoleCode = exist.RoleCode,
-                    ExtendID = exist.ExtendID ,
+                    ID = user.ID,
+                    Account = user.Account,
+                    Name = user.Name,
+                    RoleCode = user.RoleCode,
+                    ExtendID = user.ExtendID ,
                     SessionID = session.SessionID,
-                    RoleName = x01.FirstOrDefault()?.Name ,
-                    CreateTime = exist.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"),
-                    UpdateTime = exist.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss")
+                    RoleName = roles.FirstOrDefault()?.Name ,
+                    CreateTime = user.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                    UpdateTime = user.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss")
                 };
                 return Success("登录成功", result);
             }
@@ -125,8 +125,8 @@ namespace Telvevan.FibroViewLite.Controllers
         {
             try
             {
-                var jrm = await Request.Content.ReadAsStringAsync();
-                if (string.IsNullOrEmpty(jrm))
+                var json = await Request.Content.ReadAsStringAsync();
+                if (string.IsNullOrEmpty(json))
                 {
                     return Error("参数错误");
                 }
@@ -135,13 +135,13 @@ namespace Telvevan.FibroViewLite.Controllers
                     DateParseHandling = DateParseHandling.DateTimeOffset,
                     TypeNameHandling = TypeNameHandling.None
                 };
-                var viewModel = JsonConvert.DeserializeObject<LoginOnViewModel>(jrm, setting);
+                var viewModel = JsonConvert.DeserializeObject<LoginOnViewModel>(json, setting);
 
                 viewModel.SetRoleCheckOrNot(true);
-                var listResult = await SignIn(viewModel);
+                var signInResult = await SignIn(viewModel);
                 var session = Request.GetOwinContext().GetSession();
                 session.ExpireMinute = 2;//会话保持
-                return listResult;
+                return signInResult;
             }
             catch (Exception ex)
             {
@@ -162,20 +162,20 @@ namespace Telvevan.FibroViewLite.Controllers
                 if (session["UserID"] != null)
                 {
                     var userID = Convert.ToInt32(session["UserID"]);
-                    var x1 = await _dbContext.UserRepo.FindAllAsync(x => x.ID == userID);
-                    var exist = x1.FirstOrDefault();
-                    if (exist != null)
+                    var users = await _dbContext.UserRepo.FindAllAsync(x => x.ID == userID);
+                    var user = users.FirstOrDefault();
+                    if (user != null)
                     {
-                        var x2 = await _dbContext.RoleRepo.FindAllAsync(x => x.Code == exist.RoleCode);
+                        var roles = await _dbContext.RoleRepo.FindAllAsync(x => x.Code == user.RoleCode);
                         var result = new LoginUserViewModel()
                         {
-                            ID = exist.ID,
-                            Account = exist.Account,
-                            Name = exist.Name,
-                            RoleCode = exist.RoleCode,
-                            RoleName = x2.FirstOrDefault()?.Name,                            
-                            CreateTime = exist.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"),
-                            UpdateTime = exist.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss")
+                            ID = user.ID,
+                            Account = user.Account,
+                            Name = user.Name,
+                            RoleCode = user.RoleCode,
+                            RoleName = roles.FirstOrDefault()?.Name,                            
+                            CreateTime = user.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                            UpdateTime = user.UpdateTime.ToString("yyyy-MM-dd HH:mm:ss")
                         };
                         return Success("获取成功", result);
                     }
@@ -212,21 +212,21 @@ namespace Telvevan.FibroViewLite.Controllers
                 }
                 transaction = _dbContext.BeginTransaction();
                 connection = transaction.Connection;
-                var x0 = await _dbContext.UserRepo.FindAllAsync(x => x.Account == viewModel.Account);
-                var exist = x0.FirstOrDefault();
-                if (exist == null)
+                var users = await _dbContext.UserRepo.FindAllAsync(x => x.Account == viewModel.Account);
+                var user = users.FirstOrDefault();
+                if (user == null)
                 {
                     return Error("用户不存在");
                 }
-                var matchOld = PasswordHash.ValidatePassword(viewModel.OldPassword, exist.Password);
+                var matchOld = PasswordHash.ValidatePassword(viewModel.OldPassword, user.Password);
                 var matchRecoveryCode = !string.IsNullOrEmpty(recoveryCode) && string.Equals(viewModel.OldPassword, recoveryCode);
                 if (!matchOld && !matchRecoveryCode)
                 {
                     return Error("用户名或密码错误");
                 }
-                exist.Password = PasswordHash.CreateHash(viewModel.Password);
-                exist.UpdateTime = DateTime.Now;
-                var ret = await connection.UpdateAsync(exist, transaction);
+                user.Password = PasswordHash.CreateHash(viewModel.Password);
+                user.UpdateTime = DateTime.Now;
+                var ret = await connection.UpdateAsync(user, transaction);
                 if (ret)
                 {
                     transaction.Commit();
@@ -258,8 +258,8 @@ namespace Telvevan.FibroViewLite.Controllers
         {
             try
             {
-                var jrm = await Request.Content.ReadAsStringAsync();
-                if (string.IsNullOrEmpty(jrm))
+                var json = await Request.Content.ReadAsStringAsync();
+                if (string.IsNullOrEmpty(json))
                 {
                     return Error("参数错误");
                 }
@@ -268,7 +268,7 @@ namespace Telvevan.FibroViewLite.Controllers
                     DateParseHandling = DateParseHandling.DateTimeOffset,
                     TypeNameHandling = TypeNameHandling.None
                 };
-                var viewModel = JsonConvert.DeserializeObject<ResetPasswordViewModel>(jrm, setting);                
+                var viewModel = JsonConvert.DeserializeObject<ResetPasswordViewModel>(json, setting);                
                 return await ResetPassword(viewModel);
             }
             catch (Exception ex)
