@@ -293,15 +293,13 @@ namespace Telvevan.FibroViewLite.Controllers
                 {
                     patient.DsPatientUid = Guid.NewGuid().ToString();
                 }
-                var resultId = await _dbContext.PatientRepo.Connection.InsertAsync(patient);
-                var result = resultId;
+                var result = await _dbContext.PatientRepo.Connection.InsertAsync(patient);
                 _log.Debug($@"PatientApi Created [{result}]");
 
                 if (result > 0)
                 {
-                    var tmp = await _dbContext.PatientRepo.FindAllAsync(p=>p.ID == result);
-                    var x = tmp ?? Enumerable.Empty<Patient>();
-                    return Json(x.SingleOrDefault());                    
+                    var patients = await _dbContext.PatientRepo.FindAllAsync(p=>p.ID == result);
+                    return Json((patients ?? Enumerable.Empty<Patient>()).SingleOrDefault());                    
                 }
                 return Json(new { });
             }
