@@ -41,10 +41,10 @@ namespace Telvevan.FibroViewLite.Service
                     // query.
                     if (context.Exam != null && !string.IsNullOrEmpty(context.Exam.Code))
                     {
-                        var examUID = context.Exam.Code;
+                        var examCode = context.Exam.Code;
                         dynamic paramsDic = new System.Dynamic.ExpandoObject();
                         // The exam code is sent as ESCloudID in the plugin parameters.
-                        paramsDic.ESCloudID = examUID;
+                        paramsDic.ESCloudID = examCode;
 
                         await _pluginManager.ExecuteFirstEventType(PluginEventType.Exam_QueryDataSerivce, context.Exam,
                             new Action<object>((r) =>
@@ -58,11 +58,11 @@ namespace Telvevan.FibroViewLite.Service
                                         case string s:
                                             context.Errors.Add(new Exception(s));
                                             break;
-                                        case Patient sc:
+                                        case Patient patient:
                                             // The callback is synchronous, so the assignment
                                             // blocks here; PatientId is set only if it succeeds.
-                                            Assign(context.Exam, sc).GetAwaiter().GetResult();
-                                            context.Exam.PatientId = sc.ID.ToString();
+                                            Assign(context.Exam, patient).GetAwaiter().GetResult();
+                                            context.Exam.PatientId = patient.ID.ToString();
                                             break;
                                     }
                                 }
