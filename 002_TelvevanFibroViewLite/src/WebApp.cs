@@ -52,9 +52,8 @@ namespace Telvevan.FibroViewLite
                 StartOptions option = new StartOptions(url);
                 _webApp = Microsoft.Owin.Hosting.WebApp.Start(option, app =>
                 {
-                    var starup = new OwinStartup();
-                    var builder = starup.Configuration(app);
-                    _scope = builder.Scope;
+                    var startup = new OwinStartup();
+                    _scope = startup.Configuration(app).Scope;
                 });
 
                 // Runs only after the host is listening; if the host fails to start, nothing below
@@ -111,8 +110,8 @@ namespace Telvevan.FibroViewLite
             // reaches all five plugins.
             notification.OnExamChanged += ExamNotification_OnExamArrived;
 
-            var ssd = _scope.Resolve<IExamMonitor>();
-            ssd.OnSaved += ExamMonitor_OnSaved;
+            var examMonitor = _scope.Resolve<IExamMonitor>();
+            examMonitor.OnSaved += ExamMonitor_OnSaved;
 
             _serviceManager = _scope.Resolve<IServiceManager>();
 
