@@ -577,7 +577,7 @@ namespace Telvevan.FibroViewLite
         {
             DateTime dt;
             if (date != null && DateTime.TryParseExact(date.ToString(), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
-                return (int)(dt - new DateTime(2000, 1, 1)).TotalDays;
+                return (int)(dt - Exam._2000).TotalDays;
             return null;
         }
     }
