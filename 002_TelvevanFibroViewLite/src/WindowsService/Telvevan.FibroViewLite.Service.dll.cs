@@ -65,9 +65,9 @@ namespace Telvevan.FibroViewLite.WindowsService
 			{
 				EnableDetailedErrors = true
 			};
-			this.Scope = this.Register(containerBuilder, httpConfiguration, hubConfiguration, this.Scope);
-			httpConfiguration.DependencyResolver = new AutofacWebApiDependencyResolver(this.Scope);
-			app.Use(typeof(SessionMiddleware), new object[0]);
+			Scope = Register(containerBuilder, httpConfiguration, hubConfiguration, Scope);
+			httpConfiguration.DependencyResolver = new AutofacWebApiDependencyResolver(Scope);
+			app.Use(typeof(SessionMiddleware));
 			app.UseCors(CorsOptions.AllowAll);
 			app.UseWebApi(httpConfiguration);
 			httpConfiguration.Formatters.Clear();
@@ -75,10 +75,10 @@ namespace Telvevan.FibroViewLite.WindowsService
 			xmlMediaTypeFormatter.UseXmlSerializer = true;
 			httpConfiguration.Formatters.Add(new JsonMediaTypeFormatter());
 			httpConfiguration.Formatters.Add(xmlMediaTypeFormatter);
-			app.UseAutofacMiddleware(this.Scope);
+			app.UseAutofacMiddleware(Scope);
 			app.MapSignalR("/signalr", hubConfiguration);
-			IServerWorkspace workspace = this.Scope.Resolve<IServerWorkspace>();
-			IConfiguration configuration = this.Scope.Resolve<IConfiguration>();
+			IServerWorkspace workspace = Scope.Resolve<IServerWorkspace>();
+			IConfiguration configuration = Scope.Resolve<IConfiguration>();
 			RegisterFileServer(app, workspace);
 			DotLiquidRegister.RegisterSafeTypes();
 			DotLiquidRegister.RegisterFitlers();
@@ -105,7 +105,7 @@ namespace Telvevan.FibroViewLite.WindowsService
 
 			if (scope == null)
 			{
-				scope = b.Build(Autofac.Builder.ContainerBuildOptions.None);
+				scope = b.Build();
 				hc.Resolver = new AutofacDependencyResolver(scope);
 				httpConfig.DependencyResolver = new AutofacWebApiDependencyResolver(scope);
 
@@ -122,15 +122,15 @@ namespace Telvevan.FibroViewLite.WindowsService
 			{
 				hc.Resolver = new AutofacDependencyResolver(scope);
 				b.RegisterType<ConnectionManager>().As<IConnectionManager>().SingleInstance();
-				return b.Build(Autofac.Builder.ContainerBuildOptions.None);
+				return b.Build();
 			}
 		}
 
 		private static void RegisterFileServer(IAppBuilder app, IServerWorkspace serverWorkspace)
 		{
-			ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
+			ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-			ServicePointManager.ServerCertificateValidationCallback += ((object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None);
+			ServicePointManager.ServerCertificateValidationCallback += (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
 			PhysicalFileSystem fileSystem = new PhysicalFileSystem(serverWorkspace.ContentRoot.FullName);
 			FileServerOptions options = new FileServerOptions
 			{
