@@ -327,17 +327,17 @@ namespace Telvevan.FibroViewLite.WindowsService
 
 		void SetWorkspaceOnce(IConfiguration config, Telvevan.Core.ILogger log)
 		{
-			string settinPath = "workspace";
+			string settingPath = "workspace";
 			string wsPathKey = "Server.WorkspaceRoot";
 			string oldWsPathKey = "Server.OldWorkspaceRoot";
 
 			try
 			{
-				if (File.Exists(settinPath))
+				if (File.Exists(settingPath))
 				{
 					//Read user selection.
 					var oldPath = config.GetStringValue(wsPathKey);
-					var newPath = File.ReadAllText(settinPath)?.Trim();
+					var newPath = File.ReadAllText(settingPath)?.Trim();
 					if (!string.IsNullOrEmpty(newPath))
 					{
 						newPath = new FileInfo(newPath).FullName;
@@ -346,7 +346,7 @@ namespace Telvevan.FibroViewLite.WindowsService
 						config.SetValue(wsPathKey, newPath);
 						config.SetValue(oldWsPathKey, oldPath);
 						config.Save();
-						File.Delete(settinPath);
+						File.Delete(settingPath);
 
 						log.Info($"SetWorkspaceOnce as user selected: '{newPath}', then set '{oldPath}' as OldWorkspace.");
 					}
