@@ -58,10 +58,10 @@ namespace AutoPrintReportPlugin
         public async Task OnExecute(PluginContext context, Action<object> callback)
         {
             context.Log.Info($"Start execute AutoPrintReportOnArrival");
-            var sc = context.Container;
+            var container = context.Container;
             if(context?.Exam != null)
             {
-                var config = sc.Resolve<IConfiguration>();
+                var config = container.Resolve<IConfiguration>();
                 // The per-event options are read only when this switch is true.
                 bool pluginEnabled = config.GetValue<bool>("Plugin.AutoPrint.Enabled");
                 context.Log.Debug($"AutoPrintReport plugin is configurated as Enabled={pluginEnabled}, EventType: {context.EventType}, ");
