@@ -144,21 +144,21 @@ namespace ESCloudPlugin
                 return false;
             // The split is on single spaces, so two spaces in a row yield an empty part, e.g. "A
             // B" gives three parts and FirstName becomes empty.
-            var p = name.Trim(new char[] { ' ' }).Split(new char[]{' ' });
-            switch (p.Length)
+            var parts = name.Trim(new char[] { ' ' }).Split(new char[]{' ' });
+            switch (parts.Length)
             {
                 // With two parts the first is taken as last name, e.g. "Li Wei" gives LastName
                 // "Li", FirstName "Wei".
                 case 2:
                     //assume a first lastname
-                    lastName = p[0];
-                    firstName = p[1];
+                    lastName = parts[0];
+                    firstName = parts[1];
                     break;
                 case 1:
                     //assume last name 
-                    if(language == "zh-CHS" && p[0].Length > 1)
+                    if(language == "zh-CHS" && parts[0].Length > 1)
                     {
-                        name = p[0];
+                        name = parts[0];
                         lastName = name.Substring(0, 1);
                         firstName = name.Substring(1);
                     }
@@ -166,7 +166,7 @@ namespace ESCloudPlugin
                     {
                         // Here FirstName stays null and overwrites the patient's FirstName, since
                         // ParseName still returns true.
-                        lastName = p[0];
+                        lastName = parts[0];
                         
                     }
                     
@@ -175,8 +175,8 @@ namespace ESCloudPlugin
                     return false;
                 // From three parts on, only the first two are kept and the rest are dropped.
                 default: //assume lastname first name middleName
-                    lastName = p[0];
-                    firstName = p[1];
+                    lastName = parts[0];
+                    firstName = parts[1];
                     break;
             }
             return true;
