@@ -400,9 +400,7 @@ namespace Telvevan.FibroViewLite.Controllers
                                 id
                             }, transaction);
 
-                        var sql = "";
-
-                        sql = "update fsconnect_report set isdeleted=1 where ExamId=@id;";
+                        var sql = "update fsconnect_report set isdeleted=1 where ExamId=@id;";
 
                         await transaction.Connection.ExecuteAsync(sql, new
                         {
