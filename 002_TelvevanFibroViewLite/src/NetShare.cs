@@ -61,19 +61,19 @@ namespace Telvevan.FibroViewLite
                 var current = bufPtr.ToInt64();
                 for (var i = 0; i < entriesread; i++)
                 {
-                    var t = (NetShareWinApi.SHARE_INFO_2)Marshal.PtrToStructure(new IntPtr(current), structType);
+                    var share = (NetShareWinApi.SHARE_INFO_2)Marshal.PtrToStructure(new IntPtr(current), structType);
                     // Entries lie back to back in the buffer, so the pointer moves by one
                     // structure size.
                     current += structSize;
-                    if (t.ShareType != shareType)
+                    if (share.ShareType != shareType)
                         continue;
 
-                    var trustees = GetShareTrustees(serverName, t.NetName);
+                    var trustees = GetShareTrustees(serverName, share.NetName);
                     var shinfo = new ShareInfo
                     {
-                        NetName = t.NetName,
-                        Path = t.Path,
-                        ShareType = t.ShareType,
+                        NetName = share.NetName,
+                        Path = share.Path,
+                        ShareType = share.ShareType,
                         Trustees = trustees != null ? trustees.ToArray() : null
                     };
                     returnInfo.Add(shinfo);
