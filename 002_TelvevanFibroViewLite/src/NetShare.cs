@@ -126,7 +126,7 @@ namespace Telvevan.FibroViewLite
                         var sidstr = Marshal.PtrToStringAuto(sidstrptr);
 
                         var username = new StringBuilder(256);
-                        var stringbuilder_capacity = (uint)username.Capacity;
+                        var usernamebufsize = (uint)username.Capacity;
                         var domainname = new StringBuilder(256);
                         var domainnamebufsize = (uint)domainname.Capacity;
                         NetShareWinApi.SID_NAME_USE sidtype;
@@ -136,7 +136,7 @@ namespace Telvevan.FibroViewLite
                             serverName,
                             sidbytes,
                             username,
-                            ref stringbuilder_capacity,
+                            ref usernamebufsize,
                             domainname,
                             ref domainnamebufsize,
                             out sidtype);
