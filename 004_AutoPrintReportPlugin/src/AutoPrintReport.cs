@@ -135,7 +135,7 @@ namespace AutoPrintReportPlugin
         {
             // Printing runs on a thread-pool thread so rendering and spooling do not block the
             // caller; an exception thrown here surfaces when the returned task is awaited.
-            var task = Task.Run(() =>
+            return Task.Run(() =>
             {
                 // A new PrinterSettings with no printer name set targets the system default
                 // printer.
@@ -146,7 +146,6 @@ namespace AutoPrintReportPlugin
                 reportProcessor.PrintController = new StandardPrintController();
                 reportProcessor.PrintReport(reportSource, printerSettings);
             });
-            return task;
         }
 
 
