@@ -55,33 +55,33 @@ namespace ZalteTro_CS
         /// </summary>
         protected void measureFL(float FL)
         {
-            string text = "-";
-            long num = 0L;
-            long num2 = 0L;
-            int num3 = CalGA(FL, FL_GA);
-            if (num3 < 0)
+            string sga = "-";
+            long w = 0L;
+            long d = 0L;
+            int gas = CalGA(FL, FL_GA);
+            if (gas < 0)
             {
                 stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":-";
                 stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":-";
                 return;
             }
             // Splits the code into weeks and days, e.g. 205 gives 20 weeks and 5 days.
-            num = num3 / 10;
-            num2 = num3 % 10;
-            text = num + "w" + num2 + "d";
+            w = gas / 10;
+            d = gas % 10;
+            sga = w + "w" + d + "d";
             DateTime now = DateTime.Now;
-            DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            TimeSpan timeSpan = now.Subtract(dateTime);
+            DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+            TimeSpan timeSpan = now.Subtract(epoch);
             // Ticks / 10000 gives milliseconds since the local-time epoch. The days left until 40
             // weeks are added in milliseconds, and appending "0000" turns the sum back into ticks.
             // For 20w5d that is (40-20)*7-5 = 135 days added to now.
-            long num4 = long.Parse(timeSpan.Ticks / 10000 + ((40 - num) * 7 - num2) * 24 * 60 * 60 * 1000 + "0000");
-            TimeSpan value = new TimeSpan(num4);
-            DateTime dateTime2 = dateTime.Add(value);
+            long edd_ = long.Parse(timeSpan.Ticks / 10000 + ((40 - w) * 7 - d) * 24 * 60 * 60 * 1000 + "0000");
+            TimeSpan ts = new TimeSpan(edd_);
+            DateTime edd_time = epoch.Add(ts);
             // The date has no zero padding, e.g. 2024-3-7.
-            string text2 = dateTime2.ToString("yyyy-M-d");
-            stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":" + text;
-            stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":" + text2;
+            string edd = edd_time.ToString("yyyy-M-d");
+            stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":" + sga;
+            stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":" + edd;
         }
 
         public override void DrawResult(Canvas canvas)

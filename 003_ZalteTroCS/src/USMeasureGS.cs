@@ -257,32 +257,32 @@ namespace ZalteTro_CS
         /// </summary>
         protected void measureGS(float GS)
         {
-            string text = "-";
-            long num = 0L;
-            long num2 = 0L;
-            int num3 = CalGA(GS, GS_GA);
-            if (num3 < 0)
+            string sga = "-";
+            long w = 0L;
+            long d = 0L;
+            int gas = CalGA(GS, GS_GA);
+            if (gas < 0)
             {
                 stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":-";
                 stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":-";
                 return;
             }
-            num = num3 / 10;
-            num2 = num3 % 10;
+            w = gas / 10;
+            d = gas % 10;
             // Unlike the femur label, this one has a leading space and "w+", e.g. " 5w3d" becomes
             // " 5w+3d".
-            text = " " + num + "w+" + num2 + "d";
+            sga = " " + w + "w+" + d + "d";
             DateTime now = DateTime.Now;
-            DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            TimeSpan timeSpan = now.Subtract(dateTime);
+            DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+            TimeSpan timeSpan = now.Subtract(epoch);
             // Milliseconds since the epoch plus the days left to 40 weeks, turned back into ticks
             // by the appended "0000". For 5w3d: (40-5)*7-3 = 242 days.
-            long num4 = long.Parse(timeSpan.Ticks / 10000 + ((40 - num) * 7 - num2) * 24 * 60 * 60 * 1000 + "0000");
-            TimeSpan value = new TimeSpan(num4);
-            DateTime dateTime2 = dateTime.Add(value);
-            string text2 = dateTime2.ToString("yyyy-M-d");
-            stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":" + text;
-            stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":" + text2;
+            long edd_ = long.Parse(timeSpan.Ticks / 10000 + ((40 - w) * 7 - d) * 24 * 60 * 60 * 1000 + "0000");
+            TimeSpan ts = new TimeSpan(edd_);
+            DateTime edd_time = epoch.Add(ts);
+            string edd = edd_time.ToString("yyyy-M-d");
+            stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":" + sga;
+            stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":" + edd;
         }
 
         public override void DrawResult(Canvas canvas)

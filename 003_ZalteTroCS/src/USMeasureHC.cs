@@ -60,29 +60,29 @@ namespace ZalteTro_CS
 
         protected void measureGaHC(float HC)
         {
-            string text = "-";
-            long num = 0L;
-            int num2 = CalGA(HC, HC_GA);
-            if (num2 < 0)
+            string sga = "-";
+            long w = 0L;
+            int gas = CalGA(HC, HC_GA);
+            if (gas < 0)
             {
                 stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":-";
                 stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":-";
                 return;
             }
-            num = num2 / 10;
-            int num3 = num2 % 10;
-            text = " " + num + "w+" + num3 + "d";
+            w = gas / 10;
+            int d = gas % 10;
+            sga = " " + w + "w+" + d + "d";
             DateTime now = DateTime.Now;
-            DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            TimeSpan timeSpan = now.Subtract(dateTime);
+            DateTime epoch = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+            TimeSpan timeSpan = now.Subtract(epoch);
             // Adds the days left until 40 weeks to now, in milliseconds, then appends "0000" to
             // get ticks. For 20w0d that is 140 days.
-            long num4 = long.Parse(timeSpan.Ticks / 10000 + ((40 - num) * 7 - num3) * 24 * 60 * 60 * 1000 + "0000");
-            TimeSpan value = new TimeSpan(num4);
-            DateTime dateTime2 = dateTime.Add(value);
-            string text2 = dateTime2.ToString("yyyy-M-d");
-            stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":" + text;
-            stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":" + text2;
+            long edd_ = long.Parse(timeSpan.Ticks / 10000 + ((40 - w) * 7 - d) * 24 * 60 * 60 * 1000 + "0000");
+            TimeSpan ts = new TimeSpan(edd_);
+            DateTime edd_time = epoch.Add(ts);
+            string edd = edd_time.ToString("yyyy-M-d");
+            stringGA = ZalteTro_CS.Properties.Resources.Meas_info_GA + ":" + sga;
+            stringEDD = ZalteTro_CS.Properties.Resources.Meas_info_EDD + ":" + edd;
         }
 
         protected override void DrawResult(Canvas canvas)
