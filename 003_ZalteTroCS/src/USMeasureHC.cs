@@ -89,26 +89,26 @@ namespace ZalteTro_CS
         {
             Canvas.SetLeft(measureInfo, resultRect.left);
             Canvas.SetTop(measureInfo, resultRect.top + 90f);
-            double num = 0.0;
-            double num2 = 0.0;
-            // num is always the larger semi-axis and num2 the smaller, whichever way the ellipse
+            double dbA = 0.0;
+            double dbB = 0.0;
+            // dbA is always the larger semi-axis and dbB the smaller, whichever way the ellipse
             // is drawn.
             if (ellipse.Width >= ellipse.Height)
             {
-                num = ellipse.Width / 2.0;
-                num2 = ellipse.Height / 2.0;
+                dbA = ellipse.Width / 2.0;
+                dbB = ellipse.Height / 2.0;
             }
             else
             {
-                num2 = ellipse.Width / 2.0;
-                num = ellipse.Height / 2.0;
+                dbB = ellipse.Width / 2.0;
+                dbA = ellipse.Height / 2.0;
             }
             // Perimeter estimate 2πb + 4(a-b), then scaled. For a=50 and b=40 at scale 1: 251.33 +
             // 40 = 291.33. A circle gives exactly 2πr.
-            double num3 = (2.0 * Math.PI * num2 + 4.0 * (num - num2)) * (double)scale;
-            float hC = Convert.ToSingle(num3);
+            double HC = (2.0 * Math.PI * dbB + 4.0 * (dbA - dbB)) * (double)scale;
+            float hC = Convert.ToSingle(HC);
             measureGaHC(hC);
-            measureInfo.Content = ZalteTro_CS.Properties.Resources.Meas_info_GA_HC + ":" + num3.ToString("0.00mm") + "\r\n" + stringGA + "\r\n" + stringEDD;
+            measureInfo.Content = ZalteTro_CS.Properties.Resources.Meas_info_GA_HC + ":" + HC.ToString("0.00mm") + "\r\n" + stringGA + "\r\n" + stringEDD;
             Panel.SetZIndex(measureInfo, -2);
             if (IsHitlabel)
             {
