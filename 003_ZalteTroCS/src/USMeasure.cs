@@ -264,11 +264,11 @@ namespace ZalteTro_CS
 
             for (int i = 1; i < GAArray.Length; i++)
             {
-                float num2 = Math.Abs(GAArray[i][0] - calcLength);
-                if (num2 < disminu)
+                float distance = Math.Abs(GAArray[i][0] - calcLength);
+                if (distance < disminu)
                 {
                     index = i;
-                    disminu = num2;
+                    disminu = distance;
                 }
             }
 

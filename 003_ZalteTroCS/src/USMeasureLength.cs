@@ -112,37 +112,37 @@ namespace ZalteTro_CS
             if (firstAnchor == null)
             {
                 firstAnchor = new Anchor((float)point.X, (float)point.Y, anchorType);
-                Image image = new Image();
-                image.Width = 30.0;
-                image.Height = 30.0;
+                Image anchorImg = new Image();
+                anchorImg.Width = 30.0;
+                anchorImg.Height = 30.0;
                 // Each anchor gets its own Image, sharing the measure's bitmap source, because one
                 // Image element can have only one parent.
-                BitmapImage bitmapImage = (BitmapImage)AnchorBitmap.Source;
-                image.Source = bitmapImage;
-                firstAnchor.AnchorBitmap = image;
-                Image image2 = new Image();
-                image2.Width = 30.0;
-                image2.Height = 30.0;
-                BitmapImage bitmapImage2 = (BitmapImage)SelectedAnchorBitmap.Source;
-                image2.Source = bitmapImage2;
-                firstAnchor.SelectedAnchorBitmap = image2;
+                BitmapImage bitmapImg = (BitmapImage)AnchorBitmap.Source;
+                anchorImg.Source = bitmapImg;
+                firstAnchor.AnchorBitmap = anchorImg;
+                Image selectedAnchorImg = new Image();
+                selectedAnchorImg.Width = 30.0;
+                selectedAnchorImg.Height = 30.0;
+                BitmapImage selectedBitmapImg = (BitmapImage)SelectedAnchorBitmap.Source;
+                selectedAnchorImg.Source = selectedBitmapImg;
+                firstAnchor.SelectedAnchorBitmap = selectedAnchorImg;
                 selectedAnchor = null;
             }
             else if (secondAnchor == null)
             {
                 secondAnchor = new Anchor((float)point.X, (float)point.Y, anchorType);
-                Image image3 = new Image();
-                image3.Width = 30.0;
-                image3.Height = 30.0;
-                BitmapImage bitmapImage3 = (BitmapImage)AnchorBitmap.Source;
-                image3.Source = bitmapImage3;
-                secondAnchor.AnchorBitmap = image3;
-                Image image4 = new Image();
-                image4.Width = 30.0;
-                image4.Height = 30.0;
-                BitmapImage bitmapImage4 = (BitmapImage)SelectedAnchorBitmap.Source;
-                image4.Source = bitmapImage4;
-                secondAnchor.SelectedAnchorBitmap = image4;
+                Image anchorImg = new Image();
+                anchorImg.Width = 30.0;
+                anchorImg.Height = 30.0;
+                BitmapImage bitmapImg = (BitmapImage)AnchorBitmap.Source;
+                anchorImg.Source = bitmapImg;
+                secondAnchor.AnchorBitmap = anchorImg;
+                Image selectedAnchorImg = new Image();
+                selectedAnchorImg.Width = 30.0;
+                selectedAnchorImg.Height = 30.0;
+                BitmapImage selectedBitmapImg = (BitmapImage)SelectedAnchorBitmap.Source;
+                selectedAnchorImg.Source = selectedBitmapImg;
+                secondAnchor.SelectedAnchorBitmap = selectedAnchorImg;
                 selectedAnchor = null;
             }
         }
@@ -233,9 +233,9 @@ namespace ZalteTro_CS
             float result = 0f;
             if (firstAnchor != null && secondAnchor != null)
             {
-                float num = firstAnchor.positionX - secondAnchor.positionX;
-                float num2 = firstAnchor.positionY - secondAnchor.positionY;
-                result = (float)Math.Sqrt(num * num + num2 * num2) * scale;
+                float dx = firstAnchor.positionX - secondAnchor.positionX;
+                float dy = firstAnchor.positionY - secondAnchor.positionY;
+                result = (float)Math.Sqrt(dx * dx + dy * dy) * scale;
             }
             return result;
         }
