@@ -111,12 +111,12 @@ namespace ZalteTro_CS.View
 					Directory.CreateDirectory(path);
 				}
 				string path2 = path;
-				DateTime dateTime = DateTime.Now;
+				DateTime now = DateTime.Now;
 				// The name has second precision, and FileMode.OpenOrCreate does not truncate, so a
 				// second save within the same second writes over the start of the earlier file and
 				// can leave its old tail bytes behind.
-				string path3 = path2 + "\\\\Report" + dateTime.ToString("yyyy-MM-dd-HH-mm-ss") + ".jpg";
-				using (FileStream fileStream = new FileStream(path3, FileMode.OpenOrCreate, FileAccess.Write))
+				string imagePath = path2 + "\\\\Report" + now.ToString("yyyy-MM-dd-HH-mm-ss") + ".jpg";
+				using (FileStream fileStream = new FileStream(imagePath, FileMode.OpenOrCreate, FileAccess.Write))
 				{
 					// The bitmap is one pixel narrower and shorter than the container's truncated
 					// size; a container of 800.6 x 600.9 gives a 799 x 599 image at 96 DPI. A size
@@ -132,11 +132,11 @@ namespace ZalteTro_CS.View
 				// The search covers every subfolder under the application base, and files that
 				// cannot be deleted are skipped silently.
 				string[] files = Directory.GetFiles(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "ReportImage.jpg", SearchOption.AllDirectories);
-				foreach (string path4 in files)
+				foreach (string file in files)
 				{
 					try
 					{
-						File.Delete(path4);
+						File.Delete(file);
 					}
 					catch
 					{
