@@ -110,12 +110,11 @@ namespace ZalteTro_CS.View
 				{
 					Directory.CreateDirectory(path);
 				}
-				string path2 = path;
 				DateTime now = DateTime.Now;
 				// The name has second precision, and FileMode.OpenOrCreate does not truncate, so a
 				// second save within the same second writes over the start of the earlier file and
 				// can leave its old tail bytes behind.
-				string imagePath = path2 + "\\\\Report" + now.ToString("yyyy-MM-dd-HH-mm-ss") + ".jpg";
+				string imagePath = path + "\\\\Report" + now.ToString("yyyy-MM-dd-HH-mm-ss") + ".jpg";
 				using (FileStream fileStream = new FileStream(imagePath, FileMode.OpenOrCreate, FileAccess.Write))
 				{
 					// The bitmap is one pixel narrower and shorter than the container's truncated
@@ -123,10 +122,10 @@ namespace ZalteTro_CS.View
 					// under one pixel makes the width or height zero or negative, which
 					// RenderTargetBitmap rejects.
 					RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap((int)ReportWindow1.GetInstance().viewContainer.ActualWidth - 1, (int)ReportWindow1.GetInstance().viewContainer.ActualHeight - 1, 96.0, 96.0, PixelFormats.Pbgra32);
-					renderTargetBitmap.Render((Visual)(object)ReportWindow1.GetInstance().viewContainer);
+					renderTargetBitmap.Render(ReportWindow1.GetInstance().viewContainer);
 					JpegBitmapEncoder jpegBitmapEncoder = new JpegBitmapEncoder();
-					jpegBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource)(object)renderTargetBitmap));
-					jpegBitmapEncoder.Save((Stream)fileStream);
+					jpegBitmapEncoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
+					jpegBitmapEncoder.Save(fileStream);
 				}
 				System.Windows.MessageBox.Show(message);
 				// The search covers every subfolder under the application base, and files that
