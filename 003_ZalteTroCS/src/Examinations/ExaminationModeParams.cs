@@ -84,12 +84,12 @@ namespace ZalteTro_CS.Examinations
             {
                 while (true)
                 {
-                    string text = streamReader.ReadLine();
-                    if (text == null)
+                    string line = streamReader.ReadLine();
+                    if (line == null)
                     {
                         break;
                     }
-                    stringBuilder.Append(text);
+                    stringBuilder.Append(line);
                 }
             }
             new JObject();
