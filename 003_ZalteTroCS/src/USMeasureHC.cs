@@ -187,17 +187,14 @@ namespace ZalteTro_CS
 
         public void DrawPath()
         {
-            new PathGeometry();
             Path path = new Path();
             path.Stroke = Brushes.Red;
             path.StrokeThickness = 1.0;
-            new PathFigureCollection();
             PathSegmentCollection pathSegmentCollection = new PathSegmentCollection();
             pathSegmentCollection.Add(new LineSegment(new Point(10.0, 10.0), isStroked: true));
             pathSegmentCollection.Add(new LineSegment(new Point(10.0, 222.0), isStroked: true));
             pathSegmentCollection.Add(new LineSegment(new Point(222.0, 222.0), isStroked: true));
             pathSegmentCollection.Add(new LineSegment(new Point(222.0, 10.0), isStroked: true));
-            new EllipseGeometry();
         }
 
         /// <summary>

@@ -92,7 +92,6 @@ namespace ZalteTro_CS.Examinations
                     stringBuilder.Append(line);
                 }
             }
-            new JObject();
             // Only the "KL-4C" entry of the defaults file is returned, as JSON text.
             JToken value = JObject.Parse(stringBuilder.ToString()).Root["KL-4C"];
             return value.ToString();
