@@ -105,7 +105,7 @@ namespace ZalteTro_CS
             }
             // Perimeter estimate 2πb + 4(a-b), then scaled. For a=50 and b=40 at scale 1: 251.33 +
             // 40 = 291.33. A circle gives exactly 2πr.
-            double HC = (2.0 * Math.PI * dbB + 4.0 * (dbA - dbB)) * (double)scale;
+            double HC = (2.0 * Math.PI * dbB + 4.0 * (dbA - dbB)) * scale;
             float hC = Convert.ToSingle(HC);
             measureGaHC(hC);
             measureInfo.Content = ZalteTro_CS.Properties.Resources.Meas_info_GA_HC + ":" + HC.ToString("0.00mm") + "\r\n" + stringGA + "\r\n" + stringEDD;
