@@ -822,21 +822,21 @@ namespace ZalteTro_CS
                                     RectangleCanvas.Children.Remove(RectangleCanvas.Children[j]);
                                     break;
                                 }
-                                bool isExist = true;//是否有TraceLine存在
+                                bool noTraceLineLeft = true;//没有TraceLine存在
                                 foreach (var item in RectangleCanvas.Children)//delete all unvisible TraceLine -3
                                 {
                                     Line newTraceLine = new Line();
                                     if (item is Line && ((Line)item).Name.ToString() == "TraceLine")
                                     {
-                                        isExist = false;
+                                        noTraceLineLeft = false;
                                         break;
                                     }
                                     else
                                     {
-                                        isExist = true;
+                                        noTraceLineLeft = true;
                                     }
                                 }
-                                if (isExist == true)
+                                if (noTraceLineLeft == true)
                                 {
                                     return;
                                 }
@@ -1164,21 +1164,21 @@ namespace ZalteTro_CS
                                 RectangleCanvas.Children.Remove(RectangleCanvas.Children[z]);
                                 break;
                             }
-                            bool isExist = true;//是否有TraceLine存在
+                            bool noTraceLineLeft = true;//没有TraceLine存在
                             foreach (var item in RectangleCanvas.Children)//delete all unvisible TraceLine -3
                             {
                                 Line newTraceLine2 = new Line();
                                 if (item is Line && ((Line)item).Name.ToString() == "TraceLine")
                                 {
-                                    isExist = false;
+                                    noTraceLineLeft = false;
                                     break;
                                 }
                                 else
                                 {
-                                    isExist = true;
+                                    noTraceLineLeft = true;
                                 }
                             }
-                            if (isExist == true)
+                            if (noTraceLineLeft == true)
                             {
                                 return;
                             }

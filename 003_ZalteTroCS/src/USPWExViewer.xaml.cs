@@ -853,17 +853,17 @@ namespace ZalteTro_CS
                                 }
 
                             }
-                            bool flag = true;
+                            bool noTraceLineLeft = true;
                             foreach (var child in RectangleCanvas.Children)
                             {
                                 if (child is Line && ((Line)child).Name.ToString() == "TraceLine")
                                 {
-                                    flag = false;
+                                    noTraceLineLeft = false;
                                     break;
                                 }
-                                flag = true;
+                                noTraceLineLeft = true;
                             }
-                            if (flag)
+                            if (noTraceLineLeft)
 
                             {
                                 return;
