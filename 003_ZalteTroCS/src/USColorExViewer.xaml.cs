@@ -825,7 +825,6 @@ namespace ZalteTro_CS
                                 bool noTraceLineLeft = true;//没有TraceLine存在
                                 foreach (var item in RectangleCanvas.Children)//delete all unvisible TraceLine -3
                                 {
-                                    Line newTraceLine = new Line();
                                     if (item is Line && ((Line)item).Name.ToString() == "TraceLine")
                                     {
                                         noTraceLineLeft = false;
@@ -1167,7 +1166,6 @@ namespace ZalteTro_CS
                             bool noTraceLineLeft = true;//没有TraceLine存在
                             foreach (var item in RectangleCanvas.Children)//delete all unvisible TraceLine -3
                             {
-                                Line newTraceLine2 = new Line();
                                 if (item is Line && ((Line)item).Name.ToString() == "TraceLine")
                                 {
                                     noTraceLineLeft = false;
