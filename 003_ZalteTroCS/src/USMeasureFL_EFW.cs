@@ -15,7 +15,7 @@ namespace ZalteTro_CS
         protected String stringEFW;
         private bool IsHitlabel = false;
 
-        protected void measureGaBPD_EFW(float FL)
+        protected void measureGaFL_EFW(float FL)
         {
             String efw = this.calcEFW(FL);
             stringFL = ZalteTro_CS.Properties.Resources.Meas_info_GA_FL + ":" + FL.ToString("0.0mm");
@@ -28,7 +28,7 @@ namespace ZalteTro_CS
             Canvas.SetTop(this.measureInfo, this.resultRect.top + 90);
             // The strings are rebuilt from the current length on every draw, so they follow marker
             // moves.
-            measureGaBPD_EFW(this.CalcLength());
+            measureGaFL_EFW(this.CalcLength());
             measureInfo.Content = this.stringFL + "\r\n" + this.stringEFW;
             System.Windows.Controls.Panel.SetZIndex(measureInfo, -2);
             if (IsHitlabel)
