@@ -138,23 +138,23 @@ namespace ZalteTro_CS
 
                 // Each anchor gets its own Image controls, because one WPF element can only have a
                 // single parent. The bitmap source is shared.
-                Image image = new Image();
-                image.Width = 30;
-                image.Height = 30;
+                Image anchorImg = new Image();
+                anchorImg.Width = 30;
+                anchorImg.Height = 30;
                 // AnchorBitmap and SelectedAnchorBitmap must be set with SetAnchorBitmap before
                 // the first click.
-                BitmapImage bitmapImage = (BitmapImage)AnchorBitmap.Source;
-                image.Source = bitmapImage;
+                BitmapImage bitmapImg = (BitmapImage)AnchorBitmap.Source;
+                anchorImg.Source = bitmapImg;
 
-                firstAnchor.AnchorBitmap = image;
+                firstAnchor.AnchorBitmap = anchorImg;
 
 
-                Image image1 = new Image();
-                image1.Width = 30;
-                image1.Height = 30;
-                BitmapImage bitmapImage1 = (BitmapImage)SelectedAnchorBitmap.Source;
-                image1.Source = bitmapImage1;
-                firstAnchor.SelectedAnchorBitmap = image1;
+                Image selectedAnchorImg = new Image();
+                selectedAnchorImg.Width = 30;
+                selectedAnchorImg.Height = 30;
+                BitmapImage selectedBitmapImg = (BitmapImage)SelectedAnchorBitmap.Source;
+                selectedAnchorImg.Source = selectedBitmapImg;
+                firstAnchor.SelectedAnchorBitmap = selectedAnchorImg;
 
                 selectedAnchor = null;
 
@@ -165,20 +165,20 @@ namespace ZalteTro_CS
             {
                 secondAnchor = new Anchor((float)point.X, (float)point.Y, anchorType);
 
-                Image image = new Image();
-                image.Width = 30;
-                image.Height = 30;
-                BitmapImage bitmapImage = (BitmapImage)AnchorBitmap.Source;
-                image.Source = bitmapImage;
-                secondAnchor.AnchorBitmap = image;
+                Image anchorImg = new Image();
+                anchorImg.Width = 30;
+                anchorImg.Height = 30;
+                BitmapImage bitmapImg = (BitmapImage)AnchorBitmap.Source;
+                anchorImg.Source = bitmapImg;
+                secondAnchor.AnchorBitmap = anchorImg;
 
 
-                Image image1 = new Image();
-                image1.Width = 30;
-                image1.Height = 30;
-                BitmapImage bitmapImage1 = (BitmapImage)SelectedAnchorBitmap.Source;
-                image1.Source = bitmapImage1;
-                secondAnchor.SelectedAnchorBitmap = image1;
+                Image selectedAnchorImg = new Image();
+                selectedAnchorImg.Width = 30;
+                selectedAnchorImg.Height = 30;
+                BitmapImage selectedBitmapImg = (BitmapImage)SelectedAnchorBitmap.Source;
+                selectedAnchorImg.Source = selectedBitmapImg;
+                secondAnchor.SelectedAnchorBitmap = selectedAnchorImg;
 
                 selectedAnchor = null;
 
@@ -190,19 +190,19 @@ namespace ZalteTro_CS
                 thirdAnchor = new Anchor((float)point.X, (float)point.Y, anchorType);
 
 
-                Image image = new Image();
-                image.Width = 30;
-                image.Height = 30;
-                BitmapImage bitmapImage = (BitmapImage)AnchorBitmap.Source;
-                image.Source = bitmapImage;
-                thirdAnchor.AnchorBitmap = image;
+                Image anchorImg = new Image();
+                anchorImg.Width = 30;
+                anchorImg.Height = 30;
+                BitmapImage bitmapImg = (BitmapImage)AnchorBitmap.Source;
+                anchorImg.Source = bitmapImg;
+                thirdAnchor.AnchorBitmap = anchorImg;
 
-                Image image1 = new Image();
-                image1.Width = 30;
-                image1.Height = 30;
-                BitmapImage bitmapImage1 = (BitmapImage)SelectedAnchorBitmap.Source;
-                image1.Source = bitmapImage1;
-                thirdAnchor.SelectedAnchorBitmap = image1;
+                Image selectedAnchorImg = new Image();
+                selectedAnchorImg.Width = 30;
+                selectedAnchorImg.Height = 30;
+                BitmapImage selectedBitmapImg = (BitmapImage)SelectedAnchorBitmap.Source;
+                selectedAnchorImg.Source = selectedBitmapImg;
+                thirdAnchor.SelectedAnchorBitmap = selectedAnchorImg;
 
                 selectedAnchor = null;
 
