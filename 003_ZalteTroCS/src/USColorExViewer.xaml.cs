@@ -1527,14 +1527,14 @@ namespace ZalteTro_CS
                 img.Width = 30;
                 img.Height = 30;
 
-                BitmapImage bitmapImage1 = new BitmapImage();
-                bitmapImage1 = GetAnchorBitmap(mark is USMeasureTrace ? 4 : markView.creatingMeasure.GetAnchorType(), true);
-                Image img1 = new Image();
-                img1.Source = bitmapImage1;
-                img1.Width = 30;
-                img1.Height = 30;
+                BitmapImage selectedBitmapImage = new BitmapImage();
+                selectedBitmapImage = GetAnchorBitmap(mark is USMeasureTrace ? 4 : markView.creatingMeasure.GetAnchorType(), true);
+                Image selectedImg = new Image();
+                selectedImg.Source = selectedBitmapImage;
+                selectedImg.Width = 30;
+                selectedImg.Height = 30;
 
-                markView.creatingMeasure.SetAnchorBitmap(img, img1);
+                markView.creatingMeasure.SetAnchorBitmap(img, selectedImg);
             }
             else if (mark is USAnnotate)
             {

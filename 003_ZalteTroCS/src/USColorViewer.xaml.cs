@@ -1490,13 +1490,13 @@ namespace ZalteTro_CS
                 image.Source = bitmap;
                 image.Width = 30;
                 image.Height = 30;
-                BitmapImage bitmap2 = new BitmapImage();
-                bitmap2 = GetAnchorBitmap((mark is USMeasureTrace) ? 4 : markView.creatingMeasure.GetAnchorType(), true);
-                System.Windows.Controls.Image image2 = new System.Windows.Controls.Image();
-                image2.Source = bitmap2;
-                image2.Width = 30;
-                image2.Height = 30;
-                markView.creatingMeasure.SetAnchorBitmap(image, image2);
+                BitmapImage selectedBitmap = new BitmapImage();
+                selectedBitmap = GetAnchorBitmap((mark is USMeasureTrace) ? 4 : markView.creatingMeasure.GetAnchorType(), true);
+                System.Windows.Controls.Image selectedImage = new System.Windows.Controls.Image();
+                selectedImage.Source = selectedBitmap;
+                selectedImage.Width = 30;
+                selectedImage.Height = 30;
+                markView.creatingMeasure.SetAnchorBitmap(image, selectedImage);
             }
             else if (mark is USAnnotate)
             {
