@@ -124,9 +124,9 @@ namespace ZalteTro_CS
                 // first image of a sequence arrives.
                 this.rectangelimage = new byte[512 * this.lineCount * 4];
             }
-            int num = index + 1;
-            this.CurrentImageIndex = num;
-            this.ImageCountLabel.Content = num.ToString() + "/" + count.ToString();
+            int imageNumber = index + 1;
+            this.CurrentImageIndex = imageNumber;
+            this.ImageCountLabel.Content = imageNumber.ToString() + "/" + count.ToString();
         }
         public override void UpdateState(int freeze)
         {
