@@ -806,7 +806,7 @@ namespace ZalteTro_CS
                             USMark hitMark = markView.theMarks.HitTest(mousePoint);
                             if (hitMark != null)
                             {
-                                if ((object)hitMark is USMeasure)
+                                if (hitMark is USMeasure)
                                 {
                                     markView.selectedMeasure = (USMeasure)hitMark;
                                     this.gridMoves.Visibility = this.Visibility;
@@ -837,13 +837,13 @@ namespace ZalteTro_CS
                         USMark hitMark = markView.theMarks.HitTest(mousePoint);
                         if (hitMark != null)
                         {
-                            if ((object)hitMark is USMeasure)
+                            if (hitMark is USMeasure)
                             {
                                 markView.selectedMeasure = (USMeasure)hitMark;
                                 gridMoves.Visibility = Visibility.Visible;
                                 markView.theMarks.Draw(RectangleCanvas, null);
                             }
-                            else if ((object)hitMark is USAnnotate)
+                            else if (hitMark is USAnnotate)
                             {
                                 markView.selectedAnnotate = (USAnnotate)hitMark;
                             }
