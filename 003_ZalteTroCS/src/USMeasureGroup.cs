@@ -77,13 +77,13 @@ namespace ZalteTro_CS
             {
                 for (int i = 0; i < measureList.Count; i++)
                 {
-                    USMeasure uSMeasure = measureList[i];
-                    if (uSMeasure == measure)
+                    USMeasure item = measureList[i];
+                    if (item == measure)
                     {
                         // The type is returned before the measure is removed, so the next
                         // AddMeasure can reuse it.
                         ReturnAnchorType(measure.GetAnchorType());
-                        uSMeasure.Clear(canvas);
+                        item.Clear(canvas);
                         measureList.RemoveAt(i);
                         break;
                     }
@@ -128,14 +128,14 @@ namespace ZalteTro_CS
         {
             if (measureList != null)
             {
-                USRect uSRect = topResultRect;
+                USRect topRect = topResultRect;
                 float height = topResultRect.height;
                 for (int i = 0; i < measureList.Count; i++)
                 {
-                    USMeasure uSMeasure = measureList[i];
-                    USRect offset = uSRect.Offset(0f, height * (float)i);
-                    uSMeasure.SetResultRect(offset);
-                    uSMeasure.Draw(canvas);
+                    USMeasure measure = measureList[i];
+                    USRect offset = topRect.Offset(0f, height * (float)i);
+                    measure.SetResultRect(offset);
+                    measure.Draw(canvas);
                 }
             }
         }
@@ -145,21 +145,21 @@ namespace ZalteTro_CS
         /// </summary>
         public override USMark HitTest(Point point)
         {
-            USMeasure uSMeasure = null;
+            USMeasure hitMeasure = null;
             if (measureList != null)
             {
                 for (int i = 0; i < measureList.Count; i++)
                 {
-                    uSMeasure = (USMeasure)measureList[i].HitTest(point);
-                    if (uSMeasure != null)
+                    hitMeasure = (USMeasure)measureList[i].HitTest(point);
+                    if (hitMeasure != null)
                     {
                         break;
                     }
                 }
             }
-            if (uSMeasure != null)
+            if (hitMeasure != null)
             {
-                return uSMeasure;
+                return hitMeasure;
             }
             return null;
         }
@@ -199,19 +199,19 @@ namespace ZalteTro_CS
         /// </summary>
         public USMeasure GetTraceMeasure()
         {
-            USMeasure uSMeasure = null;
+            USMeasure traceMeasure = null;
             if (measureList != null)
             {
                 for (int i = 0; i < measureList.Count; i++)
                 {
-                    USMeasure uSMeasure2 = measureList[i];
-                    if (uSMeasure2.IsTrace())
+                    USMeasure measure = measureList[i];
+                    if (measure.IsTrace())
                     {
-                        uSMeasure = uSMeasure2;
+                        traceMeasure = measure;
                     }
                 }
             }
-            return uSMeasure;
+            return traceMeasure;
         }
     }
 }
