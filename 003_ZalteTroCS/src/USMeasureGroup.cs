@@ -133,7 +133,7 @@ namespace ZalteTro_CS
                 for (int i = 0; i < measureList.Count; i++)
                 {
                     USMeasure measure = measureList[i];
-                    USRect offset = topRect.Offset(0f, height * (float)i);
+                    USRect offset = topRect.Offset(0f, height * i);
                     measure.SetResultRect(offset);
                     measure.Draw(canvas);
                 }

@@ -299,11 +299,11 @@ namespace ZalteTro_CS
             USDSCor dsc = USDSCor.GetInstance("BM_DSC");
             // In this method positions are in raw (line, sample) space. SteerDscMap converts them
             // to screen pixels.
-            int lineSelected = (int)currentPWImage.rawPW.linePos;
-            int sampleCount = (int)currentPWImage.probeCap.imagingParameter.sampleCount;
+            int lineSelected = currentPWImage.rawPW.linePos;
+            int sampleCount = currentPWImage.probeCap.imagingParameter.sampleCount;
             int steerDegree = currentPWImage.rawPW.steerDegree;
-            int sampleStart = (int)currentPWImage.rawPW.sampleStart;
-            int sampleEnd = (int)currentPWImage.rawPW.sampleEnd;
+            int sampleStart = currentPWImage.rawPW.sampleStart;
+            int sampleEnd = currentPWImage.rawPW.sampleEnd;
 
             //测量线
             USDSCor.USPoint up = new USDSCor.USPoint(lineSelected, 0);

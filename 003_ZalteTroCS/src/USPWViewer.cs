@@ -168,8 +168,8 @@ namespace ZalteTro_CS
             }
             dsc.SetDestSize((int)this.imageView.ActualWidth, (int)this.imageView.ActualHeight);
             sampleCount = rawImage.probeCap.imagingParameter.sampleCount;
-            int dscW = (int)dsc.GetDscWidth();
-            int dscH = (int)dsc.GetDscHeight();
+            int dscW = dsc.GetDscWidth();
+            int dscH = dsc.GetDscHeight();
             this.generalImage = rawImage;
             USColorProbe colorPorbe = (USColorProbe)rawImage.probeCap;
             USPWImage pw = (USPWImage)rawImage;
@@ -261,10 +261,10 @@ namespace ZalteTro_CS
 
             USDSCor dscor = USDSCor.GetInstance("BM_DSC");
             int linePos = currentPWImage.rawPW.linePos;
-            int sampleCount = ((USRawImage)currentPWImage).probeCap.imagingParameter.sampleCount;
+            int sampleCount = currentPWImage.probeCap.imagingParameter.sampleCount;
             int steer = currentPWImage.rawPW.steerDegree;
-            int startpoint = (int)currentPWImage.rawPW.sampleStart;
-            int endpoint = (int)currentPWImage.rawPW.sampleEnd;
+            int startpoint = currentPWImage.rawPW.sampleStart;
+            int endpoint = currentPWImage.rawPW.sampleEnd;
 
             USDSCor.USPoint MoveTopPoint = new USDSCor.USPoint(linePos, 0);
             USDSCor.USPoint MoveBottomPoint = new USDSCor.USPoint(linePos, sampleCount);
