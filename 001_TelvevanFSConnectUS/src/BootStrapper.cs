@@ -62,9 +62,9 @@ namespace Telvevan.FSConnect.US
         /// Accepts either "-p value" or a single value; the value must split on '|' into exactly
         /// five fields, e.g. "Li|1|1990-05-02|A17|U:\ws\".
         /// </summary>
-        private bool TryParsePatient(string[] args, out USPayload paylaod)
+        private bool TryParsePatient(string[] args, out USPayload payload)
         {
-            paylaod = new USPayload();
+            payload = new USPayload();
             // 兼容本地调试
             string[] segs = null;
             if (args.Length == 2 && args[0] == "-p")
@@ -80,28 +80,28 @@ namespace Telvevan.FSConnect.US
             {
                 // The name is copied even when empty; the other fields keep their defaults when
                 // empty or unparsable, so a bad gender or date still succeeds.
-                paylaod.Name = segs[0];
+                payload.Name = segs[0];
                 if (!string.IsNullOrEmpty(segs[1]))
                 {
                     if (int.TryParse(segs[1], out int gender))
                     {
-                        paylaod.Gender = gender;
+                        payload.Gender = gender;
                     }
                 }
                 if (!string.IsNullOrEmpty(segs[2]))
                 {
                     if (DateTime.TryParse(segs[2], out DateTime dateTime))
                     {
-                        paylaod.Birth = dateTime;
+                        payload.Birth = dateTime;
                     }
                 }
                 if (!string.IsNullOrEmpty(segs[3]))
                 {
-                    paylaod.PatientID = segs[3];
+                    payload.PatientID = segs[3];
                 }
                 if (!string.IsNullOrEmpty(segs[4]))
                 {
-                    paylaod.WorkspaceLocation = segs[4];
+                    payload.WorkspaceLocation = segs[4];
                 }
                 return true;
             }
