@@ -183,12 +183,11 @@ namespace ZalteTro.ZalteTro
 			}
 			int lineCount = LineCount();
 			int sampleCount = SampleCount();
-			float pitch = 0.122173056f;
-			float angle = 0.3f;
+			float pitch = 0.3f;
+			float angle = 0.122173056f;
 
             USCompounder c = new USCompounder();
-            // InitWithParams takes angle before pitch.
-            c.InitWithParams(lineCount, sampleCount, angle, pitch, sampleScales);
+            c.InitWithParams(lineCount, sampleCount, pitch, angle, sampleScales);
 			return c;
         }
 
