@@ -179,10 +179,10 @@ namespace ZalteTro.ZalteTro
             int lc = LineCount();
             int sc = SampleCount();
 
-            float sectorAngle1 = 0.3f;
-            float linearWidth1 = 0.122173048f;
+            float pitch = 0.3f;
+            float angle = 0.122173048f;
             USCompounder theComp = new USCompounder();
-            theComp.initWithLine(lc, sc, sectorAngle1, linearWidth1, depthRatio);
+            theComp.initWithLine(lc, sc, pitch, angle, depthRatio);
             return theComp;
         }
     }

@@ -140,11 +140,11 @@ namespace ZalteTro.ZalteTro
             }
             int lc = LineCount();
             int sc = SampleCount();
-            float sectorAngle1 = imagingParameter.linearWidth / lc;
-            float linearWidth1 = 0.122173056f;
+            float pitch = imagingParameter.linearWidth / lc;
+            float angle = 0.122173056f;
             USCompounder theComp = new USCompounder();
             // The pitch is linearWidth / lineCount, 64.128 / 128 = 0.501 mm, as in SX7TB.
-            theComp.InitWithParams(lc, sc, sectorAngle1, linearWidth1, depthRatio);
+            theComp.InitWithParams(lc, sc, pitch, angle, depthRatio);
             return theComp;
         }
     }
