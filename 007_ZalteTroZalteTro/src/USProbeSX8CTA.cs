@@ -197,7 +197,7 @@ namespace ZalteTro.ZalteTro
         /// </summary>
         internal override BCProcor MakeBCProcor()
         {
-            BCProcor pbc = (BCProcor)base.MakeBCProcor();
+            BCProcor pbc = base.MakeBCProcor();
             if (isPAEnabled)
             {
                 pbc.setMedianSmoothLevel(2);

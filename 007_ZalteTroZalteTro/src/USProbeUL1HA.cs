@@ -148,7 +148,7 @@ namespace ZalteTro.ZalteTro
 
         internal override BCProcor MakeBCProcor()
         {
-            BCProcor pbc = (BCProcor)base.MakeBCProcor();
+            BCProcor pbc = base.MakeBCProcor();
             pbc.setMedianSmoothLevel(2);
             return pbc;
         }
