@@ -20,9 +20,9 @@ namespace ZalteTro.ZalteTro
 
         public NTDriverCore(USDriver driver) : base(driver)
         {
-            // The cast throws InvalidCastException unless the driver implements
-            // INTDriverCoreDelegate; initWithDelegate can replace it afterwards.
-            theDelegate = (INTDriverCoreDelegate)driver;
+            // USDriver implements INTDriverCoreDelegate; initWithDelegate can replace it
+            // afterwards.
+            theDelegate = driver;
         }
         public override string coreType() { return "NT"; }
         public override void ResumeCore() { }
