@@ -18,9 +18,7 @@ namespace ZalteTro.ZalteTro
         {
             for (int index = 0; index < length; ++index)
             {
-                List<byte> list1 = list;
-                int num = (int)bytes[index] & (int)byte.MaxValue;
-                list1.Add((byte)num);
+                list.Add(bytes[index]);
             }
         }
 
@@ -28,7 +26,7 @@ namespace ZalteTro.ZalteTro
         {
             byte[] bytes = new byte[list.Count()];
             for (int index = 0; index < list.Count(); ++index)
-                bytes[index] = (byte)((int)list[index] & (int)byte.MaxValue);
+                bytes[index] = list[index];
             return bytes;
         }
 
