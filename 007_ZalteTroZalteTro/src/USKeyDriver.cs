@@ -87,19 +87,19 @@ namespace ZalteTro.ZalteTro
         public override void IncZoom()
         {
             int depthCount = GetDepthCount();
-            int num = this.stateZoom;
-            if (num >= depthCount)
+            int currentZoom = this.stateZoom;
+            if (currentZoom >= depthCount)
                 return;
-            int zoom = num + 1;
+            int zoom = currentZoom + 1;
             this.SetZoom(zoom);
         }
 
         public override void DecZoom()
         {
-            int num = this.stateZoom;
-            if (num <= 0)
+            int currentZoom = this.stateZoom;
+            if (currentZoom <= 0)
                 return;
-            int zoom = num - 1;
+            int zoom = currentZoom - 1;
             this.SetZoom(zoom);
         }
 
@@ -262,31 +262,31 @@ namespace ZalteTro.ZalteTro
             if (stat.Length >= 12)
             {
                 int length = stat.Length;
-                bool flag = false;
+                bool markerFound = false;
                 // Scans backward for the last 171,186 marker with at least 12 bytes after it, then
                 // re-bases stat so fields index from the marker.
                 for (int index = length - 12; index >= 0; --index)
                 {
                     if ((int)stat[index] == 171 && (int)stat[index + 1] == 186)
                     {
-                        flag = true;
-                        byte[] numArray = new byte[length - index];
-                        for (int index1 = 0; index1 < length - index; ++index1)
-                            numArray[index1] = stat[index + index1];
-                        stat = numArray;
+                        markerFound = true;
+                        byte[] fromMarker = new byte[length - index];
+                        for (int offset = 0; offset < length - index; ++offset)
+                            fromMarker[offset] = stat[index + offset];
+                        stat = fromMarker;
                         break;
                     }
                 }
-                if (flag)
+                if (markerFound)
                 {
                     if (((int)stat[2] & 128) != 0)
                         this.stateLive = true;
                     else
                         this.stateLive = false;
-                    int num = (int)stat[4] & 63;
+                    int gainBits = (int)stat[4] & 63;
                     // Maps the 6-bit gain 0..63 onto 30..105, rounded. E.g. 32 gives 38.1 + 30.5,
                     // which truncates to 68.
-                    this.stateGain = (int)((double)(float)num / 63.0 * 75.0 + 30.0 + 0.5);
+                    this.stateGain = (int)((double)(float)gainBits / 63.0 * 75.0 + 30.0 + 0.5);
                     this.stateZoom = (int)stat[5] & 3;
                     if ((int)stat[6] != 0)
                         this.harmonic = true;
