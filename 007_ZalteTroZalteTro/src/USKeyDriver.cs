@@ -133,7 +133,7 @@ namespace ZalteTro.ZalteTro
         public override int GetDynamicRange()
         {
             // Rounds down to a multiple of 10, e.g. 57 becomes 50.
-            return (int)(byte)((uint)(this.dynamicRange / 10 * 10) & (int)byte.MaxValue);
+            return (byte)((uint)(this.dynamicRange / 10 * 10) & byte.MaxValue);
         }
 
         public int CurrentMenu()
@@ -180,8 +180,8 @@ namespace ZalteTro.ZalteTro
                 ctrlLive = stateLive;
             if (ctrlLive)
                 commond[2] |= (byte)128;
-            commond[2] |= (byte)((int)ctrlZoom & 3 & (int)byte.MaxValue);
-            commond[3] |= (byte)((int)ctrlGain & (int)sbyte.MaxValue & (int)byte.MaxValue);
+            commond[2] |= (byte)(ctrlZoom & 3 & byte.MaxValue);
+            commond[3] |= (byte)(ctrlGain & sbyte.MaxValue & byte.MaxValue);
             // Gain is a one-shot value, so later packets carry 0 until another Inc or Dec.
             if (ctrlGain != 0)
                 ctrlGain = 0;
@@ -267,7 +267,7 @@ namespace ZalteTro.ZalteTro
                 // re-bases stat so fields index from the marker.
                 for (int index = length - 12; index >= 0; --index)
                 {
-                    if ((int)stat[index] == 171 && (int)stat[index + 1] == 186)
+                    if (stat[index] == 171 && stat[index + 1] == 186)
                     {
                         markerFound = true;
                         byte[] fromMarker = new byte[length - index];
@@ -279,21 +279,21 @@ namespace ZalteTro.ZalteTro
                 }
                 if (markerFound)
                 {
-                    if (((int)stat[2] & 128) != 0)
+                    if ((stat[2] & 128) != 0)
                         this.stateLive = true;
                     else
                         this.stateLive = false;
-                    int gainBits = (int)stat[4] & 63;
+                    int gainBits = stat[4] & 63;
                     // Maps the 6-bit gain 0..63 onto 30..105, rounded. E.g. 32 gives 38.1 + 30.5,
                     // which truncates to 68.
                     this.stateGain = (int)((double)(float)gainBits / 63.0 * 75.0 + 30.0 + 0.5);
-                    this.stateZoom = (int)stat[5] & 3;
-                    if ((int)stat[6] != 0)
+                    this.stateZoom = stat[5] & 3;
+                    if (stat[6] != 0)
                         this.harmonic = true;
                     else
                         this.harmonic = false;
-                    this.dynamicRange = (int)stat[7] & (int)byte.MaxValue;
-                    this.currentMenu = (int)stat[3] & (int)byte.MaxValue;
+                    this.dynamicRange = stat[7] & byte.MaxValue;
+                    this.currentMenu = stat[3] & byte.MaxValue;
                 }
             }
             // Callbacks fire only on a change. The menu change is reported only when a manager is
