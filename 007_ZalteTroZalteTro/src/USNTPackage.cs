@@ -74,17 +74,17 @@ namespace ZalteTro.ZalteTro
 
         override public byte[] RawData()
         {
-            byte[] obj = new byte[lineCount * 512];
-            System.Array.Copy(rawData, 0, obj, 0, lineCount * 512);
+            byte[] data = new byte[lineCount * 512];
+            System.Array.Copy(rawData, 0, data, 0, lineCount * 512);
             if (flipOver)
             {
-                obj = FlipOverData(obj, lineCount, 512); // 有的探头组装有问题，有点不正
+                data = FlipOverData(data, lineCount, 512); // 有的探头组装有问题，有点不正
             }
             if (lineMean)
             {
-                obj = LineMean(obj, lineCount, 512); // 是否做两条扫描线平滑
+                data = LineMean(data, lineCount, 512); // 是否做两条扫描线平滑
             }
-            return obj;
+            return data;
         }
 
         override public byte[] SuffixData()
@@ -93,14 +93,14 @@ namespace ZalteTro.ZalteTro
             {
                 return null;
             }
-            byte[] obj = new byte[suffixLineCount * 512];
-            System.Array.Copy(suffixData, 0, obj, 0, suffixLineCount * 512);
+            byte[] data = new byte[suffixLineCount * 512];
+            System.Array.Copy(suffixData, 0, data, 0, suffixLineCount * 512);
             if (flipOver)
             {
-                obj = FlipOverData(obj, suffixLineCount, 512); // 有的探头组装有问题，有点不正
+                data = FlipOverData(data, suffixLineCount, 512); // 有的探头组装有问题，有点不正
             }
 
-            return obj;
+            return data;
         }
 
         private byte[] LineMean(byte[] data, int lineCnt, int sampleCount)
