@@ -18,9 +18,9 @@ namespace ZalteTro.ZalteTro
             lineCount = line;
             suffixLineCount = suf_line;
             // The stream buffer holds 5 packs; each line is 512 bytes.
-            m_nStreamCap = (lineCount + suffixLineCount) * 512 * 5;
+            m_nStreamCap = (lineCount + suffixLineCount) * SAMPLES * 5;
             rawData = new byte[m_nStreamCap];
-            m_nPackSize = (lineCount + suffixLineCount) * 512;
+            m_nPackSize = (lineCount + suffixLineCount) * SAMPLES;
             suffixData = new byte[m_nPackSize];
         }
 
@@ -28,9 +28,9 @@ namespace ZalteTro.ZalteTro
         {
             lineCount = line;
             suffixLineCount = suf_line;
-            m_nStreamCap = (lineCount + suffixLineCount) * 512 * 5;
+            m_nStreamCap = (lineCount + suffixLineCount) * SAMPLES * 5;
             rawData = new byte[m_nStreamCap];
-            m_nPackSize = (lineCount + suffixLineCount) * 512;
+            m_nPackSize = (lineCount + suffixLineCount) * SAMPLES;
             suffixData = new byte[m_nPackSize];
             nPackageRev = packageRev;
         }
@@ -39,7 +39,7 @@ namespace ZalteTro.ZalteTro
         {
             // Input lines are 525 bytes. One leading header line is followed by lineCount image
             // lines and, optionally, suffixLineCount lines.
-            int lines = data.Length / 525;
+            int lines = data.Length / LINE_SIZE;
 
             if ((lines != lineCount + suffixLineCount + 1) && (lines != lineCount + 1))
             {
@@ -56,7 +56,7 @@ namespace ZalteTro.ZalteTro
             for (int i = 1; i <= lineCount; i++)
             {
                 // Line i starts at i*525; its 512 samples follow a 12-byte prefix.
-                System.Array.Copy(data, i * 525 + 12, rawData, (i - 1) * 512, 512);
+                System.Array.Copy(data, i * LINE_SIZE + LINE_HEAD, rawData, (i - 1) * SAMPLES, SAMPLES);
             }
 
             // Suffix lines are only refreshed when the frame includes them. Otherwise the previous
@@ -65,7 +65,7 @@ namespace ZalteTro.ZalteTro
             {
                 for (int i = 1 + lineCount; i <= lineCount + suffixLineCount; i++)
                 {
-                    System.Array.Copy(data, i * 525 + 12, suffixData, (i - lineCount - 1) * 512, 512);
+                    System.Array.Copy(data, i * LINE_SIZE + LINE_HEAD, suffixData, (i - lineCount - 1) * SAMPLES, SAMPLES);
                 }
             }
             
@@ -74,15 +74,15 @@ namespace ZalteTro.ZalteTro
 
         override public byte[] RawData()
         {
-            byte[] data = new byte[lineCount * 512];
-            System.Array.Copy(rawData, 0, data, 0, lineCount * 512);
+            byte[] data = new byte[lineCount * SAMPLES];
+            System.Array.Copy(rawData, 0, data, 0, lineCount * SAMPLES);
             if (flipOver)
             {
-                data = FlipOverData(data, lineCount, 512); // 有的探头组装有问题，有点不正
+                data = FlipOverData(data, lineCount, SAMPLES); // 有的探头组装有问题，有点不正
             }
             if (lineMean)
             {
-                data = LineMean(data, lineCount, 512); // 是否做两条扫描线平滑
+                data = LineMean(data, lineCount, SAMPLES); // 是否做两条扫描线平滑
             }
             return data;
         }
@@ -93,11 +93,11 @@ namespace ZalteTro.ZalteTro
             {
                 return null;
             }
-            byte[] data = new byte[suffixLineCount * 512];
-            System.Array.Copy(suffixData, 0, data, 0, suffixLineCount * 512);
+            byte[] data = new byte[suffixLineCount * SAMPLES];
+            System.Array.Copy(suffixData, 0, data, 0, suffixLineCount * SAMPLES);
             if (flipOver)
             {
-                data = FlipOverData(data, suffixLineCount, 512); // 有的探头组装有问题，有点不正
+                data = FlipOverData(data, suffixLineCount, SAMPLES); // 有的探头组装有问题，有点不正
             }
 
             return data;
@@ -105,7 +105,7 @@ namespace ZalteTro.ZalteTro
 
         private byte[] LineMean(byte[] data, int lineCnt, int sampleCount)
         {
-            byte[] rawCopy = new byte[lineCnt * 512];
+            byte[] rawCopy = new byte[lineCnt * SAMPLES];
             System.Array.Copy(data, 0, rawCopy, 0, lineCnt * sampleCount);
             // Each line is averaged with the next one; the last line keeps its raw values.
             for (int l = 0; l < lineCnt - 1; l++)
@@ -114,7 +114,7 @@ namespace ZalteTro.ZalteTro
                 {
                     int idx = 0;
                     idx = (data[l * sampleCount + s] & 0xff) + (data[l * sampleCount + sampleCount + s] & 0xff);
-                    rawCopy[l * 512 + s] = (byte)(((idx / 2) & 0xff));
+                    rawCopy[l * SAMPLES + s] = (byte)(((idx / 2) & 0xff));
                 }
             }
             return rawCopy;
