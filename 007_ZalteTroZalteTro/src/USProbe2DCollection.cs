@@ -176,12 +176,12 @@ namespace ZalteTro.ZalteTro
             }
             int lc = LineCount();
             int sc = SampleCount();
-            float maxR = 0.4f;
-            // maxTheta is about 7 degrees in radians. That matches the ±7 steer angles used for
+            float pitch = 0.4f;
+            // The angle is about 7 degrees in radians. That matches the ±7 steer angles used for
             // colour steering.
-            float maxTheta = 0.1221730476396030665f;
+            float angle = 0.1221730476396030665f;
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(lc, sc, maxR, maxTheta, mss);
+            compounder.InitWithParams(lc, sc, pitch, angle, mss);
             driver.theCompounder = compounder;
 
             return driver;

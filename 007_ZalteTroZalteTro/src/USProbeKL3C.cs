@@ -174,13 +174,13 @@ namespace ZalteTro.ZalteTro
             }
             int lineCount = LineCount();
             int sampleCount = SampleCount();
-            // This compounder uses InitWithParams with a focus depth of 0.30 and a pixel pitch
-            // instead of the beam and steer angles.
-            float focusDepth = 0.30f;
-            // The pitch is kept at full precision and only converted to float when stored.
-            float pixelPitch = (float)(0.122173056);
+            // This compounder uses InitWithParams with a pitch of 0.30 and an angle of 7 degrees
+            // in radians.
+            float pitch = 0.30f;
+            // The angle is kept at full precision and only converted to float when stored.
+            float angle = (float)(0.122173056);
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(lineCount, sampleCount, focusDepth, pixelPitch, angleScale);
+            compounder.InitWithParams(lineCount, sampleCount, pitch, angle, angleScale);
             return compounder;
         }
 

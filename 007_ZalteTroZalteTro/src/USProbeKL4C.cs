@@ -194,13 +194,13 @@ namespace ZalteTro.ZalteTro
             int lineCount = this.LineCount();
             int sampleCount = this.SampleCount();
 
-            float deadRegion = 0.2f;
-            // This range is about 7 degrees in radians, which equals the ±7 compound steer used by
+            float pitch = 0.2f;
+            // This angle is about 7 degrees in radians, which equals the ±7 compound steer used by
             // other probes in this family.
-            float range = 0.122173056f;
+            float angle = 0.122173056f;
 
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(lineCount, sampleCount, deadRegion, range, sampleScale);
+            compounder.InitWithParams(lineCount, sampleCount, pitch, angle, sampleScale);
 
             return compounder;
         }

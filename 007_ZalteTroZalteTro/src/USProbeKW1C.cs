@@ -203,15 +203,15 @@ namespace ZalteTro.ZalteTro
             int lineCount = this.LineCount();
             int sampleCount = this.SampleCount();
 
-            float deadRegion = 0.3f;
-            float range = 0.122173056f;
+            float pitch = 0.3f;
+            float angle = 0.122173056f;
 
             if (compounder == null)
             {
                 // Because the instance is created only when the static field is null, later calls
                 // ignore their own lineCount and scale values.
                 compounder = new USCompounder();
-                compounder.InitWithParams(lineCount, sampleCount, deadRegion, range, sampleScale);
+                compounder.InitWithParams(lineCount, sampleCount, pitch, angle, sampleScale);
             }
 
 

@@ -166,11 +166,11 @@ namespace ZalteTro.ZalteTro
             int sampleCount = this.SampleCount();
             // These constants are the compound geometry. 0.122173056 rad is 7 degrees, which
             // matches the 7-degree compoundSteer values.
-            float imagepos = 0.20f;
-            float sectorAngle = 0.122173056f;
+            float pitch = 0.20f;
+            float angle = 0.122173056f;
 
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(lineCount, sampleCount, imagepos, sectorAngle, sampleScales);
+            compounder.InitWithParams(lineCount, sampleCount, pitch, angle, sampleScales);
             // Compound checking is turned on with both flags set.
             compounder.EnableCompoundCheck(true, true);
             return compounder;

@@ -184,13 +184,13 @@ namespace ZalteTro.ZalteTro
             }
             int lineCount = LineCount();
             int sampleCount = SampleCount();
-            // Line and sample spacing are fixed here rather than read from imagingParameter, so
+            // The pitch and angle are fixed here rather than read from imagingParameter, so
             // they must be kept in step by hand if the geometry changes.
-            float lineSpace = 0.3f;
-            float sampleSpace = 0.122173056f;
+            float pitch = 0.3f;
+            float angle = 0.122173056f;
 
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(lineCount, sampleCount, lineSpace, sampleSpace, sampleFactor);
+            compounder.InitWithParams(lineCount, sampleCount, pitch, angle, sampleFactor);
             return compounder;
         }
 

@@ -179,12 +179,12 @@ namespace ZalteTro.ZalteTro
             }
             int selfLineCount = LineCount();
             int selfSampleCount = SampleCount();
-            // Fixed line and sample spacing for the linear compounder. 0.3 × 128 lines ≈ 38.4,
+            // Fixed pitch and angle for the linear compounder. A pitch of 0.3 × 128 lines ≈ 38.4,
             // which matches linearWidth.
-            float lineStep = 0.300000f;
-            float sampleStep = 0.122173056f;
+            float pitch = 0.300000f;
+            float angle = 0.122173056f;
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(selfLineCount, selfSampleCount, lineStep, sampleStep, scls);
+            compounder.InitWithParams(selfLineCount, selfSampleCount, pitch, angle, scls);
             return compounder;
         }
 

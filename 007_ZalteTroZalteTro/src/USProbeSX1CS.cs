@@ -221,7 +221,7 @@ namespace ZalteTro.ZalteTro
             // must change together.
             double deadRegion = 60.0;
             double sectorAngle = Math.PI / 3.0;
-            // Equals 7π/180 (7° in radians), the same value as the linear head's sampleStep.
+            // Equals 7π/180 (7° in radians), the same value as the linear head's angle.
             double sampleStep = 0.12217304763960307;
             USCompounder compounder = new USCompounder();
             compounder.initWithLine(selfLineCount, selfSampleCount, deadRegion, sectorAngle, sampleStep, scls);

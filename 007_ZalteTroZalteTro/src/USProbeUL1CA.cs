@@ -200,11 +200,11 @@ namespace ZalteTro.ZalteTro
 
             int lineCount = LineCount();
             int sampleCount = SampleCount();
-            float imageRadius = 0.3f;
+            float pitch = 0.3f;
             // 7 degrees in radians, about 0.122.
-            float envelopAngle = (float)(Math.PI * 7.0 / 180.0);
+            float angle = (float)(Math.PI * 7.0 / 180.0);
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(lineCount, sampleCount, imageRadius, envelopAngle, sampleScale);
+            compounder.InitWithParams(lineCount, sampleCount, pitch, angle, sampleScale);
             return compounder;
         }
     }

@@ -154,8 +154,8 @@ namespace ZalteTro.ZalteTro
         }
 
         /// <summary>
-        /// Unlike the convex model, this uses InitWithParams with a depth value and no sector
-        /// angle.
+        /// Unlike the convex model, this uses InitWithParams with a pitch and a steer angle, and
+        /// no sector angle.
         /// </summary>
         public override USCompounder MakeCompounder()
         {
@@ -167,13 +167,13 @@ namespace ZalteTro.ZalteTro
             }
             int numLine = LineCount();
             int maxSample = SampleCount();
-            float depth = 0.3f;
+            float pitch = 0.3f;
 
             // 7 degrees in radians (0.122173).
-            float deadAngle = 0.122173056f;
+            float angle = 0.122173056f;
 
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(numLine, maxSample, depth, deadAngle, zooms);
+            compounder.InitWithParams(numLine, maxSample, pitch, angle, zooms);
             // Turns on compound checking with both flags set.
             compounder.EnableCompoundCheck(true, true);
             return compounder;

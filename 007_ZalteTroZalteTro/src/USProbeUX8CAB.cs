@@ -162,9 +162,9 @@ namespace ZalteTro.ZalteTro
             int sampleCount = SampleCount();
             // Element pitch of 0.2 times 128 lines gives 25.6, which equals linearWidth.
             float pitch = 0.2f;
-            float deadRegion = DEG2RAD(7.0f);
+            float angle = DEG2RAD(7.0f);
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(lineCount, sampleCount, pitch, deadRegion, scale);
+            compounder.InitWithParams(lineCount, sampleCount, pitch, angle, scale);
 
             return compounder;
         }
