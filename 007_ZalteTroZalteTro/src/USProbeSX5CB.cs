@@ -208,12 +208,12 @@ namespace ZalteTro.ZalteTro
             // 配置成像矩阵
             int matrixLines = LineCount();
             int matrixSamples = SampleCount();
-            float matrixRadius = 0.3f;
+            float matrixPitch = 0.3f;
             // 7 degrees in radians (7 × π / 180), which is the same as the ±7 steer level.
             float matrixAngle = (float)0.1221730560726952;
             USCompounder theSingleCompounder = new USCompounder();
             theSingleCompounder.InitWithParams(matrixLines, matrixSamples
-                    , matrixRadius, matrixAngle, scale);
+                    , matrixPitch, matrixAngle, scale);
             return theSingleCompounder;
         }
 

@@ -183,7 +183,7 @@ namespace ZalteTro.ZalteTro
             // A line pitch of 0.3 together with about 7 degrees in radians; this steer angle
             // matches the 7 in compoundSteer.
             float _linePitch = 0.3f;
-            float _sectorAngle = 0.122173056f;
+            float _steerAngle = 0.122173056f;
 
             // Only the first call initialises the compounder, so later calls reuse the same
             // geometry even when the line or sample count has changed.
@@ -194,7 +194,7 @@ namespace ZalteTro.ZalteTro
                         _lineCount,
                         _sampleCount,
                         _linePitch,
-                        _sectorAngle,
+                        _steerAngle,
                         scale);
             }
 

@@ -164,12 +164,12 @@ namespace ZalteTro.ZalteTro
             int _sampleCount = SampleCount();
 
             float _linePitch = imagingParameter.linearWidth / _lineCount;
-            float _sectorAngle = 0.122173056f;
+            float _steerAngle = 0.122173056f;
 
             // A new compounder is made on every call, unlike the shared static one in UW1CA and
             // UX2CAB.
             USCompounder compounder = new USCompounder();
-            compounder.InitWithParams(_lineCount, _sampleCount, _linePitch, _sectorAngle, scale);
+            compounder.InitWithParams(_lineCount, _sampleCount, _linePitch, _steerAngle, scale);
             return compounder;
         }
 
