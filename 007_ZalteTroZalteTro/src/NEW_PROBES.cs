@@ -205,13 +205,13 @@ namespace ZalteTro.ZalteTro
 
             var lineCount = LineCount();
             var sampleCount = SampleCount();
-            // Sector compounding takes the angle as 60 in degrees, while the centre angle and the
-            // 7 degree steer width are given in radians (PI/3 and PI*7/180 ≈ 0.122).
-            var angle = 60.0;
-            var centerAngle = Math.PI / 3;
-            var angleWidth = Math.PI * 7 / 180;
+            // Sector compounding takes the radius as 60, while the sector angle and the 7 degree
+            // steer angle are given in radians (PI/3 and PI*7/180 ≈ 0.122).
+            var radius = 60.0;
+            var sectorAngle = Math.PI / 3;
+            var steerAngle = Math.PI * 7 / 180;
             var compound = new USCompounder();
-            compound.initWithLine(lineCount, sampleCount, angle, centerAngle, angleWidth, sampleScale);
+            compound.initWithLine(lineCount, sampleCount, radius, sectorAngle, steerAngle, sampleScale);
             return compound;
         }
 
@@ -769,11 +769,11 @@ namespace ZalteTro.ZalteTro
 
             var lineCount = LineCount();
             var sampleCount = SampleCount();
-            var angle = 60.0;
-            var centerAngle = Math.PI / 3;
-            var angleWidth = Math.PI * 7 / 180;
+            var radius = 60.0;
+            var sectorAngle = Math.PI / 3;
+            var steerAngle = Math.PI * 7 / 180;
             var compound = new USCompounder();
-            compound.initWithLine(lineCount, sampleCount, angle, centerAngle, angleWidth, sampleScale);
+            compound.initWithLine(lineCount, sampleCount, radius, sectorAngle, steerAngle, sampleScale);
             return compound;
         }
 

@@ -157,14 +157,14 @@ namespace ZalteTro.ZalteTro
 
             double deadRegion = 45d;
 			double sectorRange = 49.9 * Math.PI / 180.0;
-			// This value, named depth, is 7 degrees in radians (about 0.122), the same as the
-			// range constant used by the linear compounders.
-			double depth = 7.0 * Math.PI / 180.0;
+			// The steer angle is 7 degrees in radians (about 0.122), the same as the angle
+			// constant used by the linear compounders.
+			double steerAngle = 7.0 * Math.PI / 180.0;
 
             USCompounder compounder = new USCompounder();
             // For a curved head, initWithLine takes the sector geometry, unlike the InitWithParams
             // call used on linear probes.
-            compounder.initWithLine(lineCount, sampleCount, deadRegion, sectorRange, depth, sampleScale);
+            compounder.initWithLine(lineCount, sampleCount, deadRegion, sectorRange, steerAngle, sampleScale);
 
             return compounder;
         }

@@ -13,8 +13,8 @@ namespace ZalteTro.ZalteTro
         {
             MakeProbeSN("WAP");
 
-            // Dead region and sector angle are the values the compounder below is built with (rmin
-            // 60, 60 degrees), so changing one means changing both.
+            // Dead region and sector angle are the values the compounder below is built with
+            // (radius 60, 60 degrees), so changing one means changing both.
             imagingParameter.deadRegion = 60; 
             imagingParameter.sectorAngle = (float)(60.0 * Math.PI / 180.0);
             imagingParameter.isLinear = false;
@@ -166,11 +166,11 @@ namespace ZalteTro.ZalteTro
                 scales[i] = scale;
             }
             int line = LineCount(), sample = SampleCount();
-            // rmin matches deadRegion, rmax is the 60 degree sector in radians, and thetamax is
-            // the 7 degree steer from compoundSteer.
-            double rmin = 60, rmax = 60 * Math.PI / 180.0, thetamax = 7 * Math.PI / 180.0;
+            // The radius matches deadRegion, the sector angle is 60 degrees in radians, and the
+            // steer angle is the 7 degrees from compoundSteer.
+            double radius = 60, sectorAngle = 60 * Math.PI / 180.0, steerAngle = 7 * Math.PI / 180.0;
             USCompounder compounder = new USCompounder();
-            compounder.initWithLine(line, sample, rmin, rmax, thetamax, scales);
+            compounder.initWithLine(line, sample, radius, sectorAngle, steerAngle, scales);
             return compounder;
         }
         public override int defaultImageEnhaneMode()

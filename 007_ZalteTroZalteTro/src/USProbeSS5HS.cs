@@ -212,11 +212,11 @@ namespace ZalteTro.ZalteTro
                     scales[i] = scale;
                 }
                 int line = LineCount(), sample = SampleCount();
-                // Same constants as USProbeSS5H: rmin matches the 60 dead region, rmax is the 60
-                // degree sector and thetamax the 7 degree steer.
-                double rmin = 60, rmax = 60 * Math.PI / 180.0, thetamax = 7 * Math.PI / 180.0;
+                // Same constants as USProbeSS5H: the radius matches the 60 dead region, the sector
+                // angle is 60 degrees and the steer angle 7 degrees.
+                double radius = 60, sectorAngle = 60 * Math.PI / 180.0, steerAngle = 7 * Math.PI / 180.0;
                 USCompounder compounder = new USCompounder();
-                compounder.initWithLine(line, sample, rmin, rmax, thetamax, scales);
+                compounder.initWithLine(line, sample, radius, sectorAngle, steerAngle, scales);
                 return compounder;
             }
         }

@@ -222,9 +222,9 @@ namespace ZalteTro.ZalteTro
             double deadRegion = 60.0;
             double sectorAngle = Math.PI / 3.0;
             // Equals 7π/180 (7° in radians), the same value as the linear head's angle.
-            double sampleStep = 0.12217304763960307;
+            double steerAngle = 0.12217304763960307;
             USCompounder compounder = new USCompounder();
-            compounder.initWithLine(selfLineCount, selfSampleCount, deadRegion, sectorAngle, sampleStep, scls);
+            compounder.initWithLine(selfLineCount, selfSampleCount, deadRegion, sectorAngle, steerAngle, scls);
             return compounder;
         }
 

@@ -227,12 +227,12 @@ namespace ZalteTro.ZalteTro
 
 			int _lineCount = LineCount();
 			int _sampleCount = SampleCount();
-			double _fovAngleInDegree = 60;
-			double _lineAngleSpace = 2 * Math.PI / 180 * 30;
-			double _minLineAngle = Math.PI / 180 * 7;
+			double _radius = 60;
+			double _sectorAngle = 2 * Math.PI / 180 * 30;
+			double _steerAngle = Math.PI / 180 * 7;
 
 			USCompounder compounder = new USCompounder();
-			compounder.initWithLine(_lineCount, _sampleCount, _fovAngleInDegree, _lineAngleSpace, _minLineAngle, sampleScales);
+			compounder.initWithLine(_lineCount, _sampleCount, _radius, _sectorAngle, _steerAngle, sampleScales);
 			return compounder;
 		}
 

@@ -168,10 +168,10 @@ namespace ZalteTro.ZalteTro
             double baseOffsetR = 60.0;
             double scanAngle = 1.0471975511965976;
             // 0.12217 rad is 7 degrees, the same as the compoundSteer magnitude.
-            double perLineAngleDiff = 0.12217304763960307;
+            double steerAngle = 0.12217304763960307;
 
             USCompounder compounder=new USCompounder();
-            compounder.initWithLine(lineCount, sampleCount, baseOffsetR, scanAngle, perLineAngleDiff, sampleScales);
+            compounder.initWithLine(lineCount, sampleCount, baseOffsetR, scanAngle, steerAngle, sampleScales);
             return compounder;
         }
 

@@ -266,13 +266,13 @@ namespace ZalteTro.ZalteTro
 
             // These match the normal-mode deadRegion 45 and sectorAngle 0.8709193 as doubles; keep
             // them in step if the geometry changes.
-            double depth = 45.0f;
+            double radius = 45.0f;
             double sectorAngle = 0.8709192967451703;
             // 7 degrees in radians, the same as the ±7 compound steer angles.
-            double deadAngle = 7 * Math.PI / 180;
+            double steerAngle = 7 * Math.PI / 180;
 
             USCompounder compounder = new USCompounder();
-            compounder.initWithLine(numLine, maxSample, depth, sectorAngle, deadAngle, zooms);
+            compounder.initWithLine(numLine, maxSample, radius, sectorAngle, steerAngle, zooms);
             return compounder;
         }
 

@@ -71,7 +71,7 @@ namespace ZalteTro.ZalteTro
             enhanceParameter.harmonicFocusPos[3, 1] = 40;
             enhanceParameter.compoundLevel = 3;
             // compoundSteer holds compoundLevel entries: straight, then plus and minus 7, matching
-            // the 7-degree fogAngle given to the compounder.
+            // the 7-degree steerAngle given to the compounder.
             enhanceParameter.compoundSteer[0] = (sbyte)0;
             enhanceParameter.compoundSteer[1] = (sbyte)7;
             enhanceParameter.compoundSteer[2] = (sbyte)-7;
@@ -195,11 +195,11 @@ namespace ZalteTro.ZalteTro
             // must be made in the other too.
             double radius = 10;
             double angle = 151 * Math.PI / 180;
-            double fogAngle = 7 * Math.PI / 180; // 7度
+            double steerAngle = 7 * Math.PI / 180; // 7度
             if (compounder == null)
             {
                 compounder = new USCompounder();
-                compounder.initWithLine(bscanLineCount, bscanSamplePerLine, radius, angle, fogAngle, bscAbstractRates);
+                compounder.initWithLine(bscanLineCount, bscanSamplePerLine, radius, angle, steerAngle, bscAbstractRates);
             }
             return compounder;
         }

@@ -177,12 +177,12 @@ namespace ZalteTro.ZalteTro
             int bscanSamplePerLine = SampleCount();
             double radius = 10;
             double angle = 151 * Math.PI / 180;
-            // The fixed 7-degree fogAngle must match the plus and minus 7 in compoundSteer.
-            double fogAngle = 7 * Math.PI / 180; // 7度
+            // The fixed 7-degree steerAngle must match the plus and minus 7 in compoundSteer.
+            double steerAngle = 7 * Math.PI / 180; // 7度
             if (compounder == null)
             {
                 compounder = new USCompounder();
-                compounder.initWithLine(bscanLineCount, bscanSamplePerLine, radius, angle, fogAngle, bscAbstractRates);
+                compounder.initWithLine(bscanLineCount, bscanSamplePerLine, radius, angle, steerAngle, bscAbstractRates);
             }
             return compounder;
         }

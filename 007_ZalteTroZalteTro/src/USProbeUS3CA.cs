@@ -150,11 +150,11 @@ namespace ZalteTro.ZalteTro
 	        // The radius matches deadRegion 20.
 	        double radius = 20;
 	        double angle = 109.15 * Math.PI / 180;
-	        double fogAngle = 7 * Math.PI / 180; // 7度
+	        double steerAngle = 7 * Math.PI / 180; // 7度
 	        if(compounder == null)
 	        {
 		        compounder = new USCompounder();
-		        compounder.initWithLine(bscanLineCount, bscanSamplePerLine, radius, angle, fogAngle, bscAbstractRates);
+		        compounder.initWithLine(bscanLineCount, bscanSamplePerLine, radius, angle, steerAngle, bscAbstractRates);
 	        }
             return compounder;
         }

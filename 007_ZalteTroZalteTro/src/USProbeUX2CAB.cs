@@ -186,17 +186,17 @@ namespace ZalteTro.ZalteTro
             int _lineCount = LineCount();
             int _sampleCount = SampleCount();
 
-            double _linePitch = 10;
-            // The arc matches sectorAngle, and the 7 degree surplus matches the ±7 compound steer.
+            double _radius = 10;
+            // The arc matches sectorAngle, and the 7 degree steer matches the ±7 compound steer.
             double _arcAngle = 151.0 * USDefines.DEGREE_TO_RADIANS;
-            double _surplusAngle = 7 * USDefines.DEGREE_TO_RADIANS;
+            double _steerAngle = 7 * USDefines.DEGREE_TO_RADIANS;
 
             // Geometry is fixed by the first instance; later probes with other counts would get a
             // mismatched compounder.
             if (compounder == null)
             {
                 compounder = new USCompounder();
-                compounder.initWithLine(_lineCount, _sampleCount, _linePitch, _arcAngle, _surplusAngle, scale);
+                compounder.initWithLine(_lineCount, _sampleCount, _radius, _arcAngle, _steerAngle, scale);
             }
             return compounder;
         }

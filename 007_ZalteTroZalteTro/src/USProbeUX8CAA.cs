@@ -263,13 +263,13 @@ namespace ZalteTro.ZalteTro
 
             int lineCount = LineCount();
             int sampleCount = SampleCount();
-            // The linear width of 45 is passed to a convex compounder, and the angle and dead
-            // region are given in radians.
-            double linearWidth = 45;
+            // The radius of 45 matches deadRegion, and the sector and steer angles are given in
+            // radians.
+            double radius = 45;
             double sectorAngle = DEG2RAD(49.9f);
-            double deadRegion = DEG2RAD(7.0f);
+            double steerAngle = DEG2RAD(7.0f);
             USCompounder compounder = new USCompounder();
-            compounder.initWithLine(lineCount, sampleCount, linearWidth, sectorAngle, deadRegion, scale);
+            compounder.initWithLine(lineCount, sampleCount, radius, sectorAngle, steerAngle, scale);
 
             return compounder;
         }
