@@ -11,7 +11,7 @@ namespace ZalteTro.ZalteTro
 		public float[] FocusList()
 		{
 			// probeCap must be a USEnhanceProbe, otherwise this cast throws InvalidCastException.
-			return ((USEnhanceProbe)(object)probeCap).FocusList (harmonic, focusPos);
+			return ((USEnhanceProbe)probeCap).FocusList (harmonic, focusPos);
 		}
 
 		public override bool IsEnhanceImage() {

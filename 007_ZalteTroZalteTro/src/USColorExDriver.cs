@@ -881,7 +881,7 @@ namespace ZalteTro.ZalteTro
             if (stat.Length == 512)
             {
                 byte gain = (byte)(stat[11] & 0x7f);
-                stateGain = (int)gain;
+                stateGain = gain;
             }
         }
 

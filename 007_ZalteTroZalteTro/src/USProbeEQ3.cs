@@ -132,9 +132,9 @@ namespace ZalteTro.ZalteTro
             USPreferences preferences = USPreferences.GetInstance();
             // With 160 lines the fallback box spans lines 50 to 110 and the Doppler line falls at
             // 80.
-            bcDefaultLineStart = (int)preferences.GetInt(keyBCLineStart(), imagingParameter.lineCount / 2 - 30);
-            bcDefaultLineEnd = (int)preferences.GetInt(keyBCLineEnd(), imagingParameter.lineCount / 2 + 30);
-            bdDefaultLinePos = (int)preferences.GetInt(keyBDLinePos(), imagingParameter.lineCount / 2);
+            bcDefaultLineStart = preferences.GetInt(keyBCLineStart(), imagingParameter.lineCount / 2 - 30);
+            bcDefaultLineEnd = preferences.GetInt(keyBCLineEnd(), imagingParameter.lineCount / 2 + 30);
+            bdDefaultLinePos = preferences.GetInt(keyBDLinePos(), imagingParameter.lineCount / 2);
         }
 
         public override bool Is5GProbe()

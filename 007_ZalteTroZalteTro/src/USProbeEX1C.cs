@@ -123,9 +123,9 @@ namespace ZalteTro.ZalteTro
             SetBdDefaultDynamicRange(40);
             SetDefaultCompound(false);
             USPreferences preferences = USPreferences.GetInstance();
-            bcDefaultLineStart = (int)preferences.GetInt(keyBCLineStart(), imagingParameter.lineCount / 2 - 30);
-            bcDefaultLineEnd = (int)preferences.GetInt(keyBCLineEnd(), imagingParameter.lineCount / 2 + 30);
-            bdDefaultLinePos = (int)preferences.GetInt(keyBDLinePos(), imagingParameter.lineCount / 2);
+            bcDefaultLineStart = preferences.GetInt(keyBCLineStart(), imagingParameter.lineCount / 2 - 30);
+            bcDefaultLineEnd = preferences.GetInt(keyBCLineEnd(), imagingParameter.lineCount / 2 + 30);
+            bdDefaultLinePos = preferences.GetInt(keyBDLinePos(), imagingParameter.lineCount / 2);
         }
 
         public override bool Is5GProbe()

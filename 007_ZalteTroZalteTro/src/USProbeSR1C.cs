@@ -119,9 +119,9 @@ namespace ZalteTro.ZalteTro
                 // These values apply only when nothing is stored under the key. They center the
                 // color box on the middle line: 128 / 2 gives lines 34 to 94, and the Doppler line
                 // defaults to 64.
-                bcDefaultLineStart = theP.GetInt(keyBCLineStart(), (int)(imagingParameter.lineCount / 2 - 30));
-                bcDefaultLineEnd = theP.GetInt(keyBCLineEnd(), (int)(imagingParameter.lineCount / 2 + 30));
-                bdDefaultLinePos = theP.GetInt(keyBDLinePos(), (int)(imagingParameter.lineCount / 2));
+                bcDefaultLineStart = theP.GetInt(keyBCLineStart(), imagingParameter.lineCount / 2 - 30);
+                bcDefaultLineEnd = theP.GetInt(keyBCLineEnd(), imagingParameter.lineCount / 2 + 30);
+                bdDefaultLinePos = theP.GetInt(keyBDLinePos(), imagingParameter.lineCount / 2);
             }
         }
         public override bool Is5GProbe() { return true; }

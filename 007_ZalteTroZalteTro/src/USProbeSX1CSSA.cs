@@ -157,8 +157,8 @@ namespace ZalteTro.ZalteTro
 		{
 			USReverter reverter = base.MakeReverter();
 			// Colour lines carry half the B-mode samples: 512 / 2 = 256.
-			reverter.bscanSamplePerLine = (int)imagingParameter.sampleCount;
-			reverter.colorSamplePerLine = (int)imagingParameter.sampleCount/2;
+			reverter.bscanSamplePerLine = imagingParameter.sampleCount;
+			reverter.colorSamplePerLine = imagingParameter.sampleCount/2;
 			reverter.enableBScanRevert = true;
 			reverter.enableColorRevert = true;
 			reverter.colorDoubled = false;

@@ -178,7 +178,7 @@ namespace ZalteTro.ZalteTro
 			// One scale per depth level, matching the four-entry imaging arrays.
 			for (int i = 0; i < 4; i++)
 			{
-				float s = (float)(SampleScale(i));
+				float s = SampleScale(i);
 				sampleScales[i] = s;
 			}
 			int lineCount = LineCount();
