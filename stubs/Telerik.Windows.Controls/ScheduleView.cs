@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for WPF: RadScheduleView as a list of the appointments in its visible range, with the
-// appointment, resource and dialog types the desktop (006) uses. The day/week grid of the real control is not drawn.
+// appointment, resource and dialog types the desktop (Telvevan.FibroViewLite.Desktop) uses. The day/week grid of the real control is not drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -54,7 +54,7 @@ namespace Telvevan.FibroViewLite.Desktop
             builder.RegisterType<PluginManager>().As<IPluginManager>().SingleInstance();
             builder.RegisterType<WebClient>().As<IWebClient>().SingleInstance();
             builder.RegisterType<AclManager>().As<IAclManager>().SingleInstance();
-            // The client of the service (002): its proxies, user, service and notification managers; QR codes.
+            // The client of the service (Telvevan.FibroViewLite.Service): its proxies, user, service and notification managers; QR codes.
             builder.RegisterAssemblyTypes(typeof(IExamService).Assembly)
                 .Where(t => t.Namespace == typeof(IExamService).Namespace)
                 .AsImplementedInterfaces().AsSelf().SingleInstance();
