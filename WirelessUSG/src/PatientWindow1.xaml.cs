@@ -55,10 +55,9 @@ namespace ZalteTro_CS
             try
             {
                 string[] strDate = Birthday.Text.Split(new char[] { '/' }, 3);
-                // The birthday is read as year/month/day. Any missing or non-numeric part leaves
-                // the picker empty.
-                string[] date = Model.Patient.GetInstance().Birthday.Split(new char[] { '/' }, 3);
-                Birthday.SelectedDate = new DateTime(int.Parse(date[0]), int.Parse(date[1]), int.Parse(date[2]));
+                // The birthday is read as the Birthday setter reads it, in the current culture (the
+                // picker's own text is stored on OK). Empty or unreadable text leaves the picker empty.
+                Birthday.SelectedDate = System.Convert.ToDateTime(Model.Patient.GetInstance().Birthday);
             }
             catch (Exception)
             {
@@ -88,9 +87,9 @@ namespace ZalteTro_CS
 
         public void setPatientInfo(Patient patient)
         {
-            this.UserId.Text = patient.UserId;
+            this.UserId.Text = patient.UserId.Substring(Properties.Resources.ID.Length);
 
-            if (RadioButtonMale.IsChecked == true)
+            if (patient.Gender.Contains(Properties.Resources.Male))
             {
                 RadioButtonMale.IsChecked = true;
             }
@@ -98,8 +97,7 @@ namespace ZalteTro_CS
             {
                 RadioButtonFemale.IsChecked = true;
             }
-            this.Birthday.Text = DateTime.Now.ToLongTimeString();
-            patient.Age = this.Birthday.Text;
+            this.Birthday.Text = patient.Birthday;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
