@@ -95,8 +95,17 @@ namespace ZalteTro.ZalteTro
                             if (data != null)
                             {
                                 // The packager runs outside the lock, so pushData is never blocked
-                                // by frame parsing.
-                                thePackager?.push(data);
+                                // by frame parsing. A frame that fails is dropped with the lines
+                                // gathered so far, and the worker goes on with the next data.
+                                try
+                                {
+                                    thePackager?.push(data);
+                                }
+                                catch (Exception e)
+                                {
+                                    USLog.LogInfo("NTDriverWiFiCore: " + e);
+                                    thePackager?.reset();
+                                }
                             }
                         }
                         // When the queue is empty, this loop polls every 5 ms rather than waiting

@@ -21,6 +21,7 @@ namespace Program.Tests.Driver
         {
             public readonly List<object> Events = new List<object>();
             public Action<USProbe> Found;
+            public Action<USRawImage> Captured;
 
             void Add(object e)
             {
@@ -47,6 +48,7 @@ namespace Program.Tests.Driver
 
             public void OnImageCaptured(USRawImage rawImage)
             {
+                Captured?.Invoke(rawImage);
                 Add(rawImage);
                 if (rawImage is USPWExImage pw)
                 {
@@ -293,6 +295,11 @@ namespace Program.Tests.Driver
                 Assert.Equal(128 * 512, session.Next<USEnhanceImage>().rawData.Length);
                 session.Driver.SetGain(88);
                 Eventually(() => session.Probe.Gain == 88 && session.Driver.GetGain() == 88, "the NT gain");
+
+                // A frame that fails on its way in does not stop the frames after it.
+                seen.Captured = image => { seen.Captured = null; throw new InvalidOperationException(); };
+                Eventually(() => seen.Captured == null, "the failing frame");
+                session.Next<USEnhanceImage>();
             }
         }
 
