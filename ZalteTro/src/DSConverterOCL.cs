@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using OpenCLNet;
 using Oraycn.MPlayer;
 using Oraycn.MFile;
@@ -10,8 +11,9 @@ namespace ZalteTro.ZalteTro
     static class Extend
     {
         /// <summary>
-        /// Returns the address of the array's first element, taken inside a fixed block. All
-        /// callers pass it straight into a single OpenCL call that copies or reads the data.
+        /// Returns the address of the array's first element, taken inside a fixed block. The
+        /// address stays valid only while the caller holds the array pinned (a GCHandle), until
+        /// the OpenCL call that copies or reads the data has finished.
         /// </summary>
         public unsafe static IntPtr ToIntPtr(this int[] obj)
         {
@@ -225,14 +227,20 @@ namespace ZalteTro.ZalteTro
             if (npDscIndexuiAlpha != null) { npDscIndexuiAlpha.Dispose(); }
 
             //固定映射表缓存
+            GCHandle pin = GCHandle.Alloc(mapTable, GCHandleType.Pinned);
             memMapTable = oclContext.CreateBuffer(MemFlags.READ_WRITE | MemFlags.COPY_HOST_PTR, mapTable.Length * 4, mapTable.ToIntPtr());
+            pin.Free();
 
             //直接缓存标识信息
+            pin = GCHandle.Alloc(pDscIndex, GCHandleType.Pinned);
             npDscIndexuiAlpha = oclContext.CreateBuffer(MemFlags.READ_WRITE | MemFlags.COPY_HOST_PTR, pDscIndex.Length*4, pDscIndex.ToIntPtr());
+            pin.Free();
 
             // Byte buffer sized to the full padded image. Its initial contents matter because
             // pixels outside the sector only get their alpha byte written.
+            pin = GCHandle.Alloc(dscedImage, GCHandleType.Pinned);
             nm_pDSCedImage = oclContext.CreateBuffer(MemFlags.READ_WRITE | MemFlags.COPY_HOST_PTR, dscedImage.Length, dscedImage.ToIntPtr());
+            pin.Free();
         }
 
         /// <summary>
@@ -243,7 +251,9 @@ namespace ZalteTro.ZalteTro
         public void SetDSCindex(DSConverter.DSC_INDEX[] dsc_index, int length)
         {
             if (memDSCIndex != null) { memDSCIndex.Dispose(); }
+            GCHandle pin = GCHandle.Alloc(dsc_index, GCHandleType.Pinned);
             memDSCIndex = oclContext.CreateBuffer(MemFlags.READ_WRITE | MemFlags.COPY_HOST_PTR, length*5*2, dsc_index.ToIntPtr());
+            pin.Free();
         }
 
         /// <summary>
@@ -260,7 +270,9 @@ namespace ZalteTro.ZalteTro
             if (npRawData != null) { npRawData.Dispose(); }
             // The raw frame is uploaded fresh on each call, and the previous frame's buffer is
             // released.
+            GCHandle pin = GCHandle.Alloc(pRawData, GCHandleType.Pinned);
             npRawData = oclContext.CreateBuffer(MemFlags.READ_WRITE | MemFlags.COPY_HOST_PTR, pRawData.Length, pRawData.ToIntPtr());
+            pin.Free();
 
             // Argument order must match the vector_DSCstruct_gpu signature: map table, index
             // table, raw data, output image, then the five ints.
@@ -282,8 +294,10 @@ namespace ZalteTro.ZalteTro
             // The barrier keeps the read from starting before the kernel has written the image.
             oclCQ.EnqueueBarrier();
             // A blocking read, so Image_copy holds the finished frame when this returns.
+            pin = GCHandle.Alloc(Image_copy, GCHandleType.Pinned);
             oclCQ.EnqueueReadBuffer(nm_pDSCedImage, true, 0, Image_copy.Length, Image_copy.ToIntPtr());
             oclCQ.Finish();
+            pin.Free();
 
             return Image_copy;
 
@@ -308,6 +322,8 @@ namespace ZalteTro.ZalteTro
 
             if (npRawdsc != null) { npRawdsc.Dispose(); }
             // Entries are 10 bytes each, and the same size is used for the read-back below.
+            // The array stays pinned until the read-back below has finished.
+            GCHandle pin = GCHandle.Alloc(m_pDscIndex, GCHandleType.Pinned);
             npRawdsc = oclContext.CreateBuffer(MemFlags.READ_WRITE | MemFlags.COPY_HOST_PTR, m_pDscIndex.Length * 5*2, m_pDscIndex.ToIntPtr());
 
             // Argument order must match the Init_DSCINDEX signature, with ints and floats in
@@ -335,6 +351,7 @@ namespace ZalteTro.ZalteTro
             oclCQ.EnqueueReadBuffer(npRawdsc, true, 0, m_pDscIndex.Length*5*2, m_pDscIndex.ToIntPtr());
 
              oclCQ.Finish();
+            pin.Free();
 
             return m_pDscIndex;
 
