@@ -309,7 +309,8 @@ namespace ZalteTro.ZalteTro
          /// <summary>
          /// Fills the index table on the GPU for the left half of the image: which line and sample
          /// each pixel maps to, its fractional weights, and its alpha. m_pDscIndex needs at least
-         /// width*height/2 entries and is overwritten and returned. The angles must be in the same
+         /// width*height/2 entries and is overwritten and returned; an entry outside the sector
+         /// gets only alpha 0 and keeps its other fields. The angles must be in the same
          /// units as atan (radians). A negative dead region flips the radius and angle signs before
          /// mapping.
          /// </summary>
@@ -685,7 +686,7 @@ __kernel void
                         )
                     {
                         m_pDscIndex[idxCL].uiAlpha = 0;
-
+                        return;
                     }
                     smpDotdbLineIndex += 1.0;
                     smpDotdbSampleIndex += 1.0;
@@ -697,6 +698,7 @@ __kernel void
                     m_pDscIndex[idxCL].uiPartLine = (unsigned short)(partline * 255.999999);
                     m_pDscIndex[idxCL].uiPartSample = (unsigned short)(partsample * 255.999999);
                     if (m_pDscIndex[idxCL].uiLine > 0
+                        && m_pDscIndex[idxCL].uiLine < m_nLineCnt
                         && m_pDscIndex[idxCL].uiSample > 0
                         && m_pDscIndex[idxCL].uiSample < m_nSampleCnt
                         )
