@@ -177,7 +177,7 @@ namespace ZalteTro.ZalteTro
             if (isPAEnabled)
             {
                 parameter.deadRegion = 0.0f;
-                parameter.sectorAngle = 1.186824f;
+                parameter.sectorAngle = 1.3962634f;
                 parameter.isLinear = false;
                 parameter.lineCount = 128;
                 parameter.sampleCount = 512;

@@ -141,9 +141,11 @@ namespace Program.Tests.Driver
             var dual = (USColorExDriver)new USProbeSX5C("SX-5C 1").MakeDriver();
             Assert.True(dual.theReverter.colorDoubled);
 
-            var pa = (USPAColorExDriver)new USProbeKX1C("KX-1C 1").MakeDriver();
+            var kx = new USProbeKX1C("KX-1C 1");
+            var pa = (USPAColorExDriver)kx.MakeDriver();
             pa.enablePA(true);
             Assert.True(pa.IsPAEnabled());
+            Assert.Equal(kx.imagingParameter.sectorAngle, kx.getImagingParameterWithZoom(1).sectorAngle);
         }
 
         [Fact]
