@@ -209,6 +209,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             // The exam is assigned directly, not cloned, and the IsDirty baseline is not reset, so
             // later edits write straight into the exam passed in here.
             this._exam = exam;
+            this._worklist = this._exam.Worklist;
             this.SetCapStiffnessIndication(_exam);
 
             base.RaisePropertyChanged("Stiffness");
