@@ -1381,9 +1381,12 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
             try
             {
                 var historicalExamCharantView = new HistoricalExamChartViewModel(_container);
-                if (this.SelectedExam != null)
+                // The exam is taken once, so a selection made while the history loads does not get
+                // this exam's chart.
+                var selectedExam = this.SelectedExam;
+                if (selectedExam != null)
                 {
-                    var exam = _selectedExam.GetExam();
+                    var exam = selectedExam.GetExam();
                     if (exam.PatientId != null)
                     {
                         var cv = _examService.GetHistoricalExamsByPatient(exam.PatientId);
@@ -1428,10 +1431,10 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                         }
                     }
 
-                    historicalExamCharantView.SelectedExam = this.SelectedExam;
+                    historicalExamCharantView.SelectedExam = selectedExam;
                     // The chart is shown only when the patient has at least two exams.
                     historicalExamCharantView.IsHistoricalExamChartVisable = true == (historicalExamCharantView?.HistoricalExams.Count > 1);
-                    this._selectedExam.ChartViewModel = historicalExamCharantView;
+                    selectedExam.ChartViewModel = historicalExamCharantView;
                 }
                 this.RaisePropertyChanged("HasPrev");
                 this.RaisePropertyChanged("HasNext");
