@@ -1060,10 +1060,10 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 
 		private async void OnCheckFTP()
 		{
-			FtpWebRequest req = (FtpWebRequest)WebRequest.Create("ftp://" + FTPServer);
-			req.Credentials = new NetworkCredential(FTPUsername, FTPPassword, FTPDomain);
 			try
 			{
+				FtpWebRequest req = (FtpWebRequest)WebRequest.Create("ftp://" + FTPServer);
+				req.Credentials = new NetworkCredential(FTPUsername, FTPPassword, FTPDomain);
 				await req.GetResponseAsync();
 				ShowMessage(Resources.Message_Test_Succeed);
 			}
