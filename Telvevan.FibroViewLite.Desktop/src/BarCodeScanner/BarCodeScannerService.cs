@@ -45,6 +45,9 @@ namespace Telvevan.FibroViewLite.Desktop.BarCodeScanner
 
         public void Dispose()
         {
+            // The device watcher stops too, so a USB device that appears later does not reopen the
+            // port; Open starts it again.
+            _mwe_creation.Stop();
             if (this.SerialPort == null)
             {
                 return;
@@ -126,9 +129,11 @@ namespace Telvevan.FibroViewLite.Desktop.BarCodeScanner
                 portName = portName ?? _configuration.GetStringValue("BarCodeScannerPortName");
                 if (!string.IsNullOrEmpty(portName))
                 {
-                    // The existing port is closed first, then the 500 ms pause gives the device
-                    // time to be released before it is reopened.
+                    // The existing port is closed first (and the device watcher, stopped with it,
+                    // started again), then the 500 ms pause gives the device time to be released
+                    // before it is reopened.
                     this.Dispose();
+                    _mwe_creation.Start();
                     Thread.Sleep(500);
                     var port = new SerialPort(portName)
                     {
