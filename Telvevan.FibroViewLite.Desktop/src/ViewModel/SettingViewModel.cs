@@ -223,7 +223,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 				return GetValue<string>("BarCodeScannerPortName");
 			}
 			// The new port is saved at once and opened on a worker thread, so a slow or missing
-			// serial port does not freeze the UI. Errors show up only as a notification.
+			// serial port does not freeze the UI. A port that fails to open is logged by Open.
 			set
 			{
 				SetValue("BarCodeScannerPortName", value);
