@@ -71,6 +71,7 @@ namespace Telvevan.FibroViewLite.Controllers
                 report.ReportBinary = null; // not insert to database
                 string reportUrl = null;
                 var isSuccess = true;
+                var committed = false;
                 using (var trans = _dbContext.BeginTransaction()) // try insert report and update worklist atomically
                 {
                     try
@@ -107,6 +108,7 @@ namespace Telvevan.FibroViewLite.Controllers
                             // Notifications are sent only after commit, so devices and clients
                             // never hear of a report whose database changes were rolled back.
                             trans.Commit();
+                            committed = true;
                             
                             await ReportPostActions(examid, ReportStatus.Published, reportBase64, reportUrl, report.Format, worklists);
                         }
@@ -118,8 +120,12 @@ namespace Telvevan.FibroViewLite.Controllers
                     }
                     catch (Exception e)
                     {
-                        trans.Rollback();
-                        isSuccess = false;
+                        // Once committed, the change stands: a failed notification is only logged.
+                        if (!committed)
+                        {
+                            trans.Rollback();
+                            isSuccess = false;
+                        }
                         _log.Error(e);
                     }
                 }
@@ -151,6 +157,7 @@ namespace Telvevan.FibroViewLite.Controllers
             try
             {
                 var isSuccess = true;
+                var committed = false;
 
                 using (var trans = _dbContext.BeginTransaction())
                 {
@@ -182,6 +189,7 @@ namespace Telvevan.FibroViewLite.Controllers
                         if (isSuccess)
                         {
                             trans.Commit();
+                            committed = true;
                             await ReportPostActions(examid, ReportStatus.Recalled, null, null, null, worklists);
                         }
                         else
@@ -192,8 +200,12 @@ namespace Telvevan.FibroViewLite.Controllers
                     }
                     catch (Exception e)
                     {
-                        trans.Rollback();
-                        isSuccess = false;
+                        // Once committed, the change stands: a failed notification is only logged.
+                        if (!committed)
+                        {
+                            trans.Rollback();
+                            isSuccess = false;
+                        }
                         _log.Error(e);
                     }
                 }

@@ -248,6 +248,10 @@ namespace Program.Tests.Service
             Assert.Empty(await Get<Report[]>(client, $"api/report?examId={exam.ExamUID}&reportId=&patientId=&patientCode="));
             Assert.Equal(WorklistStatus.ReportRecalled, (await Get<Worklist>(client, $"api/worklist/getbyid/{worklist.Uid}")).Status);
             Assert.Equal(ReportStatus.Recalled, (await Get<Exam[]>(client, $"exambyid/{exam.ExamUID}")).Single().ReportStatus);
+
+            // A report saved before its notification fails (here, for want of a format) is answered as published.
+            Assert.StartsWith("/reportviewer?reportId=", await Read<string>(await client.PostAsync("api/report/publish",
+                Json(new Report { ExamId = exam.ExamUID, ReportBinary = pdf }))));
         }
 
         [Fact]
