@@ -32,18 +32,22 @@ namespace ZalteTro_CS
         /// <param name="patientJson"></param>
         public static void SetPatientInfo(string patientJson)
         {
-            // Any missing key, non-object JSON or null input throws and is silently ignored;
-            // fields assigned before the failure keep their new values.
+            // Any missing key, non-object JSON or null input throws and is silently ignored. All
+            // keys are read before the first field is assigned, so such input leaves the previous
+            // patient whole rather than mixed with the new one.
             try
             {
                 JObject patientInfo = (JObject)JsonConvert.DeserializeObject(patientJson);
-                Model.Patient.GetInstance().Name = patientInfo["Patient_Name"].ToString();
-                Model.Patient.GetInstance().UserId = patientInfo["Patient_ID"].ToString();
+                string name = patientInfo["Patient_Name"].ToString();
+                string userId = patientInfo["Patient_ID"].ToString();
+                string gender = patientInfo["Patient_Gender"].ToString();
+                string birthday = patientInfo["Patient_Birth"].ToString();
+                Model.Patient.GetInstance().Name = name;
+                Model.Patient.GetInstance().UserId = userId;
                 // Gender code "0" maps to female and "1" to male; an unknown gender (empty or null)
                 // is shown as none.
-                string gender = patientInfo["Patient_Gender"].ToString();
                 Model.Patient.GetInstance().Gender = gender == "0" ? Properties.Resources.Female : gender == "1" ? Properties.Resources.Male : "";
-                Model.Patient.GetInstance().Birthday = patientInfo["Patient_Birth"].ToString();
+                Model.Patient.GetInstance().Birthday = birthday;
             }
             catch (Exception)
             {

@@ -29,6 +29,10 @@ namespace Program.Tests.Scanner
 
             WirelessUSGSetting.SetPatientInfo("{\"Patient_Name\":\"Wang\",\"Patient_ID\":\"B2\",\"Patient_Gender\":null,\"Patient_Birth\":null}");
             Assert.Equal(Resources.Sex, patient.Gender);
+
+            // A patient missing a key is ignored whole: the shown patient is not half replaced.
+            WirelessUSGSetting.SetPatientInfo("{\"Patient_Name\":\"Zhao\",\"Patient_ID\":\"C3\",\"Patient_Gender\":0}");
+            Assert.Equal(Resources.Name + "Wang", patient.Name);
         }
 
         [Fact]
