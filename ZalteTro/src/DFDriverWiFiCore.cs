@@ -20,6 +20,7 @@ namespace ZalteTro.ZalteTro
         private AsyncSocket theSocket;
         private volatile bool enabled;
         private volatile bool heard;
+        private volatile int resumes; // only the latest resume's loop runs
         private int tickIndex;
 
         public DFDriverWiFiCore(USDriver driver) : base(driver)
@@ -37,9 +38,10 @@ namespace ZalteTro.ZalteTro
         {
             SuspendCore();
             enabled = true;
+            int resume = ++resumes;
             new Thread(() =>
             {
-                for (int tick = 0; enabled; tick++)
+                for (int tick = 0; enabled && resume == resumes; tick++)
                 {
                     if (tick % 20 == 0 && !IsConnected())
                     {

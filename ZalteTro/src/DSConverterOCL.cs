@@ -289,8 +289,9 @@ namespace ZalteTro.ZalteTro
 
 
             // One work item per left-half pixel, since each item also writes the mirrored
-            // right-half pixel. For an odd width, width/2 truncates.
-            oclCQ.EnqueueNDRangeKernel(Kernels["vector_DSCstruct_gpu"], 1, new int[1], new int[] { m_nWidth * m_nHeight/2 }, null);
+            // right-half pixel. For an odd width, width/2 truncates in each row, so no item maps
+            // past the last row.
+            oclCQ.EnqueueNDRangeKernel(Kernels["vector_DSCstruct_gpu"], 1, new int[1], new int[] { m_nWidth / 2 * m_nHeight }, null);
             // The barrier keeps the read from starting before the kernel has written the image.
             oclCQ.EnqueueBarrier();
             // A blocking read, so Image_copy holds the finished frame when this returns.
@@ -343,7 +344,7 @@ namespace ZalteTro.ZalteTro
 
             // Same half-image work size as the conversion kernel. Each item fills only the entry
             // at its own global id.
-            oclCQ.EnqueueNDRangeKernel(Kernels["Init_DSCINDEX"], 1, new int[1], new int[] { (m_nWidth* m_nHeight )/ 2 }, null);
+            oclCQ.EnqueueNDRangeKernel(Kernels["Init_DSCINDEX"], 1, new int[1], new int[] { m_nWidth / 2 * m_nHeight }, null);
             oclCQ.EnqueueBarrier();
 
 

@@ -24,6 +24,7 @@ namespace ZalteTro.ZalteTro
         private Boolean isConn = false;
         private int tickIndex = 0;
         private Boolean IsNTConnectEnable = false; //Is thread enable
+        private int resumeCount = 0; // Each resume's loops run only while they belong to the latest one
         private object pushThrdLocker = new object();
 
         /// <summary>
@@ -176,11 +177,13 @@ namespace ZalteTro.ZalteTro
             Disconnect();
 
             IsNTConnectEnable = true;
+            int resume = ++resumeCount;
 
-            // Reconnect loop: tries again every 2 s until SuspendCore clears IsNTConnectEnable.
+            // Reconnect loop: tries again every 2 s until SuspendCore clears IsNTConnectEnable or a
+            // later resume starts loops of its own.
             Task.Run(() => 
             {
-                while(IsNTConnectEnable) 
+                while(IsNTConnectEnable && resume == resumeCount) 
                 {
                     Connect(); 
                     Thread.Sleep(2000);
@@ -190,7 +193,7 @@ namespace ZalteTro.ZalteTro
             // just below.
             Task.Run(() => 
             {
-                while(IsNTConnectEnable) 
+                while(IsNTConnectEnable && resume == resumeCount) 
                 {
                     OnTick(null);
                     Thread.Sleep(100);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using ManagedWifi;
 using Newtonsoft.Json.Linq;
@@ -68,6 +69,20 @@ namespace Program.Tests.Driver
         }
 
         /// <summary>
+        /// Resuming a running core again leaves one loop: the ticks go on at one per 100 ms, not two.
+        /// </summary>
+        static void ASecondResumeTicksOnce(USDriverCore core)
+        {
+            FieldInfo tickIndex = core.GetType().GetField("tickIndex", BindingFlags.NonPublic | BindingFlags.Instance);
+            core.ResumeCore();
+            int first = (int)tickIndex.GetValue(core);
+            Eventually(() => (int)tickIndex.GetValue(core) > first + 1, "ticks after the second resume");
+            first = (int)tickIndex.GetValue(core);
+            Thread.Sleep(1000);
+            Assert.InRange((int)tickIndex.GetValue(core) - first, 1, 14);
+        }
+
+        /// <summary>
         /// A stand-in probe on a free loopback port, named by the WiFi setting, and the manager
         /// scanning for it.
         /// </summary>
@@ -125,6 +140,7 @@ namespace Program.Tests.Driver
                 Assert.Equal(160 * 512, image.rawData.Length);
                 Assert.Equal(160, image.probeCap.LineCount());
                 Assert.True(USManager.GetInstance().GetCurrentDriver().IsLive());
+                ASecondResumeTicksOnce(USManager.GetInstance().GetCurrentDriver().theDriverCore);
             }
             Eventually(() => seen.All<string>().Contains("disconnected"), "the disconnection");
         }
@@ -299,6 +315,8 @@ namespace Program.Tests.Driver
                 // A frame that fails on its way in does not stop the frames after it.
                 seen.Captured = image => { seen.Captured = null; throw new InvalidOperationException(); };
                 Eventually(() => seen.Captured == null, "the failing frame");
+                session.Next<USEnhanceImage>();
+                ASecondResumeTicksOnce(session.Driver.theDriverCore);
                 session.Next<USEnhanceImage>();
             }
         }
