@@ -93,14 +93,15 @@ namespace Telvevan.FibroViewLite.Desktop.BarCodeScanner
         private void DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             // The 100 ms pause lets the rest of a scan arrive, so one barcode is raised as one
-            // event rather than in pieces.
+            // event rather than in pieces. The port that raised the event is read, and only while
+            // it is open, since Open or Dispose may close it during the pause.
             Thread.Sleep(TimeSpan.FromMilliseconds(100));
-            if (sender is SerialPort)
+            if (sender is SerialPort port)
             {
                 var data = string.Empty;
-                while (SerialPort.BytesToRead > 0)
+                while (port.IsOpen && port.BytesToRead > 0)
                 {
-                    data += SerialPort.ReadExisting();
+                    data += port.ReadExisting();
                 }
                 // Trimming drops surrounding whitespace such as line endings. A read that is only
                 // whitespace raises nothing.

@@ -361,9 +361,15 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                         {
                             // Otherwise the text is taken as age in years; for age 40 in 2024 the
                             // birth date becomes 1984-01-02, set only when the year differs. Text
-                            // that is neither a date nor a number throws into the catch below and
-                            // closes the dialog.
-                            int birthYear = DateTime.Now.Year - Convert.ToInt32(_age);
+                            // that is neither a date nor a number is refused with a warning, and the
+                            // dialog stays open with the edits.
+                            int years;
+                            if (!int.TryParse(_age, out years))
+                            {
+                                this.ShowNotification(NotificationType.Warning, Resources.Label_PatientInfoIncomplete);
+                                return;
+                            }
+                            int birthYear = DateTime.Now.Year - years;
                             string birthDateText = birthYear + "-01-02";
                             if (_birthDate?.Year != Convert.ToDateTime(birthDateText).Year)
                             {

@@ -1242,6 +1242,9 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
                 if (Directory.Exists(dir))
                 {
                     this.Dirs = new DirectoryInfo(dir).GetDirectories();
+                    // The checks start from none, so images checked for the previous exam are not
+                    // written into this one.
+                    this.SelectedUSImages = new ObservableCollection<FileInfo>();
                     if (SelectedExam?.USImages != null)
                     {
                         var files = SelectedExam?.USImages.Split(';');

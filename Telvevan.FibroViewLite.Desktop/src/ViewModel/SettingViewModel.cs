@@ -1196,14 +1196,14 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		public ICommand RestartAppCommand => new RelayCommand(RestartOnLanguageChanged);
 
 		/// <summary>
-		/// Does nothing unless the language really changed. Restart starts a new instance before
-		/// Shutdown ends this one.
+		/// Does nothing unless the language really changed. The restart waits for the save, and
+		/// happens only when it succeeded, local and server changes alike. Restart starts a new
+		/// instance before Shutdown ends this one.
 		/// </summary>
-		private void RestartOnLanguageChanged()
+		private async void RestartOnLanguageChanged()
 		{
-			if (DisplayLanguageChanged)
+			if (DisplayLanguageChanged && await SaveChanges())
 			{
-				SaveChanges();
 				System.Windows.Forms.Application.Restart();
 				Application.Current.Shutdown();
 			}
@@ -1393,16 +1393,17 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 		/// <summary>
 		/// Order matters here. Export output is checked first, then the visibility map and the
 		/// device list are written into _copy so that ApplyChanges picks them up, and the server
-		/// changes go last.
+		/// changes go last. The result tells whether everything, the server changes included, was
+		/// saved.
 		/// </summary>
-		private async void SaveChanges()
+		private async Task<bool> SaveChanges()
 		{
 			// If any auto-export format is on without an output folder, nothing is saved at all,
 			// including settings that have nothing to do with export.
 			if (string.IsNullOrEmpty(AutoExportOutput) && (EnableAutoExportImage || EnableAutoExportJson || EnableAutoExportXml))
 			{
 				_messageService.ShowMessage(Resources.Message_AutoExportOutputEmpty, 2000, 80);
-				return;
+				return false;
 			}
 			SaveCheckSetting();
 			TargetDevices = String.Join(",", this.SelectedTargerName);
@@ -1423,6 +1424,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			{
 				_messageService.ShowMessage(serverResult.Item2, 2000, 80);
 			}
+			return serverResult.Item1;
 		}
 
 		/// <summary>
@@ -1601,7 +1603,7 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 			_deviceService = scope.Resolve<IDeviceService>();
 			_clientWorkSpace = scope.Resolve<IClientWorkspace>();
 			base._messageService = messageService;
-			SaveCommand = new RelayCommand(SaveChanges, OnSaveCanExecute);
+			SaveCommand = new RelayCommand(async () => await SaveChanges(), OnSaveCanExecute);
 			CheckFTPCommand = new RelayCommand(OnCheckFTP, OnCanCheckFTP);
 			_barCodeScannerService = scope.Resolve<BarCodeScannerService>();
 			PortNames = new ObservableCollection<string>(_barCodeScannerService.GetPortNames());
@@ -1681,7 +1683,10 @@ namespace Telvevan.FibroViewLite.Desktop.ViewModel
 				{
 					targetDevices.Split(',').ToList().ForEach(delegate (string x)
 					{
-						this.SelectedTargerName.Add(x);
+						base.ExecuteOnUIThread(delegate
+						{
+							this.SelectedTargerName.Add(x);
+						}, DispatcherPriority.ApplicationIdle);
 					});
 				}
 			}
